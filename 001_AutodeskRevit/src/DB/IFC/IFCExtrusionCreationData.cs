@@ -1,0 +1,99 @@
+using System;
+using Autodesk.Revit;
+using System.Runtime.InteropServices;
+using System.Runtime.ExceptionServices;
+using Autodesk.Revit.DB.ExtensibleStorage;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB.IFC;
+namespace Autodesk.Revit.DB.IFC
+{
+  /// <summary>
+  /// A helper class containing extrusion creation data.
+  /// </summary>
+  public class IFCExtrusionCreationData : IDisposable
+  {
+    /// <summary>
+    /// The owned native object is IFCExportBodyParams, the type this wrapper holds.
+    /// </summary>
+    private unsafe global::IFCExportBodyParams* m_pOwnedObject;
+
+    internal unsafe IFCExtrusionCreationData(global::IFCExportBodyParams* pointer)
+    {
+      // The pointer is stored, and null is then rejected with an exception.
+      m_pOwnedObject = pointer;
+      if (pointer == null)
+        throw new global::Autodesk.Revit.Exceptions.ArgumentNullException(new global::Autodesk.Revit.Exceptions.FunctionId("d:\\sundial\\2015_px64\\source\\api\\revitapiifc\\gensrc\\APIExporterIFC.cpp", 473, "Autodesk::Revit::DB::IFC::IFCExtrusionCreationData::IFCExtrusionCreationData"), "object");
+    }
+
+    ~IFCExtrusionCreationData()
+    {
+      Dispose(false);
+    }
+
+    private void ReleaseOnDispose()
+    {
+      ReleaseUnmanagedResources(true);
+    }
+
+    private void ReleaseOnFinalize()
+    {
+      ReleaseUnmanagedResources(false);
+    }
+
+    /// <summary>
+    /// Dispose runs cna and then delete on the calling thread. Finalization instead passes the
+    /// object through the application, and skips that when cnw returns null.
+    /// </summary>
+    protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+      global::IFCExportBodyParams* pAsIfcExportBodyParams = m_pOwnedObject;
+      if (pAsIfcExportBodyParams != null)
+      {
+        if (disposing)
+        {
+          global::IFCExportBodyParams* pIfcExportBodyParams = pAsIfcExportBodyParams;
+          global::Module1.cna(pIfcExportBodyParams);
+          global::Module1.delete((void *) pIfcExportBodyParams);
+        }
+        else
+        {
+          if (global::Module1.cnw() != null)
+          {
+            global::RevitApplication* app = global::Module1.cnw();
+            global::IFCExportBodyParams* pObject = m_pOwnedObject;
+            global::Module1.bgs(global::Module1.bzm(app), pObject);
+          }
+        }
+        // Cleared on every non-null path, so a second release does nothing.
+        m_pOwnedObject = (global::IFCExportBodyParams*) 0;
+      }
+    }
+
+    protected unsafe global::IFCExportBodyParams* getNativeObject()
+    {
+      return m_pOwnedObject;
+    }
+
+    internal unsafe global::IFCExportBodyParams* getNativeObjectAsIFCExportBodyParams()
+    {
+      return getNativeObject();
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+      if (disposing)
+      {
+        ReleaseOnDispose();
+        return;
+      }
+      ReleaseOnFinalize();
+    }
+
+    public void Dispose()
+    {
+      Dispose(true);
+      System.GC.SuppressFinalize((object)this);
+    }
+  }
+}

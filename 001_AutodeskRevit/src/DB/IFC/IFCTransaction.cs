@@ -1,0 +1,103 @@
+using System;
+using Autodesk.Revit;
+using System.Runtime.InteropServices;
+using System.Runtime.ExceptionServices;
+using Autodesk.Revit.DB.ExtensibleStorage;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB.IFC;
+namespace Autodesk.Revit.DB.IFC
+{
+  /// <summary>
+  /// Represents a potential transaction in the model.  It is an encapsulation of an IfcOwnerHistory entity.
+  /// </summary>
+  public class IFCTransaction : IDisposable
+  {
+    /// <summary>
+    /// Native object this wrapper owns. It is null once released, which makes a second release do
+    /// nothing.
+    /// </summary>
+    private unsafe global::IFCTransaction* m_pOwnedObject;
+
+    internal unsafe IFCTransaction(global::IFCTransaction* pointer)
+    {
+      // The field is set before the null check, so a null pointer is stored and then rejected with
+      // an exception.
+      m_pOwnedObject = pointer;
+      if (pointer == null)
+        throw new global::Autodesk.Revit.Exceptions.ArgumentNullException(new global::Autodesk.Revit.Exceptions.FunctionId("d:\\sundial\\2015_px64\\source\\api\\revitapiifc\\gensrc\\APIIFCToolkitWrapper.cpp", 2327, "Autodesk::Revit::DB::IFC::IFCTransaction::IFCTransaction"), "object");
+    }
+
+    ~IFCTransaction()
+    {
+      Dispose(false);
+    }
+
+    private void ReleaseOnDispose()
+    {
+      ReleaseUnmanagedResources(true);
+    }
+
+    private void ReleaseOnFinalize()
+    {
+      ReleaseUnmanagedResources(false);
+    }
+
+    /// <summary>
+    /// On Dispose the native object is freed here on the calling thread. On finalization it is
+    /// passed to the application object, and only if cnw returns one.
+    /// </summary>
+    protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+      global::IFCTransaction* pAsIfcTransaction = m_pOwnedObject;
+      if (pAsIfcTransaction != null)
+      {
+        if (disposing)
+        {
+          global::IFCTransaction* pIfcTransaction = pAsIfcTransaction;
+          global::Module1.cbz(pIfcTransaction);
+          global::Module1.delete((void *) pIfcTransaction);
+        }
+        else
+        {
+          // During finalization no application may remain, and the native object is then left as
+          // it is.
+          if (global::Module1.cnw() != null)
+          {
+            global::RevitApplication* app = global::Module1.cnw();
+            global::IFCTransaction* pObject = m_pOwnedObject;
+            global::Module1.bhy(global::Module1.bzm(app), pObject);
+          }
+        }
+        // Cleared on both paths so later calls to Dispose or the finalizer release nothing twice.
+        m_pOwnedObject = (global::IFCTransaction*) 0;
+      }
+    }
+
+    protected unsafe global::IFCTransaction* getNativeObject()
+    {
+      return m_pOwnedObject;
+    }
+
+    internal unsafe global::IFCTransaction* getNativeObjectAsIFCTransaction()
+    {
+      return getNativeObject();
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+      if (disposing)
+      {
+        ReleaseOnDispose();
+        return;
+      }
+      ReleaseOnFinalize();
+    }
+
+    public void Dispose()
+    {
+      Dispose(true);
+      System.GC.SuppressFinalize((object)this);
+    }
+  }
+}

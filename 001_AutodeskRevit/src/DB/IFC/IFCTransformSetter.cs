@@ -1,0 +1,111 @@
+using System;
+using Autodesk.Revit;
+using System.Runtime.InteropServices;
+using System.Runtime.ExceptionServices;
+using Autodesk.Revit.DB.ExtensibleStorage;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB.IFC;
+namespace Autodesk.Revit.DB.IFC
+{
+  /// <summary>
+  /// Import Only - can be used to specify the desired transform of an underlay element in an IFC file.
+  /// </summary>
+  public class IFCTransformSetter : IDisposable
+  {
+    private readonly Autodesk.Revit.TransformSetterWeakRef m_wpRefObject;
+
+    /// <summary>
+    /// An owned object, if held, is used before the weak reference.
+    /// </summary>
+    private unsafe global::IFCAPITmpTrfSetter* m_pOwnedObject;
+
+    ~IFCTransformSetter()
+    {
+      Dispose(false);
+    }
+
+    private void ReleaseOnDispose()
+    {
+      ReleaseUnmanagedResources(true);
+    }
+
+    private void ReleaseOnFinalize()
+    {
+      ReleaseUnmanagedResources(false);
+    }
+
+    /// <summary>
+    /// Dispose calls cjj and then delete here. Finalizing passes the object through the
+    /// application, and only when cnw is non-null.
+    /// </summary>
+    protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+      global::IFCAPITmpTrfSetter* pAsIfcapiTmpTrfSetter = m_pOwnedObject;
+      if (pAsIfcapiTmpTrfSetter != null)
+      {
+        if (disposing)
+        {
+          global::IFCAPITmpTrfSetter* pIfcapiTmpTrfSetter = pAsIfcapiTmpTrfSetter;
+          global::Module1.cjj(pIfcapiTmpTrfSetter);
+          global::Module1.delete((void *) pIfcapiTmpTrfSetter);
+        }
+        else
+        {
+          if (global::Module1.cnw() != null)
+          {
+            global::RevitApplication* app = global::Module1.cnw();
+            global::IFCAPITmpTrfSetter* pObject = m_pOwnedObject;
+            global::Module1.bhf(global::Module1.bzm(app), pObject);
+          }
+        }
+        m_pOwnedObject = (global::IFCAPITmpTrfSetter*) 0;
+      }
+    }
+
+    /// <summary>
+    /// Without an owned pointer the weak reference supplies a validated one.
+    /// </summary>
+    protected unsafe global::IFCAPITmpTrfSetter* getNativeObject()
+    {
+      IFCAPITmpTrfSetter* pAsIfcapiTmpTrfSetter = m_pOwnedObject;
+      IFCAPITmpTrfSetter* pIFCAPITmpTrfSetter;
+      if (pAsIfcapiTmpTrfSetter != null)
+        pIFCAPITmpTrfSetter = pAsIfcapiTmpTrfSetter;
+      else
+        pIFCAPITmpTrfSetter = this.m_wpRefObject.getValidPtr();
+      return pIFCAPITmpTrfSetter;
+    }
+
+    internal unsafe global::IFCAPITmpTrfSetter* getNativeObjectAsIFCAPITmpTrfSetter()
+    {
+      return getNativeObject();
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+      // Calls ReleaseUnmanagedResources directly. The weak reference is still disposed in finally
+      // when that throws.
+      if (disposing)
+      {
+        try
+        {
+          ReleaseUnmanagedResources(true);
+        }
+        finally
+        {
+          this.m_wpRefObject.Dispose();
+        }
+        return;
+      }
+      // Finalization leaves the weak reference to its own finalizer.
+      ReleaseUnmanagedResources(false);
+    }
+
+    public void Dispose()
+    {
+      Dispose(true);
+      System.GC.SuppressFinalize((object)this);
+    }
+  }
+}

@@ -1,0 +1,101 @@
+using System;
+using Autodesk.Revit;
+using System.Runtime.InteropServices;
+using System.Runtime.ExceptionServices;
+using Autodesk.Revit.DB.ExtensibleStorage;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB.IFC;
+namespace Autodesk.Revit.DB.IFC
+{
+  /// <summary>
+  /// Deprecated.
+  /// </summary>
+  [Obsolete("This class is no longer needed by native or .NET code.")]
+  public class IFCTypeInfo : IDisposable
+  {
+    /// <summary>
+    /// Owned native object. The type stays obsolete, but its release still runs when it is disposed
+    /// or finalized.
+    /// </summary>
+    private unsafe global::IFCAPITypeInfo* m_pOwnedObject;
+
+    internal unsafe IFCTypeInfo(global::IFCAPITypeInfo* pointer)
+    {
+      // The pointer is stored before the null check, and null throws.
+      m_pOwnedObject = pointer;
+      if (pointer == null)
+        throw new global::Autodesk.Revit.Exceptions.ArgumentNullException(new global::Autodesk.Revit.Exceptions.FunctionId("d:\\sundial\\2015_px64\\source\\api\\revitapiifc\\gensrc\\APIExporterIFC.cpp", 51, "Autodesk::Revit::DB::IFC::IFCTypeInfo::IFCTypeInfo"), "object");
+    }
+
+    ~IFCTypeInfo()
+    {
+      Dispose(false);
+    }
+
+    private void ReleaseOnDispose()
+    {
+      ReleaseUnmanagedResources(true);
+    }
+
+    private void ReleaseOnFinalize()
+    {
+      ReleaseUnmanagedResources(false);
+    }
+
+    /// <summary>
+    /// Disposing calls cnv and then deletes on this thread. Finalizing passes the object through
+    /// the application only if cnw is non-null.
+    /// </summary>
+    protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+      global::IFCAPITypeInfo* pAsIfcapiTypeInfo = m_pOwnedObject;
+      if (pAsIfcapiTypeInfo != null)
+      {
+        if (disposing)
+        {
+          global::IFCAPITypeInfo* pIfcapiTypeInfo = pAsIfcapiTypeInfo;
+          global::Module1.cnv(pIfcapiTypeInfo);
+          global::Module1.delete((void *) pIfcapiTypeInfo);
+        }
+        else
+        {
+          if (global::Module1.cnw() != null)
+          {
+            global::RevitApplication* app = global::Module1.cnw();
+            global::IFCAPITypeInfo* pObject = m_pOwnedObject;
+            global::Module1.bgr(global::Module1.bzm(app), pObject);
+          }
+        }
+        // Reset so that repeated release calls do nothing.
+        m_pOwnedObject = (global::IFCAPITypeInfo*) 0;
+      }
+    }
+
+    protected unsafe global::IFCAPITypeInfo* getNativeObject()
+    {
+      return m_pOwnedObject;
+    }
+
+    internal unsafe global::IFCAPITypeInfo* getNativeObjectAsIFCAPITypeInfo()
+    {
+      return getNativeObject();
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+      if (disposing)
+      {
+        ReleaseOnDispose();
+        return;
+      }
+      ReleaseOnFinalize();
+    }
+
+    public void Dispose()
+    {
+      Dispose(true);
+      System.GC.SuppressFinalize((object)this);
+    }
+  }
+}

@@ -1,0 +1,220 @@
+using global::System;
+using global::System.Runtime.InteropServices;
+using global::System.Diagnostics;
+using global::System.Threading;
+using global::System.Runtime.CompilerServices;
+using global::System.Security;
+using global::System.Runtime.ConstrainedExecution;
+
+internal partial class Module1 {
+   [SecurityCritical]
+   [DebuggerStepThrough]
+   [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+   internal static unsafe void InitializeModule(LanguageSupport* n) {
+      bool flag = false;
+      RuntimeHelpers.PrepareConstrainedRegions();
+      try {
+         // The load-failure message is stored before any step that can throw, so the handler can
+         // always report it.
+         SetHandleMessage((GcHandleSlot*)n, "The C++ module failed to load.\n");
+         RuntimeHelpers.PrepareConstrainedRegions();
+         try {
+         } finally {
+            Interlocked.Increment(ref aso);
+            flag = true;
+         }
+         bwc(n);
+      } catch (Exception obj) {
+         if (flag) {
+            bwh(n, obj);
+         }
+         bve(GetHandleMessage((GcHandleSlot*)n), obj);
+      } catch {
+         if (flag) {
+            bwh(n, null);
+         }
+         bve(GetHandleMessage((GcHandleSlot*)n), null);
+      }
+   }
+
+   [SecuritySafeCritical]
+   [DebuggerStepThrough]
+   internal static unsafe GcHandleSlot* AllocHandleSlot( GcHandleSlot* n) {
+      // This allocates a handle with no target; SetHandleMessage fills it later. The 64-bit value
+      // is stored straight into the slot.
+      IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
+      *(long*)n = intPtr.ToInt64();
+      return n;
+   }
+
+   [SecurityCritical]
+   [DebuggerStepThrough]
+   internal static unsafe void FreeHandleSlot( GcHandleSlot* n) {
+      IntPtr intPtr = new IntPtr(*(long*)n);
+      GCHandle gCHandle = (GCHandle)intPtr;
+      gCHandle.Free();
+      *(long*)n = 0L;
+   }
+
+   [SecurityCritical]
+   [DebuggerStepThrough]
+   internal static unsafe GcHandleSlot* SetHandleMessage( GcHandleSlot* n,  string t) {
+      IntPtr intPtr = new IntPtr(*(long*)n);
+      GCHandle gCHandle = (GCHandle)intPtr;
+      gCHandle.Target = t;
+      return n;
+   }
+
+   [SecuritySafeCritical]
+   internal static unsafe string GetHandleMessage( GcHandleSlot* n) {
+      IntPtr intPtr = new IntPtr(*(long*)n);
+      GCHandle gCHandle = (GCHandle)intPtr;
+      return (string)gCHandle.Target;
+   }
+
+   [SecurityCritical]
+   [DebuggerStepThrough]
+   internal static unsafe ValueType GetStoredValue() {
+      if (StoredValueHandle != null) {
+         IntPtr intPtr = new IntPtr(StoredValueHandle);
+         return (ValueType)GCHandle.FromIntPtr(intPtr);
+      }
+      return null;
+   }
+
+   [SecurityCritical]
+   [DebuggerStepThrough]
+   internal static unsafe void SetStoredValue( object value) {
+      StoredValueHandle = null;
+      bws(value);
+   }
+
+   [SecuritySafeCritical]
+   [DebuggerStepThrough]
+   [return: MarshalAs(UnmanagedType.U1)]
+   internal static bool IsLockCreated() {
+      return bwt() != null;
+   }
+
+   /// <summary>
+   /// The first caller creates the lock object and resets the count. Each later call only adds to
+   /// the count.
+   /// </summary>
+   [SecurityCritical]
+   [DebuggerStepThrough]
+   internal static void IncrementInitCount() {
+      if (!IsLockCreated()) {
+         SetStoredValue(new object());
+         InitCount = 0;
+      }
+      InitCount++;
+   }
+
+   [SecurityCritical]
+   [DebuggerStepThrough]
+   internal static void DecrementInitCount() {
+      // When the last user leaves, the count reaches 0 and the module lock is torn down.
+      InitCount--;
+      if (InitCount == 0) {
+         bwu();
+      }
+   }
+
+   [SecurityCritical]
+   [DebuggerStepThrough]
+   internal static void EnterLock() {
+      Monitor.Enter(bwt());
+   }
+
+   [SecurityCritical]
+   [DebuggerStepThrough]
+   internal static void ExitLock() {
+      Monitor.Exit(bwt());
+   }
+
+   /// <summary>
+   /// If the lock does not exist, no lock is taken; the result tells the caller whether ExitLock is
+   /// owed.
+   /// </summary>
+   [SecurityCritical]
+   [DebuggerStepThrough]
+   [return: MarshalAs(UnmanagedType.U1)]
+   internal static bool EnterLockIfCreated() {
+      bool result = false;
+      if (IsLockCreated()) {
+         EnterLock();
+         result = true;
+      }
+      return result;
+   }
+
+   [SecurityCritical]
+   [DebuggerStepThrough]
+   [return: MarshalAs(UnmanagedType.U1)]
+   internal static bool ExitLockIfCreated() {
+      bool result = false;
+      if (IsLockCreated()) {
+         ExitLock();
+         result = true;
+      }
+      return result;
+   }
+
+   [SecurityCritical]
+   [DebuggerStepThrough]
+   [return: MarshalAs(UnmanagedType.U1)]
+   internal static bool AcquireInitLock() {
+      IncrementInitCount();
+      return IsLockCreated();
+   }
+
+   [SecurityCritical]
+   [DebuggerStepThrough]
+   internal static void DropInitCount() {
+      DecrementInitCount();
+   }
+
+   [SecurityCritical]
+   [DebuggerStepThrough]
+   internal static unsafe int _initatexit_m() {
+      int result = 0;
+      if (AcquireInitLock()) {
+         // 256 bytes hold 32 eight-byte entries, which is why the size is set to 32. The begin and
+         // end pointers start equal, so the list starts empty.
+         IntPtr block = Marshal.AllocHGlobal(256);
+         asz = (delegate*<void>*)EncodePointer(block.ToPointer());
+         ata = asz;
+         asy = 32ul;
+         result = 1;
+      }
+      return result;
+   }
+
+   [SecurityCritical]
+   [DebuggerStepThrough]
+   internal static unsafe int _initatexit_app_domain() {
+      // This returns 1 even when no table was allocated, unlike _initatexit_m, which returns 0 in
+      // that case.
+      if (AcquireInitLock()) {
+         IntPtr block = Marshal.AllocHGlobal(256);
+         __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(block.ToPointer());
+         __onexitend_app_domain = __onexitbegin_app_domain;
+         __exit_list_size_app_domain = 32ul;
+      }
+      return 1;
+   }
+
+   [DebuggerStepThrough]
+   internal static ModuleHandle GetThisModuleHandle() {
+      return typeof(ThisModule).Module.ModuleHandle;
+   }
+
+   [SecurityCritical]
+   [DebuggerStepThrough]
+   internal static unsafe delegate*<void*> ResolveFunctionPointer( delegate*<void*> methodToken) {
+      // The method token is cast to int to look up the method in this module and return its native
+      // entry point.
+      IntPtr functionPointer = GetThisModuleHandle().ResolveMethodHandle((int)methodToken).GetFunctionPointer();
+      return (delegate*<void*>)functionPointer.ToPointer();
+   }
+}

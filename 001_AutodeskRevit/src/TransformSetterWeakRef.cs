@@ -1,0 +1,83 @@
+using System;
+using Autodesk.Revit;
+using System.Runtime.InteropServices;
+using System.Runtime.ExceptionServices;
+using Autodesk.Revit.DB.ExtensibleStorage;
+using Autodesk.Revit.Attributes;
+namespace Autodesk.Revit
+{
+  /// <summary>
+  /// Weak pointer to a wrapper class, internal only.
+  /// </summary>
+  internal class TransformSetterWeakRef : IDisposable
+  {
+    /// <summary>
+    /// An internal weak pointer member.
+    /// </summary>
+    private unsafe TransformSetterProxy* m_weakPtr;
+
+    ~TransformSetterWeakRef()
+    {
+      Dispose(false);
+    }
+
+    private void DeleteOnDispose()
+    {
+      deleteWeakPointer();
+    }
+
+    private void DeleteOnFinalize()
+    {
+      deleteWeakPointer();
+    }
+
+    /// <summary>
+    /// Validates the weak link, resolves it with bxj, then validates the native result before
+    /// returning it.
+    /// </summary>
+    internal unsafe IFCAPITmpTrfSetter* getValidPtr()
+    {
+      Module1.validateManagedInstance((void *) m_weakPtr);
+      IFCAPITmpTrfSetter* pNative = (IFCAPITmpTrfSetter*) Module1.bxj((ProxyLink*) m_weakPtr);
+      Module1.validateNativeInstance((void *) pNative);
+      return pNative;
+    }
+
+    /// <summary>
+    /// The finally always clears the field, so a failed release is not tried again.
+    /// </summary>
+    private unsafe void deleteWeakPointer()
+    {
+      try
+      {
+        TransformSetterProxy* pLink = m_weakPtr;
+        // A null link means the link is already released, so nothing is done.
+        if (pLink != (TransformSetterProxy*) 0)
+          Module1.bfb(pLink, 1U);
+      }
+      finally
+      {
+        m_weakPtr = (TransformSetterProxy*) 0;
+      }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+      if (disposing)
+      {
+        deleteWeakPointer();
+      }
+      else
+      {
+        deleteWeakPointer();
+      }
+    }
+
+    public void Dispose()
+    {
+      Dispose(true);
+      System.GC.SuppressFinalize((object)this);
+    }
+  }
+}
