@@ -17,6 +17,8 @@ using Xbim.Ifc4.Interfaces;
 using Xbim.Ifc4.MeasureResource;
 using Xbim.Flex.Comms.Client;
 using LinkedExportWithTransform = Flex.Revit.Addin.Services.LinkedExportWithTransform;
+using File = System.IO.File;
+using View = Autodesk.Revit.DB.View;
 
 namespace Flex.Desktop.Addin.Services
 {
