@@ -132,6 +132,7 @@ namespace Flex.Desktop.Addin.ExternalEvents
                         // the outer finally, which also covers the early breaks that happen before
                         // the dialog exists.
                         var cts = new System.Threading.CancellationTokenSource();
+                        var creationStarted = false;
 
                         try
                         {
@@ -145,6 +146,8 @@ namespace Flex.Desktop.Addin.ExternalEvents
                             }
 
                             messageData.MessageCreationInProgress = true;
+                            creationStarted = true;
+                            OnMessageCreationStarted();
                             // The plan limit is stored before the count is recalculated, so
                             // TooManyElementsInView is read only after both values are current.
                             messageData.MaxElementsInView = clientApp.SubscriptionPlan.MaximumModelEntities.Value;
@@ -487,6 +490,10 @@ namespace Flex.Desktop.Addin.ExternalEvents
                         finally
                         {
                             cts.Dispose();
+                            // Lets the panels enable their New Message button again, on every
+                            // exit after creation started.
+                            if (creationStarted)
+                                OnMessageCreated();
                         }
 
                         break;

@@ -611,6 +611,17 @@ namespace Flex.Desktop.Addin.ViewModels
 
         public void EnsureTemplateViewIsValid()
         {
+            if (ActiveDocument == null || TemplateView == null)
+                return;
+            if (!string.IsNullOrWhiteSpace(TemplateView.View3dUniqueId)
+                && ActiveDocument.GetElement(TemplateView.View3dUniqueId) is View3D)
+                return;
+            // The template's 3D view is gone: take a Flex view, else any 3D view, else make one.
+            var view = RevitService.GetFlex3DView(ActiveDocument) ?? RevitService.Get3DViews(ActiveDocument).FirstOrDefault();
+            var metaData = view != null ? new FlexViewMetaData(view) : RevitService.CreateDefaultFlexView3D(ActiveDocument);
+            AllViews.Add(metaData);
+            TemplateView.View3dUniqueId = metaData.UniqueId;
+            ContentView3d = AllViews.ThreeDViews().First(v => v.UniqueId == metaData.UniqueId);
         }
         #endregion General
 
