@@ -27,16 +27,18 @@ namespace RevitHost
                 var walls = new Category(BuiltInCategory.OST_Walls, "Walls");
                 var wallType = doc.AddElement(new ElementType { FamilyName = "Basic Wall", Name = "Generic 200mm", Category = walls });
                 wallType.AddParameter("Type Comments", StorageType.String, "Load bearing");
+                FamilyInstance firstWall = null;
                 for (int i = 0; i < 3; i++)
                 {
                     var wall = doc.AddElement(new FamilyInstance { Name = "Wall " + (i + 1), Category = walls, TypeId = wallType.Id, Location = new XYZ(i * 10, 0, 0) });
                     wall.AddParameter("Mark", StorageType.String, "W" + (i + 1));
                     wall.AddParameter("Length", StorageType.Double, 10.0 * (i + 1), unitType: UnitType.UT_Length);
                     wall.AddParameter("Area", StorageType.Double, 100.0 * (i + 1), unitType: UnitType.UT_Area);
+                    firstWall = firstWall ?? wall;
                 }
                 var doors = new Category(BuiltInCategory.OST_Doors, "Doors");
                 var doorType = doc.AddElement(new ElementType { FamilyName = "Single Door", Name = "900 x 2100", Category = doors });
-                doc.AddElement(new FamilyInstance { Name = "Door 1", Category = doors, TypeId = doorType.Id, Location = new XYZ(5, 0, 0) })
+                doc.AddElement(new FamilyInstance { Name = "Door 1", Category = doors, TypeId = doorType.Id, Location = new XYZ(5, 0, 0), Host = firstWall })
                     .AddParameter("Mark", StorageType.String, "D1");
 
                 var view3d = doc.AddElement(new View3D { IsPerspective = true });
