@@ -139,11 +139,12 @@ namespace Xbim.IO.FileModel
             var sb = new StringBuilder("ISO-10303-21;\nHEADER;\nFILE_SCHEMA(('IFC4'));\nENDSEC;\nDATA;\n");
             foreach (var e in instances)
                 sb.Append('#').Append(e.EntityLabel).Append('=').Append(e.GetType().Name.ToUpperInvariant()).Append('(')
-                  .Append(string.Join(",", Attributes(e.GetType()).Select(p => Value(p.GetValue(e))))).Append(");\n");
+                  .Append(string.Join(",", Attributes(e.GetType()).Select(p => Value(p.GetValue(e), p.PropertyType)))).Append(");\n");
             return sb.Append("ENDSEC;\nEND-ISO-10303-21;\n").ToString();
         }
 
-        private static string Value(object v)
+        /// <summary>A value; a measure is written with its type only where the attribute does not fix it.</summary>
+        private static string Value(object v, Type declared)
         {
             switch (v)
             {
@@ -155,9 +156,13 @@ namespace Xbim.IO.FileModel
                 case double d: return d.ToString("R", CultureInfo.InvariantCulture);
                 case long l: return l.ToString(CultureInfo.InvariantCulture);
                 case int i: return i.ToString(CultureInfo.InvariantCulture);
-                case IIfcValue m: return m.GetType().Name.ToUpperInvariant() + "(" + Value(m.Value) + ")";
-                case IEnumerable list: return "(" + string.Join(",", list.Cast<object>().Select(Value)) + ")";
-                default: return Value(v.ToString());
+                case IIfcValue m:
+                    var inner = Value(m.Value, typeof(object));
+                    return declared.IsInterface ? m.GetType().Name.ToUpperInvariant() + "(" + inner + ")" : inner;
+                case IEnumerable list:
+                    var item = declared.IsGenericType ? declared.GetGenericArguments()[0] : typeof(object);
+                    return "(" + string.Join(",", list.Cast<object>().Select(x => Value(x, item))) + ")";
+                default: return Value(v.ToString(), declared);
             }
         }
 
