@@ -29,6 +29,9 @@ namespace Flex.Desktop.Common
                     ActiveTenant = null;
                 }
             };
+            // First used after a sign-in: load now.
+            if (LogInService.IsLoggedIn)
+                Load();
         }
 
         public static bool IsLoading { get; private set; }
