@@ -88,15 +88,18 @@ namespace Autodesk.Revit.DB
         }
 
         /// <summary>
-        /// Writes the IFC model of the options' filter view: project, site, building, a storey
+        /// Writes the IFC model of the options' filter view (or of the whole document): project, site, building, a storey
         /// per level and one product per model element that the view shows, lengths in the
         /// document's length unit. Returns false when it cannot write.
         /// </summary>
         public bool Export(string folder, string name, IFCExportOptions options)
         {
             var path = Path.Combine(folder ?? "", name);
-            if (!Directory.Exists(folder) || !(GetElement(options.FilterViewId) is View3D view))
+            if (!Directory.Exists(folder))
                 return false;
+            // Without a filter view of this document (a linked document's export) the whole model goes.
+            var view = GetElement(options.FilterViewId) as View3D;
+            var elements = view != null ? new FilteredElementCollector(this, view.Id) : new FilteredElementCollector(this);
             if (File.Exists(path))
                 File.Delete(path);
             var lengthUnit = GetUnits().GetFormatOptions(UnitType.UT_Length).DisplayUnits;
@@ -126,7 +129,7 @@ namespace Autodesk.Revit.DB
                 model.Instances.New<IfcRelAggregates>(r => { r.RelatingObject = building; r.RelatedObjects.AddRange(storeys); });
                 var types = new Dictionary<ElementId, IfcRelDefinesByType>();
                 var contained = model.Instances.New<IfcRelContainedInSpatialStructure>(r => r.RelatingStructure = building);
-                foreach (var element in new FilteredElementCollector(this, view.Id).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>())
+                foreach (var element in elements.OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>())
                 {
                     var type = GetElement(element.GetTypeId()) as ElementType;
                     var product = model.Instances.New<IfcBuildingElementProxy>(p =>

@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB;
+using Flex.Desktop.Addin.Services;
+using Flex.Desktop.Addin.Utilities;
+using Flex.Desktop.Addin.ViewModels;
+using Flex.Revit.Addin.Services;
+using Flex.Revit.Addin.ViewModels;
+using Xunit;
+
+namespace Flex.Revit.Addin.Tests
+{
+    [Collection("Host")]
+    public class RevitServiceTests
+    {
+        private static T Add<T>(Document doc, Func<T> create, string name) where T : Element
+        {
+            using (var t = new Transaction(doc, "Add"))
+            {
+                t.Start();
+                var element = doc.AddElement(create());
+                element.Name = name;
+                t.Commit();
+                return element;
+            }
+        }
+
+        [Fact]
+        public void FlexSettings_are_saved_in_the_document_and_loaded_back()
+        {
+            var host = new Host();
+            Assert.Empty(FlexSettings.Load(host.Document).MessageTemplateSettings);
+
+            var template = new FlexTemplateSettings { TemplateName = "Weekly", View3dUniqueId = host.Document.ActiveView.UniqueId, ViewUniqueIds = new List<string> { "a", "b" } };
+            RevitService.SaveFlexSettings(host.Document, new FlexSettings { TenantId = "me", AssetId = 7, LastTemplateName = "Weekly", MessageTemplateSettings = new List<FlexTemplateSettings> { template } });
+
+            var loaded = FlexSettings.Load(host.Document);
+            Assert.Equal("me", loaded.TenantId);
+            Assert.Equal(7, loaded.AssetId);
+            Assert.Equal("Weekly", loaded.LastTemplateName);
+            var back = loaded.MessageTemplateSettings.Single();
+            Assert.Equal(template.View3dUniqueId, back.View3dUniqueId);
+            Assert.Equal(new[] { "a", "b" }, back.ViewUniqueIds);
+            Assert.Empty(FlexSettings.Load(new Host().Document).MessageTemplateSettings);
+        }
+
+        [Fact]
+        public void ViewTypeCollection_groups_selects_and_follows_the_views()
+        {
+            var host = new Host();
+            var views = new ViewTypeCollection();
+            var threeD = views.ThreeDViews();
+            views.AddRange(RevitService.GetPrintableViews(host.Document).Select(v => new FlexViewMetaData(v)));
+            views.AddRange(RevitService.GetPrintableSchedules(host.Document).Select(v => new FlexViewMetaData(v)));
+            var sheet = host.Document.Get<ViewSheet>().Single();
+            var schedule = host.Document.Get<ViewSchedule>().Single();
+            Assert.Equal(new[] { "ThreeD", "FloorPlan", "DrawingSheet", "Schedule" }, views.Select(g => g.ViewTypeName));
+
+            var changes = 0;
+            views.SelectionStateChanged += (s, e) => changes++;
+            views.SetSelection(new FlexTemplateSettings { ViewUniqueIds = new List<string> { sheet.UniqueId, schedule.UniqueId } });
+            Assert.Equal(new[] { sheet.UniqueId, schedule.UniqueId }, views.SelectedViews().Select(v => v.UniqueId));
+            threeD.Single().IsSelected = true;
+            Assert.Equal(1, changes);
+            Assert.Equal(3, views.SelectedViews().Count());
+
+            var added = Add(host.Document, () => new View3D(), "Another");
+            views.Add(new FlexViewMetaData(added));
+            Assert.Equal(2, threeD.Count);
+            views.Update(new FlexViewMetaData(added) { ViewName = "Renamed" });
+            Assert.Equal("Renamed", threeD.Last().ViewName);
+            Assert.True(views.Remove(added.Id));
+            Assert.Single(threeD);
+
+            views.ClearViews();
+            Assert.Same(threeD, views.ThreeDViews());
+            Assert.Empty(threeD);
+            Assert.Single(views);
+        }
+
+        [Fact]
+        public void Printable_views_and_schedules_leave_out_templates_and_excluded_kinds()
+        {
+            var host = new Host();
+            var doc = host.Document;
+            Add(doc, () => new View3D { IsTemplate = true }, "Template");
+            Add(doc, () => new ViewSchedule { IsTemplate = true }, "Schedule template");
+            Add(doc, () => new ViewSchedule(), "Takeoff").Definition.IsMaterialTakeoff = true;
+            Add(doc, () => new ViewSchedule(), "Sheet list").Definition.CategoryId = new ElementId(BuiltInCategory.OST_Sheets);
+            Add(doc, () => new ViewSchedule(), "Embedded").Definition.IsEmbedded = true;
+            Add(doc, () => new ViewSchedule { IsTitleblockRevisionSchedule = true }, "Revisions");
+
+            Assert.DoesNotContain(RevitService.GetPrintableViews(doc), v => v.IsTemplate);
+            Assert.Equal(new[] { "General Arrangement" }, RevitService.GetPrintableViews(doc, true).Select(v => v.Name));
+            Assert.Equal(new[] { "Wall Schedule" }, RevitService.GetPrintableSchedules(doc).Select(s => s.Name));
+        }
+
+        [Fact]
+        public void Template_views_are_created_renamed_and_deleted()
+        {
+            var doc = new Host().Document;
+            var first = RevitService.CreateDefaultFlexView3D(doc);
+            var second = RevitService.CreateDefaultFlexView3D(doc, "Second");
+
+            // The Flex view type is made once and then reused.
+            Assert.Single(doc.Get<ViewFamilyType>(), t => t.Name == RevitService.FlexViewTypeName);
+            Assert.Equal(new[] { RevitService.FlexDefaultViewName, "Second" }, RevitService.GetFlex3DViews(doc).Select(v => v.Name));
+            Assert.Equal(first.UniqueId, RevitService.GetFlex3DView(doc).UniqueId);
+
+            Assert.Equal("Renamed", RevitService.RenameTemplate(doc, second.UniqueId, "Renamed").ViewName);
+            Assert.Equal("Renamed", doc.GetElement(second.UniqueId).Name);
+            RevitService.DeleteTemplate(doc, second.UniqueId);
+            Assert.Null(doc.GetElement(second.UniqueId));
+        }
+
+        [Fact]
+        public void Address_building_name_and_schedule_definition()
+        {
+            var doc = new Host().Document;
+            RevitService.EditAddress(doc, "2 New Street");
+            RevitService.RenameBuilding(doc, "New Building");
+            Assert.Equal("2 New Street", doc.ProjectInformation.Address);
+            Assert.Equal("New Building", doc.ProjectInformation.Name);
+
+            var schedule = RevitService.GetScheduleDefinition(doc.Get<ViewSchedule>().Single(), doc);
+            Assert.Equal("Wall Schedule", schedule.ScheduleName);
+            Assert.Equal(new[] { "Mark", "Length", "Area", "Type Comments" }, schedule.Columns.Select(c => c.ColumnName));
+            Assert.Equal(3, schedule.NumberOfRows);
+        }
+
+        [Fact]
+        public void Linked_exports_of_two_instances_of_one_file_are_named_apart()
+        {
+            var host = new Host();
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var linked = RevitHost.SampleDocument.Create(host.Application);
+            linked.Title = "Structure";
+            // The host's paths are Windows paths.
+            Application.SaveAs(linked, Path.Combine(folder, "links\\Structure.rvt"));
+            var instances = new[] { "A", "B" }.Select(guid =>
+            {
+                var link = Add(host.Document, () => new RevitLinkInstance
+                {
+                    LinkedDocument = linked,
+                    Category = new Category(BuiltInCategory.OST_RvtLinks, "RVT Links"),
+                    Transform = Transform.CreateTranslation(new XYZ(guid == "A" ? 10 : 20, 0, 0))
+                }, "Structure.rvt : " + guid);
+                return link;
+            }).ToList();
+            var files = new List<LinkedExportWithTransform> { new LinkedExportWithTransform { Path = Path.Combine(folder, "host.ifc"), Transform = Transform.Identity } };
+            var guids = instances.ToDictionary(i => i.Id, i => i.Name.Substring(i.Name.Length - 1));
+
+            RevitService.ExportLinkedDocuments(host.Document, files, guids, new IFCExportOptions());
+
+            Assert.Equal(new[] { "host.ifc", "host-Structure-A.ifc", "host-Structure-B.ifc" }, files.Select(f => Path.GetFileName(f.Path)));
+            Assert.All(files.Skip(1), f => Assert.True(File.Exists(f.Path)));
+            // Placed in the host's length unit (mm).
+            Assert.Equal(3048, files[1].Transform.Origin.X, 6);
+        }
+    }
+}
