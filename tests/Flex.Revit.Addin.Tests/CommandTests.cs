@@ -63,11 +63,23 @@ namespace Flex.Revit.Addin.Tests
         }
 
         [Fact]
-        public void About_shows_the_version()
+        public void About_shows_the_version_and_an_update_found_by_the_check()
         {
             var host = new Host();
+            VersionService.CheckForUpdate().Wait();
             var text = Host.CaptureConsole(() => Assert.Equal(Result.Succeeded, host.Run(new FlexAboutCommand())));
-            Assert.Contains("Version: " + VersionService.CurrentVersion, text);
+            Assert.Contains("Version: " + VersionService.CurrentVersion + " The latest version", text);
+
+            File.WriteAllText(Path.Combine(Xbim.Flex.Client.CloudStore.Folder, "latest-version.txt"), "99.0");
+            UpdateAvailableChangeEventArgs raised = null;
+            EventHandler<UpdateAvailableChangeEventArgs> handler = (s, e) => raised = e;
+            VersionService.UpdateStatusChanged += handler;
+            VersionService.CheckForUpdate().Wait();
+            VersionService.UpdateStatusChanged -= handler;
+
+            Assert.True(raised.IsUpdateAvailable);
+            text = Host.CaptureConsole(() => host.Run(new FlexAboutCommand()));
+            Assert.Contains("A newer version is available : 99.0", text);
         }
 
         [Fact]
