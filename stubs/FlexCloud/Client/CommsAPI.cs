@@ -184,18 +184,11 @@ namespace Xbim.Flex.Comms.Client
     }
 
     /// <summary>A file sent to the API.</summary>
-    public class FileParameter
+    public class FileParameter : Xbim.Flex.Client.FileParameter
     {
-        public FileParameter(Stream data, string fileName, string contentType)
+        public FileParameter(Stream data, string fileName, string contentType) : base(data, fileName, contentType)
         {
-            Data = data;
-            FileName = fileName;
-            ContentType = contentType;
         }
-
-        public Stream Data { get; }
-        public string FileName { get; }
-        public string ContentType { get; }
     }
 
     /// <summary>The Comms API: conversations, their messages and the messages' files.</summary>
