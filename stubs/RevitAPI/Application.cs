@@ -15,16 +15,11 @@ namespace Autodesk.Revit.ApplicationServices
         private static readonly Dictionary<string, Document> saved = new Dictionary<string, Document>();
 
         public List<Document> Documents { get; } = new List<Document>();
-        public string VersionNumber => "2021";
 
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
         public event EventHandler<DocumentOpenedEventArgs> DocumentOpened;
 
         internal void RaiseDocumentChanged(DocumentChangedEventArgs args) => DocumentChanged?.Invoke(this, args);
-
-        /// <summary>Raises DocumentChanged for an undo or redo of the named transactions (the host's Undo and Redo buttons).</summary>
-        public void RaiseUndoRedo(Document document, UndoOperation operation, params string[] transactionNames) =>
-            DocumentChanged?.Invoke(this, new DocumentChangedEventArgs(document, transactionNames, new ElementId[0], new ElementId[0], new ElementId[0], operation));
 
         /// <summary>Opens a document: raises DocumentOpened, as the host does.</summary>
         public void Open(Document document)

@@ -45,12 +45,6 @@ namespace Autodesk.Revit.DB
             return this;
         }
 
-        public FilteredElementCollector WhereElementIsElementType()
-        {
-            elements = elements.Where(e => e is ElementType);
-            return this;
-        }
-
         public FilteredElementCollector WherePasses(ElementFilter filter)
         {
             elements = elements.Where(filter.PassesFilter);
@@ -58,9 +52,6 @@ namespace Autodesk.Revit.DB
         }
 
         public ICollection<ElementId> ToElementIds() => elements.Select(e => e.Id).ToList();
-        public IList<Element> ToElements() => elements.ToList();
-        public int GetElementCount() => elements.Count();
-        public Element FirstElement() => elements.FirstOrDefault();
         public IEnumerator<Element> GetEnumerator() => elements.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -163,7 +154,6 @@ namespace Autodesk.Revit.DB
         }
 
         public Guid Value { get; }
-        public Guid GetGUID() => Value;
     }
 
     /// <summary>Identifies an updater.</summary>
@@ -177,7 +167,6 @@ namespace Autodesk.Revit.DB
 
         public AddInId AddInId { get; }
         public Guid Guid { get; }
-        public Guid GetUpdaterGUID() => Guid;
         public override bool Equals(object obj) => obj is UpdaterId o && o.Guid == Guid;
         public override int GetHashCode() => Guid.GetHashCode();
     }
@@ -230,8 +219,6 @@ namespace Autodesk.Revit.DB
             updaters.Remove(id);
             triggers.RemoveAll(t => t.id.Equals(id));
         }
-
-        public static bool IsUpdaterRegistered(UpdaterId id) => updaters.ContainsKey(id);
 
         public static void AddTrigger(UpdaterId id, ElementFilter filter, ChangeType change)
         {

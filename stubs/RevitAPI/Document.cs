@@ -34,7 +34,6 @@ namespace Autodesk.Revit.DB
         public string Title { get; set; }
         public string PathName { get; set; }
         public bool IsFamilyDocument { get; set; }
-        public bool IsLinked { get; set; }
         public bool IsModifiable => undoLog != null;
         public ProjectInfo ProjectInformation => elements.Values.OfType<ProjectInfo>().First();
         public SiteLocation SiteLocation => elements.Values.OfType<SiteLocation>().First();
@@ -184,9 +183,7 @@ namespace Autodesk.Revit.DB
             return status;
         }
 
-        public TransactionStatus GetStatus() => status;
         public string GetName() => name;
-        public bool HasStarted() => status == TransactionStatus.Started;
         public FailureHandlingOptions GetFailureHandlingOptions() => failureOptions;
         public void SetFailureHandlingOptions(FailureHandlingOptions options) => failureOptions = options;
 
@@ -206,12 +203,7 @@ namespace Autodesk.Revit.DB
     /// <summary>How a transaction treats failures.</summary>
     public class FailureHandlingOptions
     {
-        public IFailuresPreprocessor Preprocessor { get; private set; }
         public bool ClearAfterRollback { get; private set; }
-        public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) { Preprocessor = preprocessor; return this; }
         public FailureHandlingOptions SetClearAfterRollback(bool clear) { ClearAfterRollback = clear; return this; }
     }
-
-    /// <summary>Handles failures before they are shown.</summary>
-    public interface IFailuresPreprocessor { }
 }

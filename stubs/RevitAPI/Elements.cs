@@ -35,7 +35,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Element> items = new List<Element>();
         public void Insert(Element element) => items.Add(element);
-        public int Size => items.Count;
         public IEnumerator<Element> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -151,7 +150,6 @@ namespace Autodesk.Revit.DB
         public string UniqueId { get; internal set; } = "";
         public Category Category { get; set; }
         public ElementId TypeId { get; set; } = ElementId.InvalidElementId;
-        public bool IsValidObject => Document != null && Document.GetElement(Id) == this;
 
         /// <summary>Ids of the views that show this element; empty means every model view.</summary>
         public ISet<ElementId> OwnerViews { get; } = new HashSet<ElementId>();
@@ -174,8 +172,6 @@ namespace Autodesk.Revit.DB
             parameters.FirstOrDefault(p => p.Id.IntegerValue == (int)parameterId);
 
         public Parameter LookupParameter(string name) => parameters.FirstOrDefault(p => p.Definition.Name == name);
-
-        public IList<Parameter> GetOrderedParameters() => parameters.ToList();
 
         public IEnumerable<Parameter> Parameters => parameters;
 
@@ -201,8 +197,6 @@ namespace Autodesk.Revit.DB
             entities[guid] = entity.Copy();
             Document?.MarkModified(this, BuiltInParameter.INVALID);
         }
-
-        public bool DeleteEntity(Schema schema) => entities.Remove(schema.GUID);
 
         public static ChangeType GetChangeTypeAny() => new ChangeType(ChangeKinds.Any);
         public static ChangeType GetChangeTypeElementAddition() => new ChangeType(ChangeKinds.Addition);

@@ -106,8 +106,6 @@ namespace Autodesk.Revit.DB
 
         public FormatOptions GetFormatOptions(UnitType unitType) =>
             options.TryGetValue(unitType, out var o) ? o : new FormatOptions(DisplayUnitType.DUT_UNDEFINED);
-
-        public void SetFormatOptions(UnitType unitType, FormatOptions formatOptions) => options[unitType] = formatOptions;
     }
 
     /// <summary>Converts between the host's internal units (feet, radians, kelvin...) and display units.</summary>

@@ -45,8 +45,6 @@ namespace Autodesk.Revit.DB
         private readonly Dictionary<string, string> options = new Dictionary<string, string>();
 
         public ElementId FilterViewId { get; set; } = ElementId.InvalidElementId;
-        public bool ExportBaseQuantities { get; set; }
-        public int WallAndColumnSplitting { get; set; }
         public void AddOption(string name, string value) => options[name] = value;
         public string GetOption(string name) => options.TryGetValue(name, out var v) ? v : null;
     }

@@ -37,7 +37,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public string SchemaName { get; }
         public static Schema Lookup(Guid guid) => registry.TryGetValue(guid, out var s) ? s : null;
         public Field GetField(string name) => fields.FirstOrDefault(f => f.FieldName == name);
-        public IList<Field> ListFields() => fields.ToList();
 
         internal static Schema Register(Schema schema)
         {
@@ -83,7 +82,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     /// <summary>Returned when a field is added.</summary>
     public class FieldBuilder
     {
-        public FieldBuilder SetDocumentation(string text) => this;
     }
 
     public enum AccessLevel { Public, Vendor, Application }

@@ -34,8 +34,6 @@ namespace Autodesk.Revit.DB
         public XYZ Add(XYZ o) => this + o;
         public XYZ Subtract(XYZ o) => this - o;
         public XYZ Multiply(double f) => this * f;
-        public XYZ Divide(double f) => this / f;
-        public bool IsZeroLength() => GetLength() < 1e-9;
         public bool IsAlmostEqualTo(XYZ o) => DistanceTo(o) < 1e-9;
 
         public double AngleTo(XYZ o)
@@ -108,23 +106,6 @@ namespace Autodesk.Revit.DB
         public bool IsIdentity =>
             BasisX.IsAlmostEqualTo(XYZ.BasisX) && BasisY.IsAlmostEqualTo(XYZ.BasisY) &&
             BasisZ.IsAlmostEqualTo(XYZ.BasisZ) && Origin.IsAlmostEqualTo(XYZ.Zero);
-
-        public Transform Inverse
-        {
-            get
-            {
-                // Orthonormal bases only, as the host's views and links use.
-                var t = new Transform
-                {
-                    BasisX = new XYZ(BasisX.X, BasisY.X, BasisZ.X),
-                    BasisY = new XYZ(BasisX.Y, BasisY.Y, BasisZ.Y),
-                    BasisZ = new XYZ(BasisX.Z, BasisY.Z, BasisZ.Z),
-                    Origin = XYZ.Zero
-                };
-                t.Origin = t.OfVector(Origin).Negate();
-                return t;
-            }
-        }
 
         public double Determinant =>
             BasisX.DotProduct(BasisY.CrossProduct(BasisZ));

@@ -60,7 +60,6 @@ namespace Autodesk.Revit.UI
 
         public UIApplication Application { get; }
         public View View => Application.ActiveUIDocument?.ActiveView;
-        public IDictionary<string, string> JournalData { get; } = new Dictionary<string, string>();
     }
 
     /// <summary>The host's UI state, shared by every UIApplication of one application.</summary>
@@ -298,9 +297,7 @@ namespace Autodesk.Revit.UI
         public string Id { get; set; }
         public string MainInstruction { get; set; }
         public string MainContent { get; set; }
-        public string ExpandedContent { get; set; }
         public string FooterText { get; set; }
-        public string VerificationText { get; set; }
         public bool TitleAutoPrefix { get; set; } = true;
         public bool AllowCancellation { get; set; } = true;
         public TaskDialogIcon MainIcon { get; set; }
@@ -344,11 +341,6 @@ namespace Autodesk.Revit.UI
 
         public static ExternalEvent Create(IExternalEventHandler handler) => new ExternalEvent(handler);
 
-        public bool IsPending
-        {
-            get { lock (pending) return pending.Contains(this); }
-        }
-
         public ExternalEventRequest Raise()
         {
             lock (pending)
@@ -371,8 +363,6 @@ namespace Autodesk.Revit.UI
             foreach (var e in run)
                 e.handler.Execute(app);
         }
-
-        public void Dispose() { }
     }
 
     /// <summary>Data for a ribbon button.</summary>
@@ -464,7 +454,6 @@ namespace Autodesk.Revit.UI.Events
     /// <summary>Raised when the host is idle.</summary>
     public class IdlingEventArgs : EventArgs
     {
-        public void SetRaiseWithoutDelay() { }
     }
 
     /// <summary>Raised when another view becomes active.</summary>

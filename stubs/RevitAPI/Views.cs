@@ -131,9 +131,6 @@ namespace Autodesk.Revit.DB
         public static View3D CreatePerspective(Document document, ElementId viewFamilyTypeId) =>
             Create(document, viewFamilyTypeId, true);
 
-        public static View3D CreateIsometric(Document document, ElementId viewFamilyTypeId) =>
-            Create(document, viewFamilyTypeId, false);
-
         private static View3D Create(Document document, ElementId viewFamilyTypeId, bool perspective)
         {
             if (!document.IsModifiable)
@@ -158,8 +155,6 @@ namespace Autodesk.Revit.DB
         }
 
         public BoundingBoxXYZ GetSectionBox() => sectionBox;
-
-        public void SetSectionBox(BoundingBoxXYZ box) => sectionBox = box;
 
         public void Unlock()
         {
@@ -220,7 +215,6 @@ namespace Autodesk.Revit.DB
 
         public ElementId ViewId { get; }
         public ElementId SheetId { get; }
-        public XYZ GetBoxCenter() => center;
 
         public Outline GetBoxOutline()
         {
@@ -243,7 +237,6 @@ namespace Autodesk.Revit.DB
         public string ColumnHeading { get; set; }
         public ElementId ParameterId { get; }
         public bool IsHidden { get; set; }
-        public ScheduleFieldType FieldType { get; set; } = ScheduleFieldType.Instance;
         public ScheduleHeadingOrientation HeadingOrientation { get; set; } = ScheduleHeadingOrientation.Horizontal;
         public ScheduleHorizontalAlignment HorizontalAlignment { get; set; } = ScheduleHorizontalAlignment.Left;
         public string GetName() => ColumnHeading;
@@ -270,7 +263,6 @@ namespace Autodesk.Revit.DB
         public ElementId CategoryId { get; set; } = ElementId.InvalidElementId;
         public bool IsEmbedded { get; set; }
         public bool IsMaterialTakeoff { get; set; }
-        public bool IsKeySchedule { get; set; }
         public int GetFieldCount() => fields.Count;
         public IList<ScheduleFieldId> GetFieldOrder() => fields.Select(f => f.FieldId).ToList();
         public ScheduleField GetField(ScheduleFieldId id) => fields.First(f => f.FieldId.Equals(id));
@@ -342,13 +334,6 @@ namespace Autodesk.Revit.DB
             rows = sectionType == SectionType.Body ? schedule.GetListedElements().ToList() : new List<Element>();
 
         public int NumberOfRows => rows.Count;
-        public int NumberOfColumns => schedule.Definition.GetFieldCount();
-
-        public string GetCellText(int row, int column)
-        {
-            var field = schedule.Definition.GetField(column);
-            return rows[row].LookupParameter(field.GetName())?.AsValueString() ?? "";
-        }
     }
 }
 

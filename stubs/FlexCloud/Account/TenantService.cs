@@ -45,15 +45,6 @@ namespace Flex.Desktop.Common
             File.WriteAllText(ActiveFile, tenant?.Identifier ?? "");
         }
 
-        /// <summary>Puts a workspace on another plan: for a test's own call only.</summary>
-        public static void SetPlan(Tenant tenant, SubscriptionPlan plan)
-        {
-            var tenants = CloudStore.Load<Tenant>("tenants");
-            tenants.First(t => t.TenantId == tenant.TenantId).ClientApps.ForEach(a => a.SubscriptionPlan = plan);
-            CloudStore.Save("tenants", tenants);
-            tenant.ClientApps.ForEach(a => a.SubscriptionPlan = plan);
-        }
-
         private static void Load()
         {
             IsLoading = true;
