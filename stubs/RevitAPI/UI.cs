@@ -94,7 +94,6 @@ namespace Autodesk.Revit.UI
         public ApplicationServices.Application Application { get; }
         public UIDocument ActiveUIDocument => ui.ActiveUIDocument;
         public IntPtr MainWindowHandle => IntPtr.Zero;
-        public AddInId ActiveAddInId { get; } = new AddInId(new Guid("6D1F5B2E-5A52-4C61-9C39-6E4A8F3B7D10"));
 
         public event EventHandler<IdlingEventArgs> Idling
         {
