@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
@@ -102,18 +103,18 @@ namespace Flex.Revit.Addin.Tests
 
         private class Recorder : FlexEventWrapper<string>
         {
-            public string Received;
-            public int Runs;
+            public readonly List<string> Received = new List<string>();
 
             public override void Execute(UIApplication app, ILogger logger, string args)
             {
-                Received = args;
-                Runs++;
+                Received.Add(args);
+                if (args == "second")
+                    Raise("during");
             }
         }
 
         [Fact]
-        public void EventWrapper_hands_only_the_last_argument_to_one_run()
+        public void EventWrapper_hands_every_argument_in_order_and_keeps_one_raised_during_a_run_for_the_next()
         {
             var host = new Host();
             var recorder = new Recorder();
@@ -121,9 +122,10 @@ namespace Flex.Revit.Addin.Tests
             recorder.Raise("second");
 
             host.UI.RaiseIdling();
+            Assert.Equal(new[] { "first", "second" }, recorder.Received);
 
-            Assert.Equal(1, recorder.Runs);
-            Assert.Equal("second", recorder.Received);
+            host.UI.RaiseIdling();
+            Assert.Equal(new[] { "first", "second", "during" }, recorder.Received);
         }
     }
 }

@@ -194,8 +194,9 @@ namespace Flex.Desktop.Addin.Dialogs
                 // opened.
                 if (messageData.ShowStepByStepOnStartup)
                 {
-                    messageData.Command = FlexExternalCommand.GettingStarted;
-                    commandHandler.Raise(messageData);
+                    // A separate view model carries the guide command, as SaveSettings does, so
+                    // the version check below does not overwrite it.
+                    commandHandler.Raise(new MessageViewModel { Command = FlexExternalCommand.GettingStarted });
                 }
                 messageData.Command = FlexExternalCommand.CheckLatestVersion;
                 commandHandler.Raise(messageData);

@@ -1,17 +1,18 @@
 using System;
+using System.Collections.Generic;
 using Autodesk.Revit.UI;
 using Serilog;
 
 namespace Flex.Desktop.Addin.ExternalEvents
 {
     /// <summary>
-    /// Hands one argument from any thread to Revit, which runs the handler later on its own API
-    /// thread through the ExternalEvent.
+    /// Hands arguments from any thread to Revit, which runs the handler later on its own API
+    /// thread through the ExternalEvent, once for each argument in the order raised.
     /// </summary>
     public abstract class FlexEventWrapper<T> : IExternalEventHandler
     {
         private readonly object @lock;
-        private T savedArgs;
+        private readonly Queue<T> savedArgs = new Queue<T>();
         private ExternalEvent revitEvent;
         private readonly ILogger log;
 
@@ -26,17 +27,20 @@ namespace Flex.Desktop.Addin.ExternalEvents
 
         public void Execute(UIApplication app)
         {
-            T args;
+            T[] queued;
             // Taking and clearing under the lock means a Raise arriving during a run is kept for
             // the next run, not delivered twice.
             lock (@lock)
             {
-                args = this.savedArgs;
-                this.savedArgs = default;
+                queued = this.savedArgs.ToArray();
+                this.savedArgs.Clear();
             }
             // A fresh correlation id per run groups that run's log lines.
             var innerLogger = this.log.ForContext("CorrelationId", Guid.NewGuid());
-            this.Execute(app, innerLogger, args);
+            foreach (var args in queued)
+            {
+                this.Execute(app, innerLogger, args);
+            }
         }
 
         public string GetName()
@@ -46,11 +50,10 @@ namespace Flex.Desktop.Addin.ExternalEvents
 
         public void Raise(T args)
         {
-            // A second Raise before Execute overwrites the earlier args; only the latest reaches
-            // the handler.
+            // Every Raise before Execute is queued; the next run hands each to the handler.
             lock (@lock)
             {
-                this.savedArgs = args;
+                this.savedArgs.Enqueue(args);
             }
             this.revitEvent.Raise();
         }
