@@ -14,9 +14,9 @@ namespace Flex.Desktop.Common
         /// </summary>
         public static readonly Guid DockingGuid = new Guid("C5F2B0E4-0B5E-4B8A-9F0A-3D6C2B7E41A9");
 
-        public const string FlexHomeEndPoint = "https://flex.xbim.net";
+        public const string FlexHomeEndPoint = "https://flex.example";
 
-        public const string CommsHomeEndPoint = "https://comms.flex.xbim.net";
+        public const string CommsHomeEndPoint = "https://comms.flex.example";
 
         /// <summary>
         /// Storage provider named on the files attached to a message.

@@ -97,7 +97,7 @@ namespace Flex.Desktop.Addin.Exporter
             }
         }
 
-        private void AddProperty(List<IIfcProperty> target, ScheduleField field, Parameter parameter)
+        private void AddProperty(IList<IIfcProperty> target, ScheduleField field, Parameter parameter)
         {
             if (!parameter.HasValue)
                 return;
