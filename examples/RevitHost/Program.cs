@@ -23,7 +23,7 @@ namespace RevitHost
             var manifest = XDocument.Load(Path.Combine(folder, "Flex.Revit.Addin.addin")).Descendants("AddIn").First();
             var addin = Assembly.LoadFrom(Path.Combine(folder, manifest.Element("Assembly").Value));
             var application = new Application();
-            var controlled = new UIControlledApplication(application);
+            var controlled = new UIControlledApplication(application, new AddInId(new Guid(manifest.Element("AddInId").Value)));
 
             IExternalApplication app = null;
             Report("OnStartup", () =>

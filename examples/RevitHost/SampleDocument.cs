@@ -24,7 +24,7 @@ namespace RevitHost
                 doc.AddElement(new Level { Name = "Level 0", Elevation = 0 });
                 var level1 = doc.AddElement(new Level { Name = "Level 1", Elevation = 10 });
                 doc.AddElement(new ViewFamilyType { Name = "3D View", ViewFamily = ViewFamily.ThreeDimensional });
-                var walls = new Category(BuiltInCategory.OST_Walls, "Walls");
+                var walls = new Category(BuiltInCategory.OST_Walls);
                 var wallType = doc.AddElement(new ElementType { FamilyName = "Basic Wall", Name = "Generic 200mm", Category = walls });
                 wallType.AddParameter("Type Comments", StorageType.String, "Load bearing");
                 FamilyInstance firstWall = null;
@@ -36,7 +36,7 @@ namespace RevitHost
                     wall.AddParameter("Area", StorageType.Double, 100.0 * (i + 1), unitType: UnitType.UT_Area);
                     firstWall = firstWall ?? wall;
                 }
-                var doors = new Category(BuiltInCategory.OST_Doors, "Doors");
+                var doors = new Category(BuiltInCategory.OST_Doors);
                 var doorType = doc.AddElement(new ElementType { FamilyName = "Single Door", Name = "900 x 2100", Category = doors });
                 doc.AddElement(new FamilyInstance { Name = "Door 1", Category = doors, TypeId = doorType.Id, Location = new XYZ(5, 0, 0), Host = firstWall })
                     .AddParameter("Mark", StorageType.String, "D1");

@@ -14,20 +14,13 @@ namespace Autodesk.Revit.ApplicationServices
     {
         private static readonly Dictionary<string, Document> saved = new Dictionary<string, Document>();
 
-        public List<Document> Documents { get; } = new List<Document>();
-
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
         public event EventHandler<DocumentOpenedEventArgs> DocumentOpened;
 
         internal void RaiseDocumentChanged(DocumentChangedEventArgs args) => DocumentChanged?.Invoke(this, args);
 
         /// <summary>Opens a document: raises DocumentOpened, as the host does.</summary>
-        public void Open(Document document)
-        {
-            if (!Documents.Contains(document))
-                Documents.Add(document);
-            DocumentOpened?.Invoke(this, new DocumentOpenedEventArgs(document));
-        }
+        public void Open(Document document) => DocumentOpened?.Invoke(this, new DocumentOpenedEventArgs());
 
         /// <summary>Writes a document's file: a stand-in's key that OpenDocumentFile reads back.</summary>
         public static void SaveAs(Document document, string path)
@@ -42,8 +35,6 @@ namespace Autodesk.Revit.ApplicationServices
         {
             if (!File.Exists(path) || !saved.TryGetValue(File.ReadAllText(path).Trim(), out var document))
                 throw new Exceptions.FileNotFoundException("The file cannot be opened: " + path);
-            if (!Documents.Contains(document))
-                Documents.Add(document);
             return document;
         }
 
@@ -57,64 +48,39 @@ namespace Autodesk.Revit.DB.Events
     public class DocumentChangedEventArgs : EventArgs
     {
         private readonly IList<string> names;
-        private readonly ICollection<ElementId> added, deleted, modified;
 
-        public DocumentChangedEventArgs(Document document, IList<string> names, ICollection<ElementId> added, ICollection<ElementId> deleted, ICollection<ElementId> modified, UndoOperation operation)
+        public DocumentChangedEventArgs(IList<string> names, UndoOperation operation)
         {
-            Document = document;
             this.names = names;
-            this.added = added;
-            this.deleted = deleted;
-            this.modified = modified;
             Operation = operation;
         }
 
-        public Document Document { get; }
         public UndoOperation Operation { get; }
-        public Document GetDocument() => Document;
         public IList<string> GetTransactionNames() => names.ToList();
-        public ICollection<ElementId> GetAddedElementIds() => added;
-        public ICollection<ElementId> GetDeletedElementIds() => deleted;
-        public ICollection<ElementId> GetModifiedElementIds() => modified;
     }
 
     /// <summary>Raised after a document is opened.</summary>
     public class DocumentOpenedEventArgs : EventArgs
     {
-        public DocumentOpenedEventArgs(Document document)
-        {
-            Document = document;
-        }
-
-        public Document Document { get; }
     }
 
     /// <summary>Raised before a document closes.</summary>
     public class DocumentClosingEventArgs : EventArgs
     {
-        public DocumentClosingEventArgs(Document document)
-        {
-            Document = document;
-        }
-
-        public Document Document { get; }
     }
 }
 
 namespace Autodesk.Revit.Attributes
 {
-    public enum TransactionMode { Automatic, Manual, ReadOnly }
-    public enum RegenerationOption { Automatic, Manual }
+    public enum TransactionMode { Manual }
+    public enum RegenerationOption { Manual }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class TransactionAttribute : Attribute
     {
         public TransactionAttribute(TransactionMode mode)
         {
-            Mode = mode;
         }
-
-        public TransactionMode Mode { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -122,10 +88,7 @@ namespace Autodesk.Revit.Attributes
     {
         public RegenerationAttribute(RegenerationOption option)
         {
-            Option = option;
         }
-
-        public RegenerationOption Option { get; }
     }
 }
 

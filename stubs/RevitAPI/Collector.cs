@@ -23,8 +23,7 @@ namespace Autodesk.Revit.DB
                 ?? throw new Exceptions.ArgumentException("viewId is not a view.");
             elements = view is ViewSchedule schedule
                 ? schedule.GetListedElements().ToList()
-                : document.AllElements.Where(e => !(e is ElementType) && !(e is View) && e.Category != null
-                    && (e.OwnerViews.Count == 0 || e.OwnerViews.Contains(view.Id))).ToList();
+                : document.AllElements.Where(e => !(e is ElementType) && !(e is View) && e.Category != null).ToList();
         }
 
         public FilteredElementCollector OfClass(Type type)
@@ -75,37 +74,6 @@ namespace Autodesk.Revit.DB
         public override bool PassesFilter(Element element) => type.IsInstanceOfType(element);
     }
 
-    /// <summary>Passes elements of a category.</summary>
-    public class ElementCategoryFilter : ElementFilter
-    {
-        private readonly BuiltInCategory category;
-        private readonly bool inverted;
-
-        public ElementCategoryFilter(BuiltInCategory category, bool inverted = false)
-        {
-            this.category = category;
-            this.inverted = inverted;
-        }
-
-        public override bool PassesFilter(Element element) => (element.Category?.Id.IntegerValue == (int)category) != inverted;
-    }
-
-    /// <summary>Passes elements of any of the categories.</summary>
-    public class ElementMulticategoryFilter : ElementFilter
-    {
-        private readonly ICollection<BuiltInCategory> categories;
-        private readonly bool inverted;
-
-        public ElementMulticategoryFilter(ICollection<BuiltInCategory> categories, bool inverted = false)
-        {
-            this.categories = categories;
-            this.inverted = inverted;
-        }
-
-        public override bool PassesFilter(Element element) =>
-            (element.Category != null && categories.Contains((BuiltInCategory)element.Category.Id.IntegerValue)) != inverted;
-    }
-
     internal enum ChangeKinds
     {
         Any,
@@ -150,10 +118,7 @@ namespace Autodesk.Revit.DB
     {
         public AddInId(Guid value)
         {
-            Value = value;
         }
-
-        public Guid Value { get; }
     }
 
     /// <summary>Identifies an updater.</summary>
@@ -161,11 +126,9 @@ namespace Autodesk.Revit.DB
     {
         public UpdaterId(AddInId addInId, Guid guid)
         {
-            AddInId = addInId;
             Guid = guid;
         }
 
-        public AddInId AddInId { get; }
         public Guid Guid { get; }
         public override bool Equals(object obj) => obj is UpdaterId o && o.Guid == Guid;
         public override int GetHashCode() => Guid.GetHashCode();

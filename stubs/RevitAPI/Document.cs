@@ -27,7 +27,6 @@ namespace Autodesk.Revit.DB
             AddElement(new ProjectInfo { Name = title });
             AddElement(new SiteLocation { PlaceName = "" });
             ActiveProjectLocation = AddElement(new ProjectLocation { Name = "Internal" });
-            application?.Documents.Add(this);
         }
 
         public ApplicationServices.Application Application { get; }
@@ -37,8 +36,7 @@ namespace Autodesk.Revit.DB
         public bool IsModifiable => undoLog != null;
         public ProjectInfo ProjectInformation => elements.Values.OfType<ProjectInfo>().First();
         public SiteLocation SiteLocation => elements.Values.OfType<SiteLocation>().First();
-        public ProjectLocation ActiveProjectLocation { get; set; }
-        public IEnumerable<Phase> Phases => elements.Values.OfType<Phase>();
+        public ProjectLocation ActiveProjectLocation { get; }
         public View ActiveView { get; set; }
 
         public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
@@ -80,8 +78,7 @@ namespace Autodesk.Revit.DB
 
         public void Close(bool saveModified = false)
         {
-            DocumentClosing?.Invoke(this, new DocumentClosingEventArgs(this));
-            Application?.Documents.Remove(this);
+            DocumentClosing?.Invoke(this, new DocumentClosingEventArgs());
         }
 
         /// <summary>Keeps a way back for a change made inside the open transaction.</summary>
@@ -123,7 +120,7 @@ namespace Autodesk.Revit.DB
             }
             // Updaters run inside the closing transaction, so their own changes are kept with it.
             UpdaterRegistry.Run(this, added.ToList(), deleted.Keys.ToList(), modified.ToDictionary(k => k.Key, k => k.Value));
-            var args = new DocumentChangedEventArgs(this, new[] { name }, added.ToList(), deleted.Keys.ToList(), modified.Keys.ToList(), UndoOperation.TransactionCommitted);
+            var args = new DocumentChangedEventArgs(new[] { name }, UndoOperation.TransactionCommitted);
             undoLog = null;
             ClearChanges();
             Application?.RaiseDocumentChanged(args);
@@ -183,7 +180,6 @@ namespace Autodesk.Revit.DB
             return status;
         }
 
-        public string GetName() => name;
         public FailureHandlingOptions GetFailureHandlingOptions() => failureOptions;
         public void SetFailureHandlingOptions(FailureHandlingOptions options) => failureOptions = options;
 
@@ -203,7 +199,6 @@ namespace Autodesk.Revit.DB
     /// <summary>How a transaction treats failures.</summary>
     public class FailureHandlingOptions
     {
-        public bool ClearAfterRollback { get; private set; }
-        public FailureHandlingOptions SetClearAfterRollback(bool clear) { ClearAfterRollback = clear; return this; }
+        public FailureHandlingOptions SetClearAfterRollback(bool clear) => this;
     }
 }

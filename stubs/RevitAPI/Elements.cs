@@ -1,15 +1,14 @@
 // Stand-in of the CAD host's API (Autodesk.Revit.DB elements and parameters): a plain replacement
 // written from the add-in's calls, keeping elements in memory. See README.md.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB.ExtensibleStorage;
 
 namespace Autodesk.Revit.DB
 {
-    /// <summary>The id of an element, or of a built-in parameter or category when negative.</summary>
-    public class ElementId : IComparable<ElementId>
+    /// <summary>The id of an element, or of a built-in parameter or category.</summary>
+    public class ElementId
     {
         public ElementId(int id)
         {
@@ -22,7 +21,6 @@ namespace Autodesk.Revit.DB
 
         public static ElementId InvalidElementId => new ElementId(-1);
         public int IntegerValue { get; }
-        public int CompareTo(ElementId other) => IntegerValue.CompareTo(other?.IntegerValue ?? int.MinValue);
         public override bool Equals(object obj) => obj is ElementId o && o.IntegerValue == IntegerValue;
         public override int GetHashCode() => IntegerValue;
         public override string ToString() => IntegerValue.ToString();
@@ -31,36 +29,26 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>A set of elements handed to a command.</summary>
-    public class ElementSet : IEnumerable<Element>
+    public class ElementSet
     {
-        private readonly List<Element> items = new List<Element>();
-        public void Insert(Element element) => items.Add(element);
-        public IEnumerator<Element> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     /// <summary>A category of elements.</summary>
     public class Category
     {
-        public Category(BuiltInCategory builtInCategory, string name)
+        public Category(BuiltInCategory builtInCategory)
         {
             Id = new ElementId(builtInCategory);
-            Name = name;
         }
 
         public ElementId Id { get; }
-        public string Name { get; }
         public override bool Equals(object obj) => obj is Category c && c.Id == Id;
         public override int GetHashCode() => Id.GetHashCode();
     }
 
     /// <summary>A set of categories.</summary>
-    public class CategorySet : IEnumerable<Category>
+    public class CategorySet
     {
-        private readonly List<Category> items = new List<Category>();
-        public void Insert(Category category) => items.Add(category);
-        public IEnumerator<Category> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     /// <summary>Names a parameter.</summary>
@@ -79,26 +67,23 @@ namespace Autodesk.Revit.DB
     /// <summary>A value on an element, kept in the document's undo log when it is set.</summary>
     public class Parameter
     {
+        private readonly Element element;
         private object value;
 
         public Parameter(Element element, string name, StorageType storageType, object value = null, BuiltInParameter builtIn = BuiltInParameter.INVALID, UnitType unitType = UnitType.UT_Undefined)
         {
-            Element = element;
+            this.element = element;
             Definition = new Definition(name, unitType);
             StorageType = storageType;
             this.value = value;
             Id = new ElementId(builtIn == BuiltInParameter.INVALID ? -1000000 - Math.Abs(name.GetHashCode() % 1000000) : (int)builtIn);
         }
 
-        public Element Element { get; }
         public Definition Definition { get; }
         public ElementId Id { get; }
         public StorageType StorageType { get; }
         public bool IsReadOnly { get; set; }
         public bool HasValue => value != null;
-
-        /// <summary>Symbol shown after a double value, e.g. "m"; empty when the value has no unit.</summary>
-        public string UnitSymbol { get; set; } = "";
 
         /// <summary>Called after each change, so that the owner can follow it.</summary>
         internal Action<Parameter> Changed { get; set; }
@@ -106,32 +91,20 @@ namespace Autodesk.Revit.DB
         public double AsDouble() => value is double d ? d : value is int i ? i : 0;
         public int AsInteger() => value is int i ? i : 0;
         public string AsString() => value as string;
-        public ElementId AsElementId() => value as ElementId ?? ElementId.InvalidElementId;
 
-        public string AsValueString()
-        {
-            switch (StorageType)
-            {
-                case StorageType.Double:
-                    return value == null ? null : FormattableString.Invariant($"{AsDouble():0.###}") + (UnitSymbol.Length > 0 ? " " + UnitSymbol : "");
-                case StorageType.ElementId:
-                    return value == null ? null : Element?.Document?.GetElement(AsElementId())?.Name;
-                default:
-                    return value?.ToString();
-            }
-        }
+        public string AsValueString() =>
+            StorageType == StorageType.Double && value != null ? FormattableString.Invariant($"{AsDouble():0.###}") : value?.ToString();
 
         public bool Set(double newValue) => SetValue(newValue);
         public bool Set(int newValue) => SetValue(newValue);
         public bool Set(string newValue) => SetValue(newValue);
-        public bool Set(ElementId newValue) => SetValue(newValue);
 
         private bool SetValue(object newValue)
         {
             if (IsReadOnly)
                 return false;
             var old = value;
-            Element?.Document?.Record(Element, () => { value = old; Changed?.Invoke(this); });
+            element?.Document?.Record(element, () => { value = old; Changed?.Invoke(this); });
             value = newValue;
             Changed?.Invoke(this);
             return true;
@@ -150,9 +123,6 @@ namespace Autodesk.Revit.DB
         public string UniqueId { get; internal set; } = "";
         public Category Category { get; set; }
         public ElementId TypeId { get; set; } = ElementId.InvalidElementId;
-
-        /// <summary>Ids of the views that show this element; empty means every model view.</summary>
-        public ISet<ElementId> OwnerViews { get; } = new HashSet<ElementId>();
 
         public virtual string Name
         {
@@ -173,18 +143,14 @@ namespace Autodesk.Revit.DB
 
         public Parameter LookupParameter(string name) => parameters.FirstOrDefault(p => p.Definition.Name == name);
 
-        public IEnumerable<Parameter> Parameters => parameters;
-
         /// <summary>Adds a parameter to this element (host side).</summary>
         public Parameter AddParameter(string name, StorageType storageType, object value = null, BuiltInParameter builtIn = BuiltInParameter.INVALID, UnitType unitType = UnitType.UT_Undefined)
         {
             var p = new Parameter(this, name, storageType, value, builtIn, unitType);
-            p.Changed = changed => { Document?.MarkModified(this, builtIn); OnParameterChanged(changed); };
+            p.Changed = changed => Document?.MarkModified(this, builtIn);
             parameters.Add(p);
             return p;
         }
-
-        protected virtual void OnParameterChanged(Parameter parameter) { }
 
         public Entity GetEntity(Schema schema) =>
             entities.TryGetValue(schema.GUID, out var e) ? e.Copy() : new Entity();
@@ -231,7 +197,7 @@ namespace Autodesk.Revit.DB
         /// <summary>Location of the element in the document's internal units.</summary>
         public XYZ Location { get; set; } = XYZ.Zero;
         public Element Host { get; set; }
-        public Reference HostFace { get; set; }
+        public Reference HostFace { get; }
     }
 
     /// <summary>A reference to a piece of geometry.</summary>
@@ -243,9 +209,6 @@ namespace Autodesk.Revit.DB
         public double Elevation { get; set; }
         public double ProjectElevation => Elevation;
     }
-
-    /// <summary>A phase.</summary>
-    public class Phase : Element { }
 
     /// <summary>The project information element.</summary>
     public class ProjectInfo : Element
@@ -262,11 +225,7 @@ namespace Autodesk.Revit.DB
             set => get_Parameter(BuiltInParameter.PROJECT_ADDRESS).Set(value);
         }
 
-        public string BuildingName
-        {
-            get => get_Parameter(BuiltInParameter.PROJECT_BUILDING_NAME).AsString();
-            set => get_Parameter(BuiltInParameter.PROJECT_BUILDING_NAME).Set(value);
-        }
+        public string BuildingName => get_Parameter(BuiltInParameter.PROJECT_BUILDING_NAME).AsString();
     }
 
     /// <summary>The site: latitude and longitude in radians.</summary>
@@ -275,7 +234,6 @@ namespace Autodesk.Revit.DB
         public string PlaceName { get; set; }
         public double Latitude { get; set; }
         public double Longitude { get; set; }
-        public double Elevation { get; set; }
     }
 
     /// <summary>Shared position of the project's origin.</summary>
@@ -289,25 +247,18 @@ namespace Autodesk.Revit.DB
             Angle = angle;
         }
 
-        public double EastWest { get; set; }
-        public double NorthSouth { get; set; }
-        public double Elevation { get; set; }
-        public double Angle { get; set; }
+        public double EastWest { get; }
+        public double NorthSouth { get; }
+        public double Elevation { get; }
+        public double Angle { get; }
     }
 
     /// <summary>A named shared location of the project.</summary>
     public class ProjectLocation : Element
     {
-        public ProjectPosition Position { get; set; } = new ProjectPosition(0, 0, 0, 0);
-        public ProjectPosition GetProjectPosition(XYZ point) =>
-            new ProjectPosition(Position.EastWest + point.X, Position.NorthSouth + point.Y, Position.Elevation + point.Z, Position.Angle);
-        public Transform GetTotalTransform() =>
-            Transform.CreateRotationAtPoint(XYZ.BasisZ, Position.Angle, XYZ.Zero)
-                .Multiply(Transform.CreateTranslation(new XYZ(Position.EastWest, Position.NorthSouth, Position.Elevation)));
+        /// <summary>The project's origin is the shared origin, so a point's position is its coordinates.</summary>
+        public ProjectPosition GetProjectPosition(XYZ point) => new ProjectPosition(point.X, point.Y, point.Z, 0);
     }
-
-    /// <summary>The type of a linked model.</summary>
-    public class RevitLinkType : ElementType { }
 
     /// <summary>An instance of a linked model, placed with a transform.</summary>
     public class RevitLinkInstance : Element
@@ -315,7 +266,6 @@ namespace Autodesk.Revit.DB
         public Document LinkedDocument { get; set; }
         public Transform Transform { get; set; } = Transform.Identity;
         public Document GetLinkDocument() => LinkedDocument;
-        public Transform GetTotalTransform() => new Transform(Transform);
         public Transform GetTransform() => new Transform(Transform);
     }
 }

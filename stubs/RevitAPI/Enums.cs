@@ -8,66 +8,55 @@ namespace Autodesk.Revit.DB
     public enum BuiltInParameter
     {
         INVALID = -1,
-        VIEW_NAME = -1005100,
-        VIEW_DETAIL_LEVEL = -1005101,
-        VIEWER_BOUND_OFFSET_FAR = -1005102,
-        MODEL_GRAPHICS_STYLE = -1005103,
-        IFC_GUID = -1005104,
-        RVT_LINK_INSTANCE_GUID = -1005105,
-        ALL_MODEL_MODEL = -1005106,
-        ALL_MODEL_TYPE_NAME = -1005107,
-        BASEPOINT_EASTWEST_PARAM = -1005108,
-        BASEPOINT_NORTHSOUTH_PARAM = -1005109,
-        BASEPOINT_ELEVATION_PARAM = -1005110,
-        BASEPOINT_ANGLETON_PARAM = -1005111,
-        PROJECT_ADDRESS = -1005112,
-        PROJECT_BUILDING_NAME = -1005113
+        VIEW_NAME,
+        VIEW_DETAIL_LEVEL,
+        VIEWER_BOUND_OFFSET_FAR,
+        MODEL_GRAPHICS_STYLE,
+        IFC_GUID,
+        RVT_LINK_INSTANCE_GUID,
+        ALL_MODEL_MODEL,
+        ALL_MODEL_TYPE_NAME,
+        PROJECT_ADDRESS,
+        PROJECT_BUILDING_NAME
     }
 
     public enum BuiltInCategory
     {
-        INVALID = -1,
-        OST_Walls = -2000011,
-        OST_Doors = -2000023,
-        OST_Windows = -2000014,
-        OST_Floors = -2000032,
-        OST_Levels = -2000240,
-        OST_Views = -2000279,
-        OST_Sheets = -2003100,
-        OST_MultiCategory = -2000514,
-        OST_KeynoteTags = -2000515,
-        OST_RvtLinks = -2001352,
-        OST_ProjectBasePoint = -2001271,
-        OST_SharedBasePoint = -2001272,
-        OST_AirTerminal = -2008013,
-        OST_DuctAccessory = -2008016,
-        OST_DuctCurves = -2008000,
-        OST_DuctFitting = -2008010
+        OST_Walls,
+        OST_Doors,
+        OST_Views,
+        OST_Sheets,
+        OST_MultiCategory,
+        OST_KeynoteTags,
+        OST_RvtLinks,
+        OST_AirTerminal,
+        OST_DuctAccessory,
+        OST_DuctCurves,
+        OST_DuctFitting
     }
 
-    public enum ViewType { Undefined, FloorPlan, CeilingPlan, Elevation, ThreeD, Schedule, DrawingSheet, ProjectBrowser, Report, DraftingView, Legend, EngineeringPlan, AreaPlan, Section, Detail, CostReport, LoadsReport, PresureLossReport, ColumnSchedule, PanelSchedule, Walkthrough, Rendering, SystemBrowser, Internal }
-    public enum ViewFamily { Invalid, ThreeDimensional, FloorPlan, CeilingPlan, Section, Elevation, Schedule, Sheet }
-    public enum ViewDetailLevel { Undefined, Coarse, Medium, Fine }
-    public enum DisplayStyle { Undefined, Wireframe, HLR, Shading, ShadingWithEdges, Rendering, Realistic }
-    public enum StorageType { None, Integer, Double, String, ElementId }
-    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed, Pending, Error, Proceed }
-    public enum ChangePriority { Annotations, Views, MEPSystems, Structure, FloorsRoofsStructuralWalls, DoorsOpeningsWindows, RoomsSpacesZones, GridsLevelsReferencePlanes, MEPAccessoriesFittingsSegmentsWires, MEPFixtures, MEPCalculations, InteriorWalls, FreeStandingComponents, Rebar, Connections }
-    public enum SectionType { None, Header, Body, Summary, Footer }
+    public enum ViewType { FloorPlan, CeilingPlan, Elevation, ThreeD, Schedule, DrawingSheet, AreaPlan, Section }
+    public enum ViewFamily { ThreeDimensional }
+    public enum ViewDetailLevel { Coarse, Fine }
+    public enum DisplayStyle { Shading, Realistic }
+    public enum StorageType { Integer, Double, String }
+    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed }
+    public enum ChangePriority { Views }
+    public enum SectionType { Body }
     public enum ScheduleHeadingOrientation { Horizontal, Up }
     public enum ScheduleHorizontalAlignment { Left, Center, Right }
-    public enum ScheduleFieldType { Instance, ElementType, Count, ViewBased, Formula }
-    public enum ImageFileType { BMP, JPEGLossless, JPEGMedium, JPEGSmallest, PNG, TARGA, TIFF }
-    public enum ImageResolution { DPI_72, DPI_150, DPI_300, DPI_600 }
+    public enum ImageFileType { PNG }
+    public enum ImageResolution { DPI_150 }
     public enum ZoomFitType { FitToPage, Zoom }
-    public enum ExportRange { VisibleRegionOfCurrentView, CurrentView, SetOfViews }
+    public enum ExportRange { SetOfViews }
     public enum UnitSystem { Metric, Imperial }
-    public enum DecimalSymbol { Dot, Comma }
-    public enum UndoOperation { TransactionCommitted, TransactionUndone, TransactionRedone, TransactionGroupRolledBack, TransactionRolledBack }
-    public enum UnitType { UT_Undefined = -2, UT_Custom = -1, UT_Length = 0, UT_Area, UT_Volume, UT_Angle, UT_HVAC_Temperature, UT_HVAC_Pressure }
+    public enum DecimalSymbol { Dot }
+    public enum UndoOperation { TransactionCommitted, TransactionUndone, TransactionRedone }
+    public enum UnitType { UT_Undefined, UT_Length, UT_Area, UT_Volume, UT_Angle }
 
     public enum DisplayUnitType
     {
-        DUT_UNDEFINED = -2, DUT_CUSTOM = -1,
+        DUT_UNDEFINED,
         DUT_METERS, DUT_CENTIMETERS, DUT_MILLIMETERS, DUT_DECIMAL_FEET, DUT_FEET_FRACTIONAL_INCHES, DUT_FRACTIONAL_INCHES, DUT_DECIMAL_INCHES,
         DUT_METERS_CENTIMETERS, DUT_SQUARE_FEET, DUT_SQUARE_INCHES, DUT_SQUARE_METERS, DUT_SQUARE_CENTIMETERS, DUT_SQUARE_MILLIMETERS,
         DUT_CUBIC_FEET, DUT_CUBIC_INCHES, DUT_CUBIC_METERS, DUT_CUBIC_CENTIMETERS, DUT_CUBIC_MILLIMETERS, DUT_LITERS,
@@ -83,7 +72,7 @@ namespace Autodesk.Revit.DB
             DisplayUnits = displayUnits;
         }
 
-        public DisplayUnitType DisplayUnits { get; set; }
+        public DisplayUnitType DisplayUnits { get; }
     }
 
     /// <summary>A document's display units.</summary>
@@ -98,11 +87,9 @@ namespace Autodesk.Revit.DB
             options[UnitType.UT_Area] = new FormatOptions(metric ? DisplayUnitType.DUT_SQUARE_METERS : DisplayUnitType.DUT_SQUARE_FEET);
             options[UnitType.UT_Volume] = new FormatOptions(metric ? DisplayUnitType.DUT_CUBIC_METERS : DisplayUnitType.DUT_CUBIC_FEET);
             options[UnitType.UT_Angle] = new FormatOptions(DisplayUnitType.DUT_DECIMAL_DEGREES);
-            options[UnitType.UT_HVAC_Temperature] = new FormatOptions(metric ? DisplayUnitType.DUT_CELSIUS : DisplayUnitType.DUT_FAHRENHEIT);
-            options[UnitType.UT_HVAC_Pressure] = new FormatOptions(metric ? DisplayUnitType.DUT_PASCALS : DisplayUnitType.DUT_KILOPASCALS);
         }
 
-        public DecimalSymbol DecimalSymbol { get; set; } = DecimalSymbol.Dot;
+        public DecimalSymbol DecimalSymbol { get; } = DecimalSymbol.Dot;
 
         public FormatOptions GetFormatOptions(UnitType unitType) =>
             options.TryGetValue(unitType, out var o) ? o : new FormatOptions(DisplayUnitType.DUT_UNDEFINED);

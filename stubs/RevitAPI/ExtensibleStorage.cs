@@ -9,14 +9,12 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     /// <summary>A named field of a schema.</summary>
     public class Field
     {
-        internal Field(Schema schema, string name, Type valueType)
+        internal Field(string name, Type valueType)
         {
-            Schema = schema;
             FieldName = name;
             ValueType = valueType;
         }
 
-        public Schema Schema { get; }
         public string FieldName { get; }
         public Type ValueType { get; }
     }
@@ -27,14 +25,12 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         private static readonly Dictionary<Guid, Schema> registry = new Dictionary<Guid, Schema>();
         internal readonly List<Field> fields = new List<Field>();
 
-        internal Schema(Guid guid, string name)
+        internal Schema(Guid guid)
         {
             GUID = guid;
-            SchemaName = name;
         }
 
         public Guid GUID { get; }
-        public string SchemaName { get; }
         public static Schema Lookup(Guid guid) => registry.TryGetValue(guid, out var s) ? s : null;
         public Field GetField(string name) => fields.FirstOrDefault(f => f.FieldName == name);
 
@@ -50,7 +46,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     public class SchemaBuilder
     {
         private readonly Guid guid;
-        private string name = "";
         private readonly List<(string name, Type type)> fields = new List<(string, Type)>();
 
         public SchemaBuilder(Guid guid)
@@ -58,7 +53,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             this.guid = guid;
         }
 
-        public SchemaBuilder SetSchemaName(string schemaName) { name = schemaName; return this; }
+        public SchemaBuilder SetSchemaName(string schemaName) => this;
         public SchemaBuilder SetReadAccessLevel(AccessLevel level) => this;
         public SchemaBuilder SetWriteAccessLevel(AccessLevel level) => this;
         public SchemaBuilder SetVendorId(string vendorId) => this;
@@ -73,8 +68,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
         public Schema Finish()
         {
-            var schema = new Schema(guid, name);
-            schema.fields.AddRange(fields.Select(f => new Field(schema, f.name, f.type)));
+            var schema = new Schema(guid);
+            schema.fields.AddRange(fields.Select(f => new Field(f.name, f.type)));
             return Schema.Register(schema);
         }
     }
@@ -84,7 +79,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     {
     }
 
-    public enum AccessLevel { Public, Vendor, Application }
+    public enum AccessLevel { Public, Vendor }
 
     /// <summary>The data of one schema on one element.</summary>
     public class Entity
@@ -103,7 +98,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
         public T Get<T>(string fieldName) => Get<T>(Schema.GetField(fieldName));
 
-        public T Get<T>(Field field)
+        private T Get<T>(Field field)
         {
             if (field == null)
                 throw new Exceptions.ArgumentException("The field does not exist in the schema.");
@@ -113,8 +108,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
                 return (T)(object)new List<string>();
             return default;
         }
-
-        public void Set<T>(string fieldName, T value) => Set(Schema.GetField(fieldName), value);
 
         public void Set<T>(Field field, T value)
         {

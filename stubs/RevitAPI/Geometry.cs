@@ -7,8 +7,6 @@ namespace Autodesk.Revit.DB
     /// <summary>A point or vector in the host's internal units (feet).</summary>
     public class XYZ
     {
-        public XYZ() : this(0, 0, 0) { }
-
         public XYZ(double x, double y, double z)
         {
             X = x;
@@ -31,8 +29,6 @@ namespace Autodesk.Revit.DB
         public XYZ CrossProduct(XYZ o) => new XYZ(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);
         public double DistanceTo(XYZ o) => (this - o).GetLength();
         public XYZ Negate() => new XYZ(-X, -Y, -Z);
-        public XYZ Add(XYZ o) => this + o;
-        public XYZ Subtract(XYZ o) => this - o;
         public XYZ Multiply(double f) => this * f;
         public bool IsAlmostEqualTo(XYZ o) => DistanceTo(o) < 1e-9;
 
@@ -46,7 +42,6 @@ namespace Autodesk.Revit.DB
         public static XYZ operator -(XYZ a, XYZ b) => new XYZ(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static XYZ operator -(XYZ a) => a.Negate();
         public static XYZ operator *(XYZ a, double f) => new XYZ(a.X * f, a.Y * f, a.Z * f);
-        public static XYZ operator *(double f, XYZ a) => a * f;
         public static XYZ operator /(XYZ a, double f) => new XYZ(a.X / f, a.Y / f, a.Z / f);
 
         public override string ToString() => FormattableString.Invariant($"({X:0.000000000}, {Y:0.000000000}, {Z:0.000000000})");
@@ -64,7 +59,6 @@ namespace Autodesk.Revit.DB
         public double U { get; }
         public double V { get; }
         public UV Subtract(UV o) => this - o;
-        public UV Add(UV o) => this + o;
         public static UV operator +(UV a, UV b) => new UV(a.U + b.U, a.V + b.V);
         public static UV operator -(UV a, UV b) => new UV(a.U - b.U, a.V - b.V);
         public static UV operator *(UV a, double f) => new UV(a.U * f, a.V * f);
@@ -80,8 +74,8 @@ namespace Autodesk.Revit.DB
             Max = new UV(maxU, maxV);
         }
 
-        public UV Min { get; set; }
-        public UV Max { get; set; }
+        public UV Min { get; }
+        public UV Max { get; }
     }
 
     /// <summary>An affine transform: basis vectors and origin.</summary>
@@ -118,16 +112,6 @@ namespace Autodesk.Revit.DB
         public XYZ OfVector(XYZ v) => BasisX * v.X + BasisY * v.Y + BasisZ * v.Z;
         public XYZ OfPoint(XYZ p) => Origin + OfVector(p);
 
-        public Transform Multiply(Transform right) => new Transform
-        {
-            BasisX = OfVector(right.BasisX),
-            BasisY = OfVector(right.BasisY),
-            BasisZ = OfVector(right.BasisZ),
-            Origin = OfPoint(right.Origin)
-        };
-
-        public static Transform operator *(Transform left, Transform right) => left.Multiply(right);
-
         public static Transform CreateTranslation(XYZ vector)
         {
             var t = Identity;
@@ -153,7 +137,6 @@ namespace Autodesk.Revit.DB
         public Transform Transform { get; set; } = Transform.Identity;
         public XYZ Min { get; set; } = XYZ.Zero;
         public XYZ Max { get; set; } = XYZ.Zero;
-        public bool Enabled { get; set; } = true;
     }
 
     /// <summary>Eye, up and forward directions of a 3D view.</summary>
@@ -180,7 +163,7 @@ namespace Autodesk.Revit.DB
             MaximumPoint = maximumPoint;
         }
 
-        public XYZ MinimumPoint { get; set; }
-        public XYZ MaximumPoint { get; set; }
+        public XYZ MinimumPoint { get; }
+        public XYZ MaximumPoint { get; }
     }
 }

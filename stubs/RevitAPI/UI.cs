@@ -9,14 +9,14 @@ using Autodesk.Revit.UI.Events;
 
 namespace Autodesk.Revit.UI
 {
-    public enum Result { Failed = -1, Succeeded = 0, Cancelled = 1 }
-    public enum DockPosition { Floating, Left, Right, Top, Bottom, Tabbed }
-    public enum TaskDialogResult { None = 0, Ok = 1, Cancel = 2, Retry = 4, Yes = 6, No = 7, Close = 8, CommandLink1 = 1001, CommandLink2 = 1002, CommandLink3 = 1003, CommandLink4 = 1004 }
-    public enum TaskDialogCommandLinkId { CommandLink1 = 1001, CommandLink2, CommandLink3, CommandLink4 }
-    public enum TaskDialogIcon { TaskDialogIconNone, TaskDialogIconWarning, TaskDialogIconError, TaskDialogIconInformation, TaskDialogIconShield }
+    public enum Result { Succeeded, Failed, Cancelled }
+    public enum DockPosition { Right, Tabbed }
+    public enum TaskDialogResult { None, Ok, Yes, No, Close, CommandLink1, CommandLink2 }
+    public enum TaskDialogCommandLinkId { CommandLink1, CommandLink2 }
+    public enum TaskDialogIcon { TaskDialogIconWarning }
 
     [Flags]
-    public enum TaskDialogCommonButtons { None = 0, Ok = 1, Yes = 2, No = 4, Cancel = 8, Retry = 16, Close = 32 }
+    public enum TaskDialogCommonButtons { None = 0, Ok = 1, Yes = 2, No = 4, Close = 8 }
 
     /// <summary>A command run from a ribbon button.</summary>
     public interface IExternalCommand
@@ -59,7 +59,7 @@ namespace Autodesk.Revit.UI
         }
 
         public UIApplication Application { get; }
-        public View View => Application.ActiveUIDocument?.ActiveView;
+        public View View => Application.ActiveUIDocument?.Document.ActiveView;
     }
 
     /// <summary>The host's UI state, shared by every UIApplication of one application.</summary>
@@ -87,11 +87,9 @@ namespace Autodesk.Revit.UI
 
         public UIApplication(ApplicationServices.Application application)
         {
-            Application = application;
             ui = HostUI.Of(application);
         }
 
-        public ApplicationServices.Application Application { get; }
         public UIDocument ActiveUIDocument => ui.ActiveUIDocument;
         public IntPtr MainWindowHandle => IntPtr.Zero;
 
@@ -99,12 +97,6 @@ namespace Autodesk.Revit.UI
         {
             add => ui.Idling += value;
             remove => ui.Idling -= value;
-        }
-
-        public event EventHandler<ViewActivatedEventArgs> ViewActivated
-        {
-            add => ui.ViewActivated += value;
-            remove => ui.ViewActivated -= value;
         }
 
         /// <summary>Runs a host command when the API call returns; the stand-in only notes it.</summary>
@@ -119,7 +111,7 @@ namespace Autodesk.Revit.UI
         /// <summary>Makes the document active in its first view and raises ViewActivated (the host's side of opening a view).</summary>
         public UIDocument Activate(Document document, View view)
         {
-            var previous = ui.ActiveUIDocument?.ActiveView;
+            var previous = ui.ActiveUIDocument?.Document.ActiveView;
             ui.ActiveUIDocument = new UIDocument(document, this);
             document.ActiveView = view;
             ui.ViewActivated?.Invoke(this, new ViewActivatedEventArgs(document, previous, view));
@@ -140,14 +132,16 @@ namespace Autodesk.Revit.UI
     {
         private readonly HostUI ui;
 
-        public UIControlledApplication(ApplicationServices.Application application)
+        /// <summary>The host hands in the add-in id that it read from the add-in's manifest.</summary>
+        public UIControlledApplication(ApplicationServices.Application application, AddInId activeAddInId)
         {
             ControlledApplication = application;
+            ActiveAddInId = activeAddInId;
             ui = HostUI.Of(application);
         }
 
         public ApplicationServices.Application ControlledApplication { get; }
-        public AddInId ActiveAddInId { get; } = new AddInId(new Guid("6D1F5B2E-5A52-4C61-9C39-6E4A8F3B7D10"));
+        public AddInId ActiveAddInId { get; }
 
         public event EventHandler<IdlingEventArgs> Idling
         {
@@ -172,7 +166,7 @@ namespace Autodesk.Revit.UI
         {
             if (!ui.Tabs.TryGetValue(tabName, out var panels))
                 throw new Exceptions.ArgumentException("No tab of this name.");
-            var panel = new RibbonPanel(panelName);
+            var panel = new RibbonPanel();
             panels.Add(panel);
             return panel;
         }
@@ -183,7 +177,7 @@ namespace Autodesk.Revit.UI
                 throw new Exceptions.ArgumentException("A pane with this id is registered.");
             var data = new DockablePaneProviderData();
             provider.SetupDockablePane(data);
-            ui.Panes[id.Guid] = new DockablePane(id, title);
+            ui.Panes[id.Guid] = new DockablePane();
         }
     }
 
@@ -192,22 +186,15 @@ namespace Autodesk.Revit.UI
     {
         private readonly UIApplication application;
 
-        public UIDocument(Document document, UIApplication application = null)
+        internal UIDocument(Document document, UIApplication application)
         {
             Document = document;
             this.application = application;
         }
 
         public Document Document { get; }
-        public UIApplication Application => application;
 
-        public View ActiveView
-        {
-            get => Document.ActiveView;
-            set => RequestViewChange(value);
-        }
-
-        public void RequestViewChange(View view) => application?.Activate(Document, view);
+        public void RequestViewChange(View view) => application.Activate(Document, view);
     }
 
     public enum PostableCommand { ProjectLocationSite, Location }
@@ -268,14 +255,6 @@ namespace Autodesk.Revit.UI
     /// <summary>A registered dockable pane.</summary>
     public class DockablePane
     {
-        public DockablePane(DockablePaneId id, string title)
-        {
-            Id = id;
-            Title = title;
-        }
-
-        public DockablePaneId Id { get; }
-        public string Title { get; }
         public bool IsShown() => shown;
         private bool shown;
         public void Show() => shown = true;
@@ -325,7 +304,7 @@ namespace Autodesk.Revit.UI
             new TaskDialog(title) { MainInstruction = mainInstruction, CommonButtons = buttons }.Show();
     }
 
-    public enum ExternalEventRequest { Accepted, Pending, Denied, TimedOut }
+    public enum ExternalEventRequest { Accepted, Pending }
 
     /// <summary>Asks the host to run a handler on its API thread, at its next idle time.</summary>
     public class ExternalEvent
@@ -371,14 +350,10 @@ namespace Autodesk.Revit.UI
         {
             Name = name;
             Text = text;
-            AssemblyName = assemblyName;
-            ClassName = className;
         }
 
         public string Name { get; }
-        public string Text { get; set; }
-        public string AssemblyName { get; }
-        public string ClassName { get; }
+        public string Text { get; }
     }
 
     /// <summary>An item on a ribbon panel.</summary>
@@ -395,7 +370,6 @@ namespace Autodesk.Revit.UI
         public string ToolTip { get; set; }
         public string LongDescription { get; set; }
         public bool Visible { get; set; } = true;
-        public bool Enabled { get; set; } = true;
     }
 
     /// <summary>A ribbon button that runs a command.</summary>
@@ -405,12 +379,8 @@ namespace Autodesk.Revit.UI
 
         internal PushButton(PushButtonData data) : base(data.Name, data.Text)
         {
-            AssemblyName = data.AssemblyName;
-            ClassName = data.ClassName;
         }
 
-        public string AssemblyName { get; }
-        public string ClassName { get; }
         public string AvailabilityClassName { get; set; }
 
         public System.Windows.Media.ImageSource LargeImage
@@ -425,12 +395,6 @@ namespace Autodesk.Revit.UI
     {
         private readonly List<RibbonItem> items = new List<RibbonItem>();
 
-        internal RibbonPanel(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
         public bool Enabled { get; set; } = true;
 
         public RibbonItem AddItem(PushButtonData data)

@@ -17,13 +17,13 @@ namespace Autodesk.Revit.DB
 
         public ViewType ViewType { get; set; }
         public bool IsTemplate { get; set; }
-        public bool IsAssemblyView { get; set; }
-        public bool CanBePrinted { get; set; } = true;
-        public int Scale { get; set; } = 100;
-        public XYZ ViewDirection { get; set; } = new XYZ(0, 0, 1);
-        public XYZ UpDirection { get; set; } = new XYZ(0, 1, 0);
+        public bool IsAssemblyView { get; }
+        public bool CanBePrinted { get; } = true;
+        public int Scale { get; private set; } = 100;
+        public XYZ ViewDirection { get; } = new XYZ(0, 0, 1);
+        public XYZ UpDirection { get; } = new XYZ(0, 1, 0);
         public XYZ RightDirection => UpDirection.CrossProduct(ViewDirection);
-        public XYZ Origin { get; set; } = XYZ.Zero;
+        public XYZ Origin { get; } = XYZ.Zero;
         public virtual BoundingBoxXYZ CropBox { get; set; } = new BoundingBoxXYZ { Min = new XYZ(-50, -50, -50), Max = new XYZ(50, 50, 0) };
         public BoundingBoxUV Outline => new BoundingBoxUV(CropBox.Min.X / Scale, CropBox.Min.Y / Scale, CropBox.Max.X / Scale, CropBox.Max.Y / Scale);
         public string Title => ViewType + ": " + Name;
@@ -61,8 +61,8 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public enum ViewDuplicateOption { Duplicate, WithDetailing, AsDependent }
-    public enum PlanViewPlane { TopClipPlane, CutPlane, BottomClipPlane, UnderlayBottom, ViewDepthPlane }
+    public enum ViewDuplicateOption { Duplicate }
+    public enum PlanViewPlane { CutPlane }
 
     /// <summary>The planes of a plan view, relative to levels.</summary>
     public class PlanViewRange
@@ -75,7 +75,7 @@ namespace Autodesk.Revit.DB
         }
 
         public ElementId GetLevelId(PlanViewPlane plane) => levelId;
-        public double GetOffset(PlanViewPlane plane) => plane == PlanViewPlane.CutPlane ? 4 : 0;
+        public double GetOffset(PlanViewPlane plane) => 4;
     }
 
     /// <summary>A 3D view, perspective or isometric.</summary>
@@ -93,7 +93,6 @@ namespace Autodesk.Revit.DB
         }
 
         public bool IsPerspective { get; set; }
-        public bool IsLocked { get; set; }
         public bool IsSectionBoxActive => sectionBox != null;
 
         /// <summary>
@@ -156,11 +155,7 @@ namespace Autodesk.Revit.DB
 
         public BoundingBoxXYZ GetSectionBox() => sectionBox;
 
-        public void Unlock()
-        {
-            IsLocked = false;
-            get_Parameter(BuiltInParameter.VIEWER_BOUND_OFFSET_FAR).IsReadOnly = false;
-        }
+        public void Unlock() => get_Parameter(BuiltInParameter.VIEWER_BOUND_OFFSET_FAR).IsReadOnly = false;
     }
 
     /// <summary>A plan view.</summary>
@@ -193,7 +188,7 @@ namespace Autodesk.Revit.DB
         /// <summary>Places a view on this sheet, centred at the point.</summary>
         public Viewport AddViewport(View view, XYZ center)
         {
-            var viewport = Document.AddElement(new Viewport(view.Id, Id, center, view.Outline));
+            var viewport = Document.AddElement(new Viewport(view.Id, center, view.Outline));
             viewports.Add(viewport.Id);
             return viewport;
         }
@@ -205,16 +200,14 @@ namespace Autodesk.Revit.DB
         private readonly XYZ center;
         private readonly BoundingBoxUV viewOutline;
 
-        public Viewport(ElementId viewId, ElementId sheetId, XYZ center, BoundingBoxUV viewOutline)
+        public Viewport(ElementId viewId, XYZ center, BoundingBoxUV viewOutline)
         {
             ViewId = viewId;
-            SheetId = sheetId;
             this.center = center;
             this.viewOutline = viewOutline;
         }
 
         public ElementId ViewId { get; }
-        public ElementId SheetId { get; }
 
         public Outline GetBoxOutline()
         {
@@ -226,19 +219,17 @@ namespace Autodesk.Revit.DB
     /// <summary>One column of a schedule: a parameter of the listed elements.</summary>
     public class ScheduleField
     {
-        public ScheduleField(ScheduleFieldId fieldId, string name, ElementId parameterId)
+        public ScheduleField(ScheduleFieldId fieldId, string name)
         {
             FieldId = fieldId;
             ColumnHeading = name;
-            ParameterId = parameterId;
         }
 
         public ScheduleFieldId FieldId { get; }
-        public string ColumnHeading { get; set; }
-        public ElementId ParameterId { get; }
-        public bool IsHidden { get; set; }
-        public ScheduleHeadingOrientation HeadingOrientation { get; set; } = ScheduleHeadingOrientation.Horizontal;
-        public ScheduleHorizontalAlignment HorizontalAlignment { get; set; } = ScheduleHorizontalAlignment.Left;
+        public string ColumnHeading { get; }
+        public bool IsHidden { get; }
+        public ScheduleHeadingOrientation HeadingOrientation { get; } = ScheduleHeadingOrientation.Horizontal;
+        public ScheduleHorizontalAlignment HorizontalAlignment { get; } = ScheduleHorizontalAlignment.Left;
         public string GetName() => ColumnHeading;
     }
 
@@ -263,15 +254,13 @@ namespace Autodesk.Revit.DB
         public ElementId CategoryId { get; set; } = ElementId.InvalidElementId;
         public bool IsEmbedded { get; set; }
         public bool IsMaterialTakeoff { get; set; }
-        public int GetFieldCount() => fields.Count;
         public IList<ScheduleFieldId> GetFieldOrder() => fields.Select(f => f.FieldId).ToList();
         public ScheduleField GetField(ScheduleFieldId id) => fields.First(f => f.FieldId.Equals(id));
-        public ScheduleField GetField(int index) => fields[index];
 
         /// <summary>Adds a column for the parameter of that name.</summary>
-        public ScheduleField AddField(string parameterName, ElementId parameterId = null)
+        public ScheduleField AddField(string parameterName)
         {
-            var field = new ScheduleField(new ScheduleFieldId(fields.Count), parameterName, parameterId ?? ElementId.InvalidElementId);
+            var field = new ScheduleField(new ScheduleFieldId(fields.Count), parameterName);
             fields.Add(field);
             return field;
         }
@@ -286,7 +275,7 @@ namespace Autodesk.Revit.DB
         }
 
         public ScheduleDefinition Definition { get; } = new ScheduleDefinition();
-        public bool IsInternalKeynoteSchedule { get; set; }
+        public bool IsInternalKeynoteSchedule { get; }
         public bool IsTitleblockRevisionSchedule { get; set; }
 
         /// <summary>The elements that the schedule lists: those of its category.</summary>
@@ -313,25 +302,22 @@ namespace Autodesk.Revit.DB
             this.schedule = schedule;
         }
 
-        public TableSectionData GetSectionData(SectionType sectionType) => new TableSectionData(schedule, sectionType);
+        public TableSectionData GetSectionData(SectionType sectionType) => new TableSectionData(schedule);
     }
 
-    /// <summary>A section of a schedule's table; the body has a row per listed element.</summary>
+    /// <summary>The body of a schedule's table: a row per listed element.</summary>
     public class TableSectionData
     {
         private readonly ViewSchedule schedule;
-        private readonly SectionType sectionType;
         private List<Element> rows;
 
-        internal TableSectionData(ViewSchedule schedule, SectionType sectionType)
+        internal TableSectionData(ViewSchedule schedule)
         {
             this.schedule = schedule;
-            this.sectionType = sectionType;
             RefreshData();
         }
 
-        public void RefreshData() =>
-            rows = sectionType == SectionType.Body ? schedule.GetListedElements().ToList() : new List<Element>();
+        public void RefreshData() => rows = schedule.GetListedElements().ToList();
 
         public int NumberOfRows => rows.Count;
     }
@@ -356,28 +342,4 @@ namespace Autodesk.Revit.DB.Lighting
 {
     /// <summary>Namespace of lighting elements (none called).</summary>
     public enum LightType { Undefined }
-}
-
-namespace Autodesk.Revit.DB.Mechanical
-{
-    /// <summary>Namespace of mechanical elements (none called).</summary>
-    public enum DuctShape { Round }
-}
-
-namespace Autodesk.Revit.DB.Plumbing
-{
-    /// <summary>Namespace of plumbing elements (none called).</summary>
-    public enum PipeShape { Round }
-}
-
-namespace Autodesk.Revit.DB.Electrical
-{
-    /// <summary>Namespace of electrical elements (none called).</summary>
-    public enum ElectricalShape { Round }
-}
-
-namespace Autodesk.Revit.DB.Architecture
-{
-    /// <summary>Namespace of architectural elements (none called).</summary>
-    public enum RoomShape { Round }
 }

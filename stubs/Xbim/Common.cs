@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace Xbim.Common.Step21
 {
-    public enum XbimSchemaVersion { Ifc4, Ifc2X3, Ifc4x3, Unsupported }
+    public enum XbimSchemaVersion { Ifc4, Ifc2X3 }
 }
 
 namespace Xbim.Common
@@ -18,14 +18,12 @@ namespace Xbim.Common
     public interface IPersistEntity
     {
         int EntityLabel { get; }
-        IModel Model { get; }
     }
 
     /// <summary>Base of the stand-in's entities.</summary>
     public abstract class PersistEntity : IPersistEntity
     {
         public int EntityLabel { get; internal set; }
-        public IModel Model { get; internal set; }
         public override string ToString() => $"#{EntityLabel}={GetType().Name.ToUpperInvariant()}";
     }
 
@@ -46,25 +44,16 @@ namespace Xbim.Common
     /// <summary>The entities of a model.</summary>
     public interface IEntityCollection : IEnumerable<IPersistEntity>
     {
-        int Count { get; }
-        IPersistEntity this[int label] { get; }
         IEnumerable<T> OfType<T>();
         T FirstOrDefault<T>(Func<T, bool> condition = null);
-        IEnumerable<T> Where<T>(Func<T, bool> condition);
         T New<T>(Action<T> init = null) where T : IPersistEntity, new();
     }
 
     /// <summary>The stand-in's entity store.</summary>
-    public class EntityCollection : IEntityCollection
+    internal class EntityCollection : IEntityCollection
     {
         private readonly SortedDictionary<int, IPersistEntity> entities = new SortedDictionary<int, IPersistEntity>();
-        private readonly IModel model;
         private int nextLabel = 1;
-
-        public EntityCollection(IModel model)
-        {
-            this.model = model;
-        }
 
         /// <summary>Called for every new entity, e.g. to give it the model's owner history.</summary>
         public Action<IPersistEntity> EntityNew { get; set; }
@@ -72,11 +61,9 @@ namespace Xbim.Common
         /// <summary>Called before a change, while a transaction is open.</summary>
         public Func<bool> InTransaction { get; set; } = () => true;
 
-        public int Count => entities.Count;
         public IPersistEntity this[int label] => entities.TryGetValue(label, out var e) ? e : null;
         public IEnumerable<T> OfType<T>() => entities.Values.OfType<T>();
         public T FirstOrDefault<T>(Func<T, bool> condition = null) => OfType<T>().FirstOrDefault(condition ?? (_ => true));
-        public IEnumerable<T> Where<T>(Func<T, bool> condition) => OfType<T>().Where(condition);
 
         public T New<T>(Action<T> init = null) where T : IPersistEntity, new()
         {
@@ -94,7 +81,6 @@ namespace Xbim.Common
         {
             var e = (PersistEntity)entity;
             e.EntityLabel = label;
-            e.Model = model;
             entities[label] = entity;
             nextLabel = Math.Max(nextLabel, label + 1);
         }

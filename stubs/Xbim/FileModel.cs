@@ -24,7 +24,7 @@ namespace Xbim.IO.FileModel
         public FileModel(string path)
         {
             FileName = path;
-            instances = new EntityCollection(this) { InTransaction = () => openTransactions > 0 };
+            instances = new EntityCollection { InTransaction = () => openTransactions > 0 };
             if (File.Exists(path))
                 StepText.Read(File.ReadAllText(path), instances);
         }
@@ -99,12 +99,7 @@ namespace Xbim.IO.FileModel
             {
                 using (var txn = model.BeginTransaction("Owner history"))
                 {
-                    history = new Create(model).OwnerHistory(h =>
-                    {
-                        h.ChangeAction = IfcChangeActionEnum.ADDED;
-                        h.CreationDate = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-                        h.OwningApplication = "Flex";
-                    });
+                    history = model.Instances.New<Xbim.Ifc4.UtilityResource.IfcOwnerHistory>();
                     txn.Commit();
                 }
             }

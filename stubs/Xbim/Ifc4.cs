@@ -52,10 +52,9 @@ namespace Xbim.Ifc4.UtilityResource
 
 namespace Xbim.Ifc4.Interfaces
 {
-    public enum IfcUnitEnum { LENGTHUNIT, AREAUNIT, VOLUMEUNIT, PLANEANGLEUNIT, THERMODYNAMICTEMPERATUREUNIT, PRESSUREUNIT, USERDEFINED }
-    public enum IfcSIPrefix { EXA, PETA, TERA, GIGA, MEGA, KILO, HECTO, DECA, DECI, CENTI, MILLI, MICRO, NANO, PICO, FEMTO, ATTO }
-    public enum IfcSIUnitName { METRE, SQUARE_METRE, CUBIC_METRE, RADIAN, KELVIN, DEGREE_CELSIUS, PASCAL, GRAM, SECOND }
-    public enum IfcChangeActionEnum { NOCHANGE, MODIFIED, ADDED, DELETED, NOTDEFINED }
+    public enum IfcUnitEnum { LENGTHUNIT, AREAUNIT, VOLUMEUNIT, PLANEANGLEUNIT, THERMODYNAMICTEMPERATUREUNIT, PRESSUREUNIT }
+    public enum IfcSIPrefix { MEGA, KILO, DECI, CENTI, MILLI }
+    public enum IfcSIUnitName { METRE, SQUARE_METRE, CUBIC_METRE, RADIAN, KELVIN, DEGREE_CELSIUS, PASCAL }
 
     /// <summary>A value of a property or measure.</summary>
     public interface IIfcValue
@@ -69,26 +68,17 @@ namespace Xbim.Ifc4.Interfaces
     public interface IIfcAxis2Placement : IPersistEntity { }
     public interface IIfcPropertySetDefinitionSelect : IPersistEntity { }
 
-    public interface IIfcOwnerHistory : IPersistEntity
-    {
-        IfcChangeActionEnum? ChangeAction { get; set; }
-        long CreationDate { get; set; }
-        IfcLabel? OwningApplication { get; set; }
-    }
+    public interface IIfcOwnerHistory : IPersistEntity { }
 
     public interface IIfcRoot : IPersistEntity
     {
         IfcGloballyUniqueId GlobalId { get; set; }
         IIfcOwnerHistory OwnerHistory { get; set; }
         IfcLabel? Name { get; set; }
-        IfcText? Description { get; set; }
     }
 
     public interface IIfcObjectDefinition : IIfcRoot { }
-    public interface IIfcProduct : IIfcObjectDefinition
-    {
-        IIfcObjectPlacement ObjectPlacement { get; set; }
-    }
+    public interface IIfcProduct : IIfcObjectDefinition { }
 
     public interface IIfcElement : IIfcProduct
     {
@@ -97,10 +87,6 @@ namespace Xbim.Ifc4.Interfaces
 
     public interface IIfcFeatureElement : IIfcElement { }
     public interface IIfcSpatialElement : IIfcProduct { }
-    public interface IIfcBuildingStorey : IIfcSpatialElement
-    {
-        IfcLengthMeasure? Elevation { get; set; }
-    }
 
     public interface IIfcTypeObject : IIfcObjectDefinition
     {
@@ -175,11 +161,6 @@ namespace Xbim.Ifc4.Interfaces
         IIfcMeasureWithUnit ConversionFactor { get; set; }
     }
 
-    public interface IIfcConversionBasedUnitWithOffset : IIfcConversionBasedUnit
-    {
-        IfcReal ConversionOffset { get; set; }
-    }
-
     public interface IIfcContextDependentUnit : IIfcNamedUnit
     {
         IfcLabel Name { get; set; }
@@ -188,11 +169,6 @@ namespace Xbim.Ifc4.Interfaces
     public interface IIfcUnitAssignment : IPersistEntity
     {
         List<IIfcUnit> Units { get; }
-    }
-
-    public interface IIfcProject : IIfcObjectDefinition
-    {
-        IIfcUnitAssignment UnitsInContext { get; set; }
     }
 
     public interface IIfcCartesianPoint : IPersistEntity
@@ -241,7 +217,6 @@ namespace Xbim.Ifc4.Interfaces
         public IIfcPropertyReferenceValue PropertyReferenceValue(Action<IIfcPropertyReferenceValue> init = null) => New<Xbim.Ifc4.PropertyResource.IfcPropertyReferenceValue, IIfcPropertyReferenceValue>(init);
         public IIfcPropertySet PropertySet(Action<IIfcPropertySet> init = null) => New<Xbim.Ifc4.Kernel.IfcPropertySet, IIfcPropertySet>(init);
         public IIfcRelDefinesByProperties RelDefinesByProperties(Action<IIfcRelDefinesByProperties> init = null) => New<Xbim.Ifc4.Kernel.IfcRelDefinesByProperties, IIfcRelDefinesByProperties>(init);
-        public IIfcOwnerHistory OwnerHistory(Action<IIfcOwnerHistory> init = null) => New<Xbim.Ifc4.UtilityResource.IfcOwnerHistory, IIfcOwnerHistory>(init);
         public IIfcCartesianPoint CartesianPoint(Action<IIfcCartesianPoint> init = null) => New<Xbim.Ifc4.GeometryResource.IfcCartesianPoint, IIfcCartesianPoint>(init);
         public IIfcDirection Direction(Action<IIfcDirection> init = null) => New<Xbim.Ifc4.GeometryResource.IfcDirection, IIfcDirection>(init);
         public IIfcAxis2Placement3D Axis2Placement3D(Action<IIfcAxis2Placement3D> init = null) => New<Xbim.Ifc4.GeometryResource.IfcAxis2Placement3D, IIfcAxis2Placement3D>(init);
@@ -282,7 +257,7 @@ namespace Xbim.Ifc4.MeasureResource
         public IIfcMeasureWithUnit ConversionFactor { get; set; }
     }
 
-    public class IfcConversionBasedUnitWithOffset : IfcConversionBasedUnit, IIfcConversionBasedUnitWithOffset
+    public class IfcConversionBasedUnitWithOffset : IfcConversionBasedUnit
     {
         public IfcReal ConversionOffset { get; set; }
     }
@@ -310,9 +285,6 @@ namespace Xbim.Ifc4.UtilityResource
 
     public class IfcOwnerHistory : PersistEntity, IIfcOwnerHistory
     {
-        public IfcChangeActionEnum? ChangeAction { get; set; }
-        public long CreationDate { get; set; }
-        public IfcLabel? OwningApplication { get; set; }
     }
 }
 
@@ -376,10 +348,9 @@ namespace Xbim.Ifc4.Kernel
         public IfcGloballyUniqueId GlobalId { get; set; } = Guid.NewGuid();
         public IIfcOwnerHistory OwnerHistory { get; set; }
         public IfcLabel? Name { get; set; }
-        public IfcText? Description { get; set; }
     }
 
-    public class IfcProject : IfcRoot, IIfcProject
+    public class IfcProject : IfcRoot, IIfcObjectDefinition
     {
         public IIfcUnitAssignment UnitsInContext { get; set; }
     }
@@ -422,19 +393,13 @@ namespace Xbim.Ifc4.ProductExtension
 
     public class IfcBuilding : IfcProduct, IIfcSpatialElement { }
 
-    public class IfcBuildingStorey : IfcProduct, IIfcBuildingStorey
+    public class IfcBuildingStorey : IfcProduct, IIfcSpatialElement
     {
         public IfcLengthMeasure? Elevation { get; set; }
     }
 
     /// <summary>A model element of any kind, with its id in Tag.</summary>
     public class IfcBuildingElementProxy : IfcProduct, IIfcElement
-    {
-        public IfcIdentifier? Tag { get; set; }
-    }
-
-    /// <summary>An opening or other feature of an element.</summary>
-    public class IfcOpeningElement : IfcProduct, IIfcFeatureElement
     {
         public IfcIdentifier? Tag { get; set; }
     }

@@ -104,20 +104,6 @@ namespace Xbim.Ifc4.MeasureResource
         public override string ToString() => ((double)Value).ToString("R", CultureInfo.InvariantCulture);
     }
 
-    /// <summary>A PressureMeasure value.</summary>
-    public struct IfcPressureMeasure : IIfcValue
-    {
-        public IfcPressureMeasure(double value)
-        {
-            Value = value;
-        }
-
-        public object Value { get; }
-        public static explicit operator IfcPressureMeasure(double value) => new IfcPressureMeasure(value);
-        public static implicit operator double(IfcPressureMeasure value) => (double)value.Value;
-        public override string ToString() => ((double)Value).ToString("R", CultureInfo.InvariantCulture);
-    }
-
     /// <summary>A Label value.</summary>
     public struct IfcLabel : IIfcValue
     {
@@ -150,24 +136,6 @@ namespace Xbim.Ifc4.MeasureResource
         public static bool operator ==(IfcIdentifier a, IfcIdentifier b) => (string)a.Value == (string)b.Value;
         public static bool operator !=(IfcIdentifier a, IfcIdentifier b) => !(a == b);
         public override bool Equals(object obj) => obj is IfcIdentifier o && this == o;
-        public override int GetHashCode() => Value?.GetHashCode() ?? 0;
-        public override string ToString() => (string)Value;
-    }
-
-    /// <summary>A Text value.</summary>
-    public struct IfcText : IIfcValue
-    {
-        public IfcText(string value)
-        {
-            Value = value;
-        }
-
-        public object Value { get; }
-        public static implicit operator IfcText(string value) => new IfcText(value);
-        public static implicit operator string(IfcText value) => (string)value.Value;
-        public static bool operator ==(IfcText a, IfcText b) => (string)a.Value == (string)b.Value;
-        public static bool operator !=(IfcText a, IfcText b) => !(a == b);
-        public override bool Equals(object obj) => obj is IfcText o && this == o;
         public override int GetHashCode() => Value?.GetHashCode() ?? 0;
         public override string ToString() => (string)Value;
     }

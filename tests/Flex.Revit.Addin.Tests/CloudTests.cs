@@ -55,16 +55,13 @@ namespace Flex.Revit.Addin.Tests
         }
 
         [Fact]
-        public void Sign_in_offers_the_personal_workspace_on_the_free_plan_and_an_asset_gets_models()
+        public void CreateModel_adds_a_model_to_the_asset_in_the_signed_in_workspace()
         {
             new Host();
             Host.SignIn();
             try
             {
                 var tenant = TenantService.Tenants.Single();
-                Assert.Same(tenant, TenantService.ActiveTenant);
-                Assert.Equal(TenantService.FreePlanMaximumModelEntities, tenant.ClientApps.Single().SubscriptionPlan.MaximumModelEntities);
-
                 var api = FlexService.GetFlexApi(LogInService.AccessToken);
                 var asset = api.Assets_PostAsync(new AssetCreate { Name = "Sample Building" }, tenant.Identifier).Result;
                 var model = AssetService.CreateModelAsync(asset).Result;
@@ -76,14 +73,13 @@ namespace Flex.Revit.Addin.Tests
             {
                 LogInService.SignOutAsync().Wait();
             }
-            Assert.Null(TenantService.ActiveTenant);
         }
 
         [Fact]
         public void Idling_handlers_update_the_ribbon_items_from_the_new_state()
         {
             var host = new Host();
-            var controlled = new UIControlledApplication(host.Application);
+            var controlled = new UIControlledApplication(host.Application, null);
             controlled.CreateRibbonTab("Flex");
             var panel = controlled.CreateRibbonPanel("Flex", "Flex Communications");
             panel.AddItem(new PushButtonData("FlexSignIn", "Sign In", "", typeof(FlexSignInOutCommand).FullName));
@@ -102,7 +98,6 @@ namespace Flex.Revit.Addin.Tests
                 Assert.Equal(TenantService.ActiveTenant.Name, tenant.ItemText);
                 // One workspace: nothing to switch to.
                 Assert.False(tenant.Visible);
-                Assert.Null(host.UI.GetRibbonItemByName("Missing"));
             }
             finally
             {

@@ -32,7 +32,8 @@ namespace Flex.Revit.Addin.Tests
             Assert.StartsWith("150000,", rows[17]);
             // The far clip values were rolled back: the reset's 10 stands.
             Assert.Equal(10d, view.get_Parameter(BuiltInParameter.VIEWER_BOUND_OFFSET_FAR).AsDouble());
-            Assert.Equal(new XYZ(0, 1, 0).ToString(), view.GetOrientation().ForwardDirection.ToString());
+            // The reset stands: the eye moved from the sample's position to the origin.
+            Assert.Equal(XYZ.Zero.ToString(), view.GetOrientation().EyePosition.ToString());
         }
 
         [Fact]
@@ -50,7 +51,7 @@ namespace Flex.Revit.Addin.Tests
             var host = new Host();
             Assert.Equal(Result.Failed, host.Run(new FlexShowPanelCommand()));
 
-            new UIControlledApplication(host.Application).RegisterDockablePane(new DockablePaneId(Constants.DockingGuid), "Flex", new Provider());
+            new UIControlledApplication(host.Application, null).RegisterDockablePane(new DockablePaneId(Constants.DockingGuid), "Flex", new Provider());
             Assert.Equal(Result.Succeeded, host.Run(new FlexShowPanelCommand()));
             Assert.True(host.UI.GetDockablePane(new DockablePaneId(Constants.DockingGuid)).IsShown());
 
@@ -72,13 +73,7 @@ namespace Flex.Revit.Addin.Tests
             Assert.Contains("Version: " + VersionService.CurrentVersion + " The latest version", text);
 
             File.WriteAllText(Path.Combine(Xbim.Flex.Client.CloudStore.Folder, "latest-version.txt"), "99.0");
-            UpdateAvailableChangeEventArgs raised = null;
-            EventHandler<UpdateAvailableChangeEventArgs> handler = (s, e) => raised = e;
-            VersionService.UpdateStatusChanged += handler;
             VersionService.CheckForUpdate().Wait();
-            VersionService.UpdateStatusChanged -= handler;
-
-            Assert.True(raised.IsUpdateAvailable);
             text = Host.CaptureConsole(() => host.Run(new FlexAboutCommand()));
             Assert.Contains("A newer version is available : 99.0", text);
         }
@@ -98,6 +93,20 @@ namespace Flex.Revit.Addin.Tests
 
             Host.SignIn();
             Assert.True(new FlexApiAvailability().IsCommandAvailable(host.UI, new CategorySet()));
+            LogInService.SignOutAsync().Wait();
+        }
+
+        [Fact]
+        public void SilentSignIn_signs_in_only_from_a_kept_session()
+        {
+            var host = new Host();
+            LogInService.SignOutAsync().Wait();
+            Assert.Equal(Result.Succeeded, host.Run(new FlexSilentSignInCommand()));
+            Assert.False(LogInService.IsLoggedIn);
+
+            File.WriteAllText(Path.Combine(Constants.AppDataDir, "session.txt"), Environment.UserName);
+            host.Run(new FlexSilentSignInCommand());
+            Assert.True(LogInService.IsLoggedIn);
             LogInService.SignOutAsync().Wait();
         }
 

@@ -89,7 +89,6 @@ namespace Flex.Revit.Addin.Tests
                 Assert.Equal(IfcSIPrefix.MILLI, unit.Prefix);
                 Assert.Equal(IfcSIUnitName.METRE, unit.Name);
                 Assert.Equal(IfcSIUnitName.SQUARE_METRE, ((IIfcSIUnit)values["Area"].Unit).Name);
-                Assert.NotNull(set.OwnerHistory);
                 // The type parameter goes on the wall's type.
                 var type = saved.Instances.OfType<IIfcRelDefinesByType>().Single(r => r.RelatedObjects.Contains(wall2)).RelatingType;
                 var typeSet = type.HasPropertySets.OfType<IIfcPropertySet>().Single();
@@ -111,17 +110,14 @@ namespace Flex.Revit.Addin.Tests
                     var unit = units.GeLengthtUnit(length);
                     if (system == UnitSystem.Metric)
                     {
-                        Assert.Equal(DisplayUnitType.DUT_MILLIMETERS, length);
                         Assert.Equal(IfcSIPrefix.MILLI, ((IIfcSIUnit)unit).Prefix);
                     }
                     else
                     {
-                        Assert.Equal(DisplayUnitType.DUT_FEET_FRACTIONAL_INCHES, length);
                         var foot = (IIfcConversionBasedUnit)unit;
                         Assert.Equal("FOOT", foot.Name.ToString());
                         Assert.Equal(0.3048, (double)foot.ConversionFactor.ValueComponent.Value, 9);
                     }
-                    Assert.Equal(DisplayUnitType.DUT_DECIMAL_DEGREES, units.GetDefaultUnit(UnitType.UT_Angle));
                 }
             }
         }

@@ -146,7 +146,7 @@ namespace Flex.Revit.Addin.Tests
                 var link = Add(host.Document, () => new RevitLinkInstance
                 {
                     LinkedDocument = linked,
-                    Category = new Category(BuiltInCategory.OST_RvtLinks, "RVT Links"),
+                    Category = new Category(BuiltInCategory.OST_RvtLinks),
                     Transform = Transform.CreateTranslation(new XYZ(guid == "A" ? 10 : 20, 0, 0))
                 }, "Structure.rvt : " + guid);
                 return link;

@@ -97,15 +97,12 @@ namespace Xbim.Flex.Client
     /// <summary>A failed API call.</summary>
     public class ApiException : Exception
     {
-        public ApiException(string message, int statusCode, string response, IReadOnlyDictionary<string, IEnumerable<string>> headers, Exception innerException)
-            : base(message, innerException)
+        public ApiException(string message, int statusCode) : base(message)
         {
             StatusCode = statusCode;
-            Response = response;
         }
 
         public int StatusCode { get; }
-        public string Response { get; }
     }
 
     /// <summary>A file sent to the API.</summary>

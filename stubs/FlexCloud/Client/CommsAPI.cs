@@ -11,7 +11,7 @@ using Xbim.Flex.Client;
 
 namespace Xbim.Flex.Comms.Client
 {
-    public enum Snapshot_type { Item0, Item1 }
+    public enum Snapshot_type { Item0 }
     public enum ScheduleColumnHeadingOrientation { Horizontal, Vertical }
     public enum ScheduleColumnHorizontalAlignment { Left, Center, Right }
 

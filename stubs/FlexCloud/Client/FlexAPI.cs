@@ -85,9 +85,9 @@ namespace Xbim.Flex.Client
 
         private Tenant Authorise(string tenant)
         {
-            var user = CloudStore.Authorise(httpClient) ?? throw new ApiException("Unauthorized", 401, null, null, null);
+            var user = CloudStore.Authorise(httpClient) ?? throw new ApiException("Unauthorized", 401);
             return CloudStore.Load<Tenant>("tenants").FirstOrDefault(t => t.Owner == user && (t.Identifier == tenant || t.TenantId.ToString() == tenant))
-                ?? throw new ApiException("Tenant not found", 404, null, null, null);
+                ?? throw new ApiException("Tenant not found", 404);
         }
 
         public Task<ODataResponse<Asset>> Assets_GetAsync(string tenantId)
@@ -107,7 +107,7 @@ namespace Xbim.Flex.Client
         {
             var tenant = Authorise(tenantId);
             if (!CloudStore.Load<Asset>("assets").Any(a => a.AssetId == body.AssetId && a.TenantGuid == tenant.TenantId))
-                throw new ApiException("Asset not found", 404, null, null, null);
+                throw new ApiException("Asset not found", 404);
             var model = new Model { AssetId = body.AssetId, Name = body.Name, Status = body.Status, Revision = body.Revision, TenantGuid = tenant.TenantId };
             return Task.FromResult(CloudStore.Add("models", model, (m, id) => m.AssetModelId = id));
         }
@@ -118,7 +118,7 @@ namespace Xbim.Flex.Client
             Authorise(tenantId);
             var models = CloudStore.Load<Model>("models");
             var model = models.FirstOrDefault(m => m.AssetModelId == modelId && m.AssetId == assetId)
-                ?? throw new ApiException("Model not found", 404, null, null, null);
+                ?? throw new ApiException("Model not found", 404);
             model.Files.Add(CloudStore.StoreFile(file.Data, file.FileName));
             CloudStore.Save("models", models);
             return Task.CompletedTask;
