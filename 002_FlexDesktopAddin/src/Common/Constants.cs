@@ -43,7 +43,6 @@ namespace Flex.Desktop.Common
         {
             Log.Logger = new LoggerConfiguration()
                 .MinimumLevel.Debug()
-                .Enrich.FromLogContext()
                 .WriteTo.File(Path.Combine(AppDataDir, "Logs", name + "-.log"), rollingInterval: RollingInterval.Day)
                 .CreateLogger();
         }

@@ -10,13 +10,8 @@ namespace Flex.Desktop.Common
     /// </summary>
     public static class DependencyManager
     {
-        private static bool initialised;
-
         public static void Initialise()
         {
-            if (initialised)
-                return;
-            initialised = true;
             AppDomain.CurrentDomain.AssemblyResolve += ResolveFromAddinFolder;
         }
 

@@ -81,7 +81,7 @@ namespace Flex.Desktop.Addin.ViewModels
         /// </summary>
         public void SetSelection(FlexTemplateSettings template)
         {
-            var ids = new HashSet<string>(template?.ViewUniqueIds ?? new List<string>());
+            var ids = new HashSet<string>(template.ViewUniqueIds);
             foreach (var group in this)
                 group.SetSelection(ids);
         }

@@ -38,7 +38,6 @@ namespace Flex.Revit.Addin.Dialogs
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            MessageLogger?.Information("Message creation cancelled by the user");
             cancellationTokenSource.Cancel();
         }
     }

@@ -14,8 +14,6 @@ namespace Flex.Revit.Addin.Services
         /// </summary>
         public static void MergeModelsIntoZipArchive(IEnumerable<string> paths, string zipPath)
         {
-            if (File.Exists(zipPath))
-                File.Delete(zipPath);
             using (var archive = ZipFile.Open(zipPath, ZipArchiveMode.Create))
             {
                 foreach (var path in paths)

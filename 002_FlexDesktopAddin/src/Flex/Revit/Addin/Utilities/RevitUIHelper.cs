@@ -16,16 +16,9 @@ namespace Flex.Revit.Addin.Utilities
         /// </summary>
         public static RibbonItem GetRibbonItemByName(this UIApplication uiApp, string name)
         {
-            try
-            {
-                return uiApp.GetRibbonPanels(TabName)
-                    .SelectMany(p => p.GetItems())
-                    .FirstOrDefault(i => i.Name == name);
-            }
-            catch (Autodesk.Revit.Exceptions.ArgumentException)
-            {
-                return null;
-            }
+            return uiApp.GetRibbonPanels(TabName)
+                .SelectMany(p => p.GetItems())
+                .FirstOrDefault(i => i.Name == name);
         }
     }
 }

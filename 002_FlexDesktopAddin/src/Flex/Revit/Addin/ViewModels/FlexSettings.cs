@@ -33,10 +33,10 @@ namespace Flex.Revit.Addin.ViewModels
                 flexEntity = new Entity(schema);
 
             var templates = new StringWriter();
-            templatesSerializer.Serialize(templates, MessageTemplateSettings ?? new List<FlexTemplateSettings>());
-            flexEntity.Set<string>(schema.GetField("TenantId"), TenantId ?? "");
+            templatesSerializer.Serialize(templates, MessageTemplateSettings);
+            flexEntity.Set<string>(schema.GetField("TenantId"), TenantId);
             flexEntity.Set<int>(schema.GetField("AssetId"), AssetId);
-            flexEntity.Set<string>(schema.GetField("LastTemplateName"), LastTemplateName ?? "");
+            flexEntity.Set<string>(schema.GetField("LastTemplateName"), LastTemplateName);
             flexEntity.Set<string>(schema.GetField("MessageTemplateSettings"), templates.ToString());
             projInfo.SetEntity(flexEntity);
         }

@@ -28,7 +28,7 @@ namespace Flex.Revit.Addin.ViewModels
         public List<string> ViewUniqueIds
         {
             get { return viewUniqueIds; }
-            set { viewUniqueIds = value ?? new List<string>(); OnPropertyChanged("ViewUniqueIds"); }
+            set { viewUniqueIds = value; OnPropertyChanged("ViewUniqueIds"); }
         }
     }
 }
