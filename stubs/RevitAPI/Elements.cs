@@ -70,7 +70,7 @@ namespace Autodesk.Revit.DB
         private readonly Element element;
         private object value;
 
-        public Parameter(Element element, string name, StorageType storageType, object value = null, BuiltInParameter builtIn = BuiltInParameter.INVALID, UnitType unitType = UnitType.UT_Undefined)
+        internal Parameter(Element element, string name, StorageType storageType, object value = null, BuiltInParameter builtIn = BuiltInParameter.INVALID, UnitType unitType = UnitType.UT_Undefined)
         {
             this.element = element;
             Definition = new Definition(name, unitType);
@@ -86,14 +86,13 @@ namespace Autodesk.Revit.DB
         public bool HasValue => value != null;
 
         /// <summary>Called after each change, so that the owner can follow it.</summary>
-        internal Action<Parameter> Changed { get; set; }
+        internal Action Changed { get; set; }
 
         public double AsDouble() => value is double d ? d : value is int i ? i : 0;
         public int AsInteger() => value is int i ? i : 0;
         public string AsString() => value as string;
 
-        public string AsValueString() =>
-            StorageType == StorageType.Double && value != null ? FormattableString.Invariant($"{AsDouble():0.###}") : value?.ToString();
+        public string AsValueString() => value?.ToString();
 
         public bool Set(double newValue) => SetValue(newValue);
         public bool Set(int newValue) => SetValue(newValue);
@@ -104,9 +103,9 @@ namespace Autodesk.Revit.DB
             if (IsReadOnly)
                 return false;
             var old = value;
-            element?.Document?.Record(element, () => { value = old; Changed?.Invoke(this); });
+            element.Document?.Record(element, () => { value = old; Changed(); });
             value = newValue;
-            Changed?.Invoke(this);
+            Changed();
             return true;
         }
     }
@@ -147,7 +146,7 @@ namespace Autodesk.Revit.DB
         public Parameter AddParameter(string name, StorageType storageType, object value = null, BuiltInParameter builtIn = BuiltInParameter.INVALID, UnitType unitType = UnitType.UT_Undefined)
         {
             var p = new Parameter(this, name, storageType, value, builtIn, unitType);
-            p.Changed = changed => Document?.MarkModified(this, builtIn);
+            p.Changed = () => Document?.MarkModified(this, builtIn);
             parameters.Add(p);
             return p;
         }
