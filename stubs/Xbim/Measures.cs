@@ -16,7 +16,6 @@ namespace Xbim.Ifc4.MeasureResource
 
         public object Value { get; }
         public static explicit operator IfcLengthMeasure(double value) => new IfcLengthMeasure(value);
-        public static implicit operator double(IfcLengthMeasure value) => (double)value.Value;
         public override string ToString() => ((double)Value).ToString("R", CultureInfo.InvariantCulture);
     }
 
@@ -29,8 +28,6 @@ namespace Xbim.Ifc4.MeasureResource
         }
 
         public object Value { get; }
-        public static explicit operator IfcRatioMeasure(double value) => new IfcRatioMeasure(value);
-        public static implicit operator double(IfcRatioMeasure value) => (double)value.Value;
         public override string ToString() => ((double)Value).ToString("R", CultureInfo.InvariantCulture);
     }
 
@@ -44,7 +41,6 @@ namespace Xbim.Ifc4.MeasureResource
 
         public object Value { get; }
         public static explicit operator IfcReal(double value) => new IfcReal(value);
-        public static implicit operator double(IfcReal value) => (double)value.Value;
         public override string ToString() => ((double)Value).ToString("R", CultureInfo.InvariantCulture);
     }
 
@@ -57,8 +53,6 @@ namespace Xbim.Ifc4.MeasureResource
         }
 
         public object Value { get; }
-        public static explicit operator IfcThermodynamicTemperatureMeasure(double value) => new IfcThermodynamicTemperatureMeasure(value);
-        public static implicit operator double(IfcThermodynamicTemperatureMeasure value) => (double)value.Value;
         public override string ToString() => ((double)Value).ToString("R", CultureInfo.InvariantCulture);
     }
 
@@ -71,8 +65,6 @@ namespace Xbim.Ifc4.MeasureResource
         }
 
         public object Value { get; }
-        public static explicit operator IfcAreaMeasure(double value) => new IfcAreaMeasure(value);
-        public static implicit operator double(IfcAreaMeasure value) => (double)value.Value;
         public override string ToString() => ((double)Value).ToString("R", CultureInfo.InvariantCulture);
     }
 
@@ -85,8 +77,6 @@ namespace Xbim.Ifc4.MeasureResource
         }
 
         public object Value { get; }
-        public static explicit operator IfcVolumeMeasure(double value) => new IfcVolumeMeasure(value);
-        public static implicit operator double(IfcVolumeMeasure value) => (double)value.Value;
         public override string ToString() => ((double)Value).ToString("R", CultureInfo.InvariantCulture);
     }
 
@@ -99,8 +89,6 @@ namespace Xbim.Ifc4.MeasureResource
         }
 
         public object Value { get; }
-        public static explicit operator IfcPlaneAngleMeasure(double value) => new IfcPlaneAngleMeasure(value);
-        public static implicit operator double(IfcPlaneAngleMeasure value) => (double)value.Value;
         public override string ToString() => ((double)Value).ToString("R", CultureInfo.InvariantCulture);
     }
 
@@ -149,7 +137,6 @@ namespace Xbim.Ifc4.MeasureResource
         }
 
         public object Value { get; }
-        public static implicit operator IfcInteger(long value) => new IfcInteger(value);
         public override string ToString() => Value.ToString();
     }
 }
