@@ -18,16 +18,10 @@ namespace Autodesk.Revit.DB.IFC
     /// <summary>GUIDs the host's IFC export gives.</summary>
     public static class ExporterIFCUtils
     {
-        /// <summary>The export GUID of an element: its UniqueId's GUID with the element part mixed in.</summary>
+        /// <summary>The export GUID of an element in IFC's form, its bytes varied by the salt.</summary>
         internal static string ExportGuid(Element element, byte salt = 0)
         {
-            var uid = element.UniqueId;
-            var bytes = Guid.Parse(uid.Substring(0, 36)).ToByteArray();
-            var id = uint.Parse(uid.Substring(37), NumberStyles.HexNumber);
-            bytes[12] ^= (byte)(id >> 24);
-            bytes[13] ^= (byte)(id >> 16);
-            bytes[14] ^= (byte)(id >> 8);
-            bytes[15] ^= (byte)id;
+            var bytes = ExportUtils.GetExportId(element.Document, element.Id).ToByteArray();
             bytes[0] ^= salt;
             return IfcGloballyUniqueId.ConvertToBase64(new Guid(bytes));
         }
@@ -39,6 +33,23 @@ namespace Autodesk.Revit.DB.IFC
 
 namespace Autodesk.Revit.DB
 {
+    /// <summary>Ids that the host's exports give elements.</summary>
+    public static class ExportUtils
+    {
+        /// <summary>The GUID part of the element's UniqueId with the element part (its last eight hex digits) mixed into the last four bytes.</summary>
+        public static Guid GetExportId(Document document, ElementId elementId)
+        {
+            var uid = document.GetElement(elementId).UniqueId;
+            var bytes = Guid.Parse(uid.Substring(0, 36)).ToByteArray();
+            var id = uint.Parse(uid.Substring(37), NumberStyles.HexNumber);
+            bytes[12] ^= (byte)(id >> 24);
+            bytes[13] ^= (byte)(id >> 16);
+            bytes[14] ^= (byte)(id >> 8);
+            bytes[15] ^= (byte)id;
+            return new Guid(bytes);
+        }
+    }
+
     /// <summary>Options of an IFC export.</summary>
     public class IFCExportOptions
     {

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Xbim.Ifc4.UtilityResource;
@@ -18,20 +16,11 @@ namespace Flex.Desktop.Addin.Utilities
         }
 
         /// <summary>
-        /// The GUID that an IFC export gives the element: the GUID part of its UniqueId with the
-        /// element part (the last eight hex digits) mixed into its last four bytes, in IFC's
-        /// 22 character form.
+        /// The GUID that an IFC export gives the element, in IFC's 22 character form.
         /// </summary>
         public static string IfcGUID(this Element element)
         {
-            var uniqueId = element.UniqueId;
-            var bytes = Guid.Parse(uniqueId.Substring(0, 36)).ToByteArray();
-            var elementPart = uint.Parse(uniqueId.Substring(37), NumberStyles.HexNumber);
-            bytes[12] ^= (byte)(elementPart >> 24);
-            bytes[13] ^= (byte)(elementPart >> 16);
-            bytes[14] ^= (byte)(elementPart >> 8);
-            bytes[15] ^= (byte)elementPart;
-            return IfcGloballyUniqueId.ConvertToBase64(new Guid(bytes));
+            return IfcGloballyUniqueId.ConvertToBase64(ExportUtils.GetExportId(element.Document, element.Id));
         }
     }
 }
