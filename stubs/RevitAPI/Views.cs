@@ -321,10 +321,7 @@ namespace Autodesk.Revit.DB
 
         public int NumberOfRows => rows.Count;
     }
-}
 
-namespace Autodesk.Revit.DB
-{
     /// <summary>A drafting view.</summary>
     public class ViewDrafting : View { }
 

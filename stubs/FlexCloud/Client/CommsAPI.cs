@@ -173,14 +173,11 @@ namespace Xbim.Flex.Comms.Client
     }
 
     /// <summary>A failed API call.</summary>
-    public class ApiException : Exception
+    public class ApiException : Xbim.Flex.Client.ApiException
     {
-        public ApiException(string message, int statusCode) : base(message)
+        public ApiException(string message, int statusCode) : base(message, statusCode)
         {
-            StatusCode = statusCode;
         }
-
-        public int StatusCode { get; }
     }
 
     /// <summary>A file sent to the API.</summary>
