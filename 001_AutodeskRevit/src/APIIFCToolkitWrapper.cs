@@ -128,7 +128,7 @@ namespace Autodesk.Revit.DB.IFC {
             try {
                DestroyObject ();
             } finally {
-               m_wpRefObject.Dispose ();
+               m_wpRefObject?.Dispose ();
             }
          } else {
             FinalizeObject ();

@@ -89,7 +89,7 @@ namespace Autodesk.Revit.DB.IFC
         }
         finally
         {
-          this.m_wpRefObject.Dispose();
+          this.m_wpRefObject?.Dispose();
         }
         return;
       }
