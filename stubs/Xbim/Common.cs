@@ -24,6 +24,15 @@ namespace Xbim.Common
     public abstract class PersistEntity : IPersistEntity
     {
         public int EntityLabel { get; internal set; }
+
+        /// <summary>The store that holds the entity once it is made or read; a change then needs an open transaction.</summary>
+        internal EntityCollection Store { get; set; }
+
+        protected void Changing()
+        {
+            if (Store != null && !Store.InTransaction())
+                throw new InvalidOperationException("A change needs an open transaction.");
+        }
         public override string ToString() => $"#{EntityLabel}={GetType().Name.ToUpperInvariant()}";
     }
 
@@ -71,6 +80,7 @@ namespace Xbim.Common
                 throw new InvalidOperationException("A new entity needs an open transaction.");
             var entity = new T();
             Add(entity, nextLabel);
+            ((PersistEntity)(IPersistEntity)entity).Store = this;
             EntityNew?.Invoke(entity);
             init?.Invoke(entity);
             return entity;

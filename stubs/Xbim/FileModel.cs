@@ -189,6 +189,7 @@ namespace Xbim.IO.FileModel
                             list.Add(Convert(item, itemType, instances));
                     }
                 }
+                entity.Store = instances;
             }
         }
 

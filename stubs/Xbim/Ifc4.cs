@@ -345,7 +345,13 @@ namespace Xbim.Ifc4.Kernel
 
     public abstract class IfcRoot : PersistEntity, IIfcRoot
     {
-        public IfcGloballyUniqueId GlobalId { get; set; } = Guid.NewGuid();
+        private IfcGloballyUniqueId globalId = Guid.NewGuid();
+
+        public IfcGloballyUniqueId GlobalId
+        {
+            get => globalId;
+            set { Changing(); globalId = value; }
+        }
         public IIfcOwnerHistory OwnerHistory { get; set; }
         public IfcLabel? Name { get; set; }
     }

@@ -35,15 +35,19 @@ namespace Flex.Revit.Addin.Tests
                 Assert.Equal(4, products.Count);
                 // The door's GUID differs in the file: it is found by its name and tag instead.
                 var doorProduct = products.Single(p => p.GlobalId == door.IfcGUID());
+                IIfcElement copy;
                 using (var txn = model.BeginTransaction("Change GUID"))
                 {
                     doorProduct.GlobalId = Guid.NewGuid();
+                    // A second product with a wall's GUID: the map gives it a GUID of its own.
+                    copy = model.Instances.New<Xbim.Ifc4.ProductExtension.IfcBuildingElementProxy>(p => p.GlobalId = products[0].GlobalId);
                     txn.Commit();
                 }
 
                 ElementMap.Initialize(host.Document, model);
                 try
                 {
+                    Assert.NotEqual(products[0].GlobalId.ToString(), copy.GlobalId.ToString());
                     foreach (var product in products)
                         Assert.Equal(product.Tag.Value.ToString(), ElementMap.TryGet(product).Id.IntegerValue.ToString());
                     Assert.Same(doorProduct, ElementMap.TryGet(door));

@@ -49,13 +49,14 @@ namespace Flex.Desktop.Addin.Exporter
             _elementMapReverse = new Dictionary<int, Element>();
 
             _guidsMap = new Dictionary<string, IIfcRoot>();
-            // The GUID map must exist before matching, because a tag match calls ReplaceGuid,
-            // which updates the map.
-            CreateGuidMap(model);
 
-            // Runs in a transaction because matching may rewrite GlobalIds.
+            // Runs in a transaction because the GUID map and matching may rewrite GlobalIds.
             using (var txn = model.BeginTransaction("Product map"))
             {
+                // The GUID map must exist before matching, because a tag match calls ReplaceGuid,
+                // which updates the map.
+                CreateGuidMap(model);
+
                 // Feature elements are skipped. When several entities resolve to the same design
                 // element, only the first is mapped in both directions.
                 model.Instances.OfType<IIfcElement>().Where(p => !(p is IIfcFeatureElement)).ToList().ForEach(e =>
@@ -145,9 +146,12 @@ namespace Flex.Desktop.Addin.Exporter
                 return null;
             }
             
-            // The regex allows digits only, but a number beyond the int range makes int.Parse
-            // throw OverflowException.
-            var id = new REID(int.Parse(match));
+            // The regex allows digits only; a number beyond the int range is no element id.
+            if (!int.TryParse(match, out int value))
+            {
+                return null;
+            }
+            var id = new REID(value);
 
             var revitElement = document.GetElement(id);
             if (revitElement == null)
@@ -206,7 +210,7 @@ namespace Flex.Desktop.Addin.Exporter
 
         /// <summary>
         /// Keeps GUIDs unique in the map. If another root already holds newGuid, that root gets a
-        /// fresh random GUID and newGuid is pointed at root.
+        /// fresh random GUID and newGuid is pointed at root. Root's old GUID leaves the map.
         /// </summary>
         private static void ReplaceGuid(IIfcRoot root, string newGuid)
         {
@@ -225,6 +229,7 @@ namespace Flex.Desktop.Addin.Exporter
             {
                 _guidsMap.Add(newGuid, root);
             }
+            _guidsMap.Remove(root.GlobalId);
             root.GlobalId = newGuid;
         }
 
