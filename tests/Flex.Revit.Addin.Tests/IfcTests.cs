@@ -121,6 +121,9 @@ namespace Flex.Revit.Addin.Tests
                         var foot = (IIfcConversionBasedUnit)unit;
                         Assert.Equal("FOOT", foot.Name.ToString());
                         Assert.Equal(0.3048, (double)foot.ConversionFactor.ValueComponent.Value, 9);
+                        // One degree Fahrenheit is 5/9 kelvin.
+                        var fahrenheit = (IIfcConversionBasedUnit)units.GetTemperatureUnit(DisplayUnitType.DUT_FAHRENHEIT);
+                        Assert.Equal(5.0 / 9.0, (double)fahrenheit.ConversionFactor.ValueComponent.Value, 9);
                     }
                 }
             }

@@ -401,7 +401,7 @@ namespace Flex.Desktop.Addin.Exporter
                 u.UnitType = IfcUnitEnum.THERMODYNAMICTEMPERATUREUNIT; 
                 u.Name = "Fahrenheit";
                 ((IIfcConversionBasedUnit)u).ConversionFactor = _create.MeasureWithUnit(m => {
-                    m.ValueComponent = new IfcThermodynamicTemperatureMeasure(1.8);
+                    m.ValueComponent = new IfcThermodynamicTemperatureMeasure(5.0 / 9.0);
                     m.UnitComponent = _create.SIUnit(k => {
                         k.UnitType = IfcUnitEnum.THERMODYNAMICTEMPERATUREUNIT;
                         k.Name = IfcSIUnitName.KELVIN;
