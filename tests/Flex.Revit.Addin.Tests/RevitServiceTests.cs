@@ -131,35 +131,70 @@ namespace Flex.Revit.Addin.Tests
             Assert.Equal(3, schedule.NumberOfRows);
         }
 
+        /// <summary>A sample document saved as a link file of the folder (the host's paths are Windows paths).</summary>
+        private static Document LinkFile(Host host, string folder, string title)
+        {
+            var linked = RevitHost.SampleDocument.Create(host.Application);
+            linked.Title = title;
+            Application.SaveAs(linked, Path.Combine(folder, "links\\" + title + ".rvt"));
+            return linked;
+        }
+
+        private static RevitLinkInstance Link(Host host, Document linked, Transform transform, string guid)
+        {
+            return Add(host.Document, () => new RevitLinkInstance
+            {
+                LinkedDocument = linked,
+                Category = new Category(BuiltInCategory.OST_RvtLinks),
+                Transform = transform
+            }, linked.Title + ".rvt : " + guid);
+        }
+
+        private static List<LinkedExportWithTransform> ExportLinks(Host host, string folder, IEnumerable<RevitLinkInstance> instances)
+        {
+            var files = new List<LinkedExportWithTransform> { new LinkedExportWithTransform { Path = Path.Combine(folder, "host.ifc"), Transform = Transform.Identity } };
+            var guids = instances.ToDictionary(i => i.Id, i => i.Name.Substring(i.Name.Length - 1));
+            RevitService.ExportLinkedDocuments(host.Document, files, guids, new IFCExportOptions());
+            return files;
+        }
+
         [Fact]
         public void Linked_exports_of_two_instances_of_one_file_are_named_apart()
         {
             var host = new Host();
-            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var linked = RevitHost.SampleDocument.Create(host.Application);
-            linked.Title = "Structure";
-            // The host's paths are Windows paths.
-            Application.SaveAs(linked, Path.Combine(folder, "links\\Structure.rvt"));
-            var instances = new[] { "A", "B" }.Select(guid =>
-            {
-                var link = Add(host.Document, () => new RevitLinkInstance
-                {
-                    LinkedDocument = linked,
-                    Category = new Category(BuiltInCategory.OST_RvtLinks),
-                    Transform = Transform.CreateTranslation(new XYZ(guid == "A" ? 10 : 20, 0, 0))
-                }, "Structure.rvt : " + guid);
-                return link;
-            }).ToList();
-            var files = new List<LinkedExportWithTransform> { new LinkedExportWithTransform { Path = Path.Combine(folder, "host.ifc"), Transform = Transform.Identity } };
-            var guids = instances.ToDictionary(i => i.Id, i => i.Name.Substring(i.Name.Length - 1));
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            var linked = LinkFile(host, folder, "Structure");
+            var instances = new[] { "A", "B" }.Select(guid => Link(host, linked, Transform.CreateTranslation(new XYZ(guid == "A" ? 10 : 20, 0, 0)), guid)).ToList();
 
-            RevitService.ExportLinkedDocuments(host.Document, files, guids, new IFCExportOptions());
+            var files = ExportLinks(host, folder, instances);
 
             Assert.Equal(new[] { "host.ifc", "host-Structure-A.ifc", "host-Structure-B.ifc" }, files.Select(f => Path.GetFileName(f.Path)));
             Assert.All(files.Skip(1), f => Assert.True(File.Exists(f.Path)));
             // Placed in the host's length unit (mm).
             Assert.Equal(3048, files[1].Transform.Origin.X, 6);
+        }
+
+        [Fact]
+        public void Links_that_cannot_be_exported_are_skipped_and_the_others_exported()
+        {
+            var host = new Host();
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            var mirror = Transform.Identity;
+            mirror.BasisX = -XYZ.BasisX;
+            var missing = LinkFile(host, folder, "Missing");
+            File.Delete(missing.PathName);
+            // A file whose only instance is mirrored, a file that is not on disk, and one that exports.
+            var instances = new[]
+            {
+                Link(host, LinkFile(host, folder, "Mirrored"), mirror, "A"),
+                Link(host, missing, Transform.Identity, "B"),
+                Link(host, LinkFile(host, folder, "Good"), Transform.Identity, "C")
+            };
+
+            var files = ExportLinks(host, folder, instances);
+
+            Assert.Equal(new[] { "host.ifc", "host-Good.ifc" }, files.Select(f => Path.GetFileName(f.Path)));
+            Assert.True(File.Exists(files[1].Path));
         }
     }
 }

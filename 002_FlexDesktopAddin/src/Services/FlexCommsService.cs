@@ -580,10 +580,11 @@ namespace Flex.Desktop.Addin.Services
                 // 0,-1,0 = Right
                 // 0,0,-1 = Top
                 // 0,0,1 = Bottom
+                // The normals turn with the box transform and true north, as the corners do.
                 var directions = new XYZ[]
                     {
                     new XYZ(1,0,0), new XYZ(0,1,0), new XYZ(-1,0,0), new XYZ(0,-1,0), new XYZ(0,0,-1), new XYZ(0,0,1)
-                    }.Select(outline.Transform.OfVector).Select(x => new[] { x.X, x.Y, x.Z })
+                    }.Select(outline.Transform.OfVector).Select(rotationTransform.OfVector).Select(x => new[] { x.X, x.Y, x.Z })
                     .ToList()
                     ;
 

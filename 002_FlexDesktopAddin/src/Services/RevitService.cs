@@ -611,9 +611,10 @@ namespace Flex.Desktop.Addin.Services
 
             IDictionary<string, int> fileNameToFrequency = new Dictionary<string, int>();
             IDictionary<string, List<RevitLinkInstance>> fileNameToInstance = new Dictionary<string, List<RevitLinkInstance>>();
-            try
+            // A link that throws while it is read is skipped; the others are still read.
+            foreach (RevitLinkInstance linkInstance in links)
             {
-                foreach (RevitLinkInstance linkInstance in links)
+                try
                 {
                     // Precondition: instance is not null and its GUID is in the map.
                     if (linkInstance != null && linksGUIDsCache.Keys.Contains(linkInstance.Id))
@@ -660,8 +661,8 @@ namespace Flex.Desktop.Addin.Services
                         }
                     }
                 }
+                catch { }
             }
-            catch { }
 
             IList<string> conversionErrors = new List<string>();
             IList<string> fileOpeningErrors = new List<string>();
@@ -689,12 +690,17 @@ namespace Flex.Desktop.Addin.Services
                 tempFile = tempFile.Insert(lastIndex, " - Copy");
 
                 int extraCopyIndex = 1;
+                string firstTempFile = tempFile;
                 while (File.Exists(tempFile))
                 {
-                    tempFile = tempFile.Insert(lastIndex, "(" + (++extraCopyIndex).ToString() + ")");
+                    tempFile = firstTempFile.Insert(lastIndex, "(" + (++extraCopyIndex).ToString() + ")");
                 }
 
-                File.Copy(fileName, tempFile);
+                try
+                {
+                    File.Copy(fileName, tempFile);
+                }
+                catch { }
 
                 // A copy that is not on disk afterwards is recorded as a conversion error, and
                 // that file is skipped.
@@ -720,13 +726,15 @@ namespace Flex.Desktop.Addin.Services
                         newDocument = document.Application.OpenDocumentFile(tempFile);
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Serilog.Log.ForContext(typeof(RevitService)).Warning(ex, "Failed to open linked model {fileName}", fileName);
                     newDocument = null;
                 }
                 if (newDocument == null)
                 {
                     fileOpeningErrors.Add(fileName);
+                    File.Delete(tempFile);
                     continue;
                 }
 
@@ -856,12 +864,20 @@ namespace Flex.Desktop.Addin.Services
                                 exportOptions.AddOption(transformOptionName, fileNameList[ii]);
                             }
                         }
-                        var destFolder = Path.GetDirectoryName(fileNameList[0]);
-                        var destFile = Path.GetFileName(fileNameList[0]);
-                        newDocument.Export(destFolder, destFile, exportOptions);
+                        // A file whose instances were all skipped has nothing to export.
+                        if (exportedLinkInstancesCount > 0)
+                        {
+                            var destFolder = Path.GetDirectoryName(fileNameList[0]);
+                            var destFile = Path.GetFileName(fileNameList[0]);
+                            newDocument.Export(destFolder, destFile, exportOptions);
+                        }
                     }
                     catch (Exception ex)
                     {
+                        // The copy is closed and deleted before the failure goes on.
+                        transaction.RollBack();
+                        newDocument.Close(false);
+                        File.Delete(tempFile);
                         throw new Exception("Failed to convert linked model " + fileName, ex);
                     }
                     transaction.RollBack();
