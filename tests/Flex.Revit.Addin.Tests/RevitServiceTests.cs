@@ -45,6 +45,18 @@ namespace Flex.Revit.Addin.Tests
             Assert.Equal(template.View3dUniqueId, back.View3dUniqueId);
             Assert.Equal(new[] { "a", "b" }, back.ViewUniqueIds);
             Assert.Empty(FlexSettings.Load(new Host().Document).MessageTemplateSettings);
+
+            // The communication profile on a 3D view keeps its workspace and asset too.
+            var view = host.Document.Get<View3D>().First();
+            using (var t = new Transaction(host.Document, "Profile"))
+            {
+                t.Start();
+                new FlexCommunicationProfile { TenantId = "me", AssetId = 7 }.Save(view);
+                t.Commit();
+            }
+            var profile = FlexCommunicationProfile.Load(view);
+            Assert.Equal("me", profile.TenantId);
+            Assert.Equal(7, profile.AssetId);
         }
 
         [Fact]

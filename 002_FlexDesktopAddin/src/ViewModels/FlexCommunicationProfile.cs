@@ -117,6 +117,8 @@ namespace Flex.Desktop.Addin.ViewModels
             if (flexEntity.IsValid())
             {
                 profile.CommunicationViewUniqueId = flexEntity.Get<string>("CommunicationViewUniqueId");
+                profile.TenantId = flexEntity.Get<string>("TenantId");
+                profile.AssetId = flexEntity.Get<int>("AssetId");
                 profile.sheetUniqueIds = flexEntity.Get<IList<string>>("SheetUniqueIds");
                 profile.scheduleUniqueIds = flexEntity.Get<IList<string>>("ScheduleUniqueIds");
             }
