@@ -84,12 +84,20 @@ namespace Flex.Revit.Addin.Tests
             Assert.Equal(2, threeD.Count);
             views.Update(new FlexViewMetaData(added) { ViewName = "Renamed" });
             Assert.Equal("Renamed", threeD.Last().ViewName);
+            threeD.Last().IsSelected = true;
+            Assert.Equal(2, threeD.CountSelected);
             Assert.True(views.Remove(added.Id));
             Assert.Single(threeD);
+            Assert.Equal(1, threeD.CountSelected);
 
+            var first = threeD.Single();
             views.ClearViews();
             Assert.Same(threeD, views.ThreeDViews());
             Assert.Empty(threeD);
+            Assert.Equal(0, threeD.CountSelected);
+            // A cleared view no longer counts.
+            first.IsSelected = false;
+            Assert.Equal(0, threeD.CountSelected);
             Assert.Single(views);
         }
 

@@ -33,14 +33,16 @@ namespace Flex.Desktop.Addin.ViewModels
 
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
-            // Item subscriptions follow membership, so removed or replaced items no longer change
-            // the count.
+            // Item subscriptions and the count follow membership, so removed or replaced items no
+            // longer change the count.
             if (e.Action == NotifyCollectionChangedAction.Remove ||
                 e.Action == NotifyCollectionChangedAction.Replace)
             {
                 foreach (FlexViewMetaData item in e.OldItems)
                 {
                     item.SelectionStateChanged -= ItemStateChanged;
+                    if (item.IsSelected)
+                        CountSelected--;
                 }
             }
             if (e.Action == NotifyCollectionChangedAction.Add ||
@@ -49,6 +51,8 @@ namespace Flex.Desktop.Addin.ViewModels
                 foreach (FlexViewMetaData item in e.NewItems)
                 {
                     item.SelectionStateChanged += ItemStateChanged;
+                    if (item.IsSelected)
+                        CountSelected++;
                 }
             }
             base.OnCollectionChanged(e);
@@ -87,8 +91,28 @@ namespace Flex.Desktop.Addin.ViewModels
             base.RemoveItem(index);
         }
 
+        protected override void SetItem(int index, FlexViewMetaData item)
+        {
+            // As in InsertItem, an item whose UniqueId another item holds is dropped silently.
+            metaDataIds.Remove(this[index].UniqueId);
+            if (metaDataIds.Add(item.UniqueId))
+            {
+                base.SetItem(index, item);
+            }
+            else
+            {
+                metaDataIds.Add(this[index].UniqueId);
+            }
+        }
+
         protected override void ClearItems()
         {
+            // A reset names no old items, so the subscriptions and the count are dropped here.
+            foreach (var item in Items)
+            {
+                item.SelectionStateChanged -= ItemStateChanged;
+            }
+            CountSelected = 0;
             base.ClearItems();
             metaDataIds.Clear();
         }
