@@ -38,7 +38,7 @@ namespace Autodesk.Revit.DB
     public enum ViewType { FloorPlan, CeilingPlan, Elevation, ThreeD, Schedule, DrawingSheet, AreaPlan, Section }
     public enum ViewFamily { ThreeDimensional }
     public enum ViewDetailLevel { Coarse, Fine }
-    public enum DisplayStyle { Shading, Realistic }
+    public enum DisplayStyle { Shading, FlatColors }
     public enum StorageType { Integer, Double, String }
     public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed }
     public enum ChangePriority { Views }

@@ -129,6 +129,13 @@ namespace Flex.Revit.Addin.Tests
             Assert.Single(doc.Get<ViewFamilyType>(), t => t.Name == RevitService.FlexViewTypeName);
             Assert.Equal(new[] { RevitService.FlexDefaultViewName, "Second" }, RevitService.GetFlex3DViews(doc).Select(v => v.Name));
             Assert.Equal(first.UniqueId, RevitService.GetFlex3DView(doc).UniqueId);
+            using (var t = new Transaction(doc, "Style"))
+            {
+                t.Start();
+                Assert.True(first.SetConsistentColourRendering(doc));
+                t.Commit();
+            }
+            Assert.Equal((int)DisplayStyle.FlatColors, doc.GetElement(first.UniqueId).get_Parameter(BuiltInParameter.MODEL_GRAPHICS_STYLE).AsInteger());
 
             Assert.Equal("Renamed", RevitService.RenameTemplate(doc, second.UniqueId, "Renamed").ViewName);
             Assert.Equal("Renamed", doc.GetElement(second.UniqueId).Name);

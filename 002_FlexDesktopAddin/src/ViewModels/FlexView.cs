@@ -317,7 +317,7 @@ namespace Flex.Desktop.Addin.ViewModels
             if (activeDoc.GetElement(this.UniqueId) is View3D v3)
             {
                 // Setting the parameter edits the document, so a transaction must be open.
-                v3.get_Parameter(BuiltInParameter.MODEL_GRAPHICS_STYLE).Set((int)DisplayStyle.Realistic);
+                v3.get_Parameter(BuiltInParameter.MODEL_GRAPHICS_STYLE).Set((int)DisplayStyle.FlatColors);
                 return true;
             }
             return false;
