@@ -144,6 +144,13 @@ namespace Flex.Revit.Addin.Tests
         }
 
         [Fact]
+        public void Parameter_names_are_equal_ignoring_case()
+        {
+            var names = new[] { "Mark", "MARK" }.Select(n => new ParameterViewModel(TypeOrInstance.INSTANCE, ElementId.InvalidElementId, n));
+            Assert.Single(names.Distinct(new ParameterViewModelNameComparer()));
+        }
+
+        [Fact]
         public void Address_building_name_and_schedule_definition()
         {
             var doc = new Host().Document;

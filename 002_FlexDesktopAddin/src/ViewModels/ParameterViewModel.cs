@@ -50,7 +50,7 @@ namespace Flex.Desktop.Addin.ViewModels
 
         public int GetHashCode(ParameterViewModel obj)
         {
-            return obj.Name.GetHashCode();
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(obj.Name);
         }
     }
     /// <summary>
