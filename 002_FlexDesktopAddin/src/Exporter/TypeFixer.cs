@@ -47,6 +47,7 @@ namespace Flex.Desktop.Addin.Exporter
         public void FixElementTypes()
         {
             var toDelete = new List<IIfcRelDefinesByType>();
+            var survivors = new List<IIfcRelDefinesByType>();
             using (var txn = _model.BeginTransaction("Fixing element types"))
             {
                 // Each group holds the exported elements whose Revit element has the same type id.
@@ -86,9 +87,10 @@ namespace Flex.Desktop.Addin.Exporter
                     // this will merge identical types into 1
                     elements = rels.SelectMany(r => r.RelatedObjects).OfType<IIfcElement>().Distinct().ToList();
                     // The first remaining relation survives and receives all elements. The other
-                    // relations and their types are deleted.
+                    // relations and their types are deleted, unless they survive in another group.
                     var rel = rels[0];
                     rels.RemoveAt(0);
+                    survivors.Add(rel);
 
                     // fix name, we allow name overrides for types
                     FixName(rel.RelatingType, type);
@@ -107,8 +109,9 @@ namespace Flex.Desktop.Addin.Exporter
                 }
 
                 // Deletion waits until all groups are processed. Distinct is needed because one
-                // relation can be collected by more than one group.
-                toDelete.Distinct().ToList().ForEach(
+                // relation can be collected by more than one group, and a relation that survives
+                // in one group is kept even where another group collected it.
+                toDelete.Distinct().Except(survivors).ToList().ForEach(
                     r =>
                     {
                         _model.Delete(r.RelatingType);

@@ -38,15 +38,19 @@ namespace Flex.Desktop.Addin.Utilities
                     switch (element)
                     {
                         // Tags are replaced by the room, space or area they label, so callers get
-                        // the tagged element rather than the annotation.
+                        // the tagged element rather than the annotation. A tag whose element is
+                        // not in this model gives nothing.
                         case RoomTag roomTag:
-                            yield return roomTag.Room;
+                            if (roomTag.Room != null)
+                                yield return roomTag.Room;
                             break;
                         case SpaceTag spaceTag:
-                            yield return spaceTag.Space;
+                            if (spaceTag.Space != null)
+                                yield return spaceTag.Space;
                             break;
                         case AreaTag areaTag:
-                            yield return areaTag.Area;
+                            if (areaTag.Area != null)
+                                yield return areaTag.Area;
                             break;
                         default:
                             yield return element;
