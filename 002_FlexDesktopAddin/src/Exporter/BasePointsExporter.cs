@@ -95,7 +95,7 @@ namespace Flex.Desktop.Addin.Exporter
                                 create.PropertySingleValue(p =>
                                 {
                                     p.Name = "ProjectAngleToNorth";
-                                    p.NominalValue = new IfcLengthMeasure(angle);
+                                    p.NominalValue = new IfcPlaneAngleMeasure(angle);
                                 }),
                                 create.PropertySingleValue(p =>
                                 {

@@ -214,7 +214,8 @@ namespace Flex.Desktop.Addin.Exporter
         private void AssociateClassification(IIfcObjectDefinition obj, string identifier)
         {
             var reference = GetReferenceRelation(identifier);
-            reference.RelatedObjects.Add(obj);
+            if (!reference.RelatedObjects.Contains(obj))
+                reference.RelatedObjects.Add(obj);
         }
 
 

@@ -399,7 +399,8 @@ namespace Flex.Desktop.Addin.ExternalEvents
                                         System.Windows.Threading.DispatcherPriority.Background);
                                     // Only faulted tasks stop the flow here; the bool results are
                                     // not read. Any fault is wrapped in a FlexRevitException, and
-                                    // that reaches the general catch, which cleans up the export.
+                                    // that reaches the general catch, which cleans up the export;
+                                    // a cancellation goes on to the cancellation catch.
                                     await Task.WhenAll(UploadTasks).ConfigureAwait(true);
                                     flexProgressDlg.Dispatcher.Invoke(
                                         () => flexProgressDlg.PanelSubMessage = "Upload to Flex completed",
@@ -407,7 +408,7 @@ namespace Flex.Desktop.Addin.ExternalEvents
                                     flexProgressDlg.MessageLogger.Information("Upload to Flex completed");
                                     cToken.ThrowIfCancellationRequested();
                                 }
-                                catch (Exception ex)
+                                catch (Exception ex) when (!(ex is OperationCanceledException))
                                 {
                                     flexProgressDlg.MessageLogger.Error(ex, "Failed to upload comms sheet data");
                                     throw new FlexRevitException(
@@ -446,7 +447,7 @@ namespace Flex.Desktop.Addin.ExternalEvents
                                         .Start(
                                             editPage);
                                 }
-                                catch (Exception ex)
+                                catch (Exception ex) when (!(ex is OperationCanceledException))
                                 {
                                     flexProgressDlg.MessageLogger.Error(ex,
                                         "Failed to update conversation");
@@ -980,7 +981,7 @@ namespace Flex.Desktop.Addin.ExternalEvents
             }
             else
             {
-                LogInService.SignOutAsync();
+                await LogInService.SignOutAsync().ConfigureAwait(false);
             }
         }
 

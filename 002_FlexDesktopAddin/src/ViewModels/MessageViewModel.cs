@@ -655,7 +655,7 @@ namespace Flex.Desktop.Addin.ViewModels
                     // No change so leave.
                     if (!File.Exists(settingsPath))
                     {
-                        File.Create(settingsPath);
+                        File.Create(settingsPath).Dispose();
                     }
                     return;
                 }
@@ -1059,7 +1059,7 @@ namespace Flex.Desktop.Addin.ViewModels
 
                     if (!File.Exists(settingsPath))
                     {
-                        File.Create(settingsPath);
+                        File.Create(settingsPath).Dispose();
                     }
                 }
             }
