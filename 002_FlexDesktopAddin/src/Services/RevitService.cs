@@ -734,7 +734,11 @@ namespace Flex.Desktop.Addin.Services
                 if (newDocument == null)
                 {
                     fileOpeningErrors.Add(fileName);
-                    File.Delete(tempFile);
+                    try
+                    {
+                        File.Delete(tempFile);
+                    }
+                    catch { }
                     continue;
                 }
 
@@ -877,7 +881,11 @@ namespace Flex.Desktop.Addin.Services
                         // The copy is closed and deleted before the failure goes on.
                         transaction.RollBack();
                         newDocument.Close(false);
-                        File.Delete(tempFile);
+                        try
+                        {
+                            File.Delete(tempFile);
+                        }
+                        catch { }
                         throw new Exception("Failed to convert linked model " + fileName, ex);
                     }
                     transaction.RollBack();
