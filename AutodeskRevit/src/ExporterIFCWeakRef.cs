@@ -42,7 +42,7 @@ namespace Autodesk.Revit
         ExporterIFCProxy* pLink = m_weakPtr;
         // Null check makes repeated calls do nothing.
         if (pLink != (ExporterIFCProxy*) 0)
-          Module1.ReleaseAzProxyLinkOptionalDelete(pLink, 1U);
+          Module1.ReleaseExporterIFCProxyLinkOptionalDelete(pLink, 1U);
       }
       finally
       {

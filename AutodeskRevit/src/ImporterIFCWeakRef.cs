@@ -41,7 +41,7 @@ namespace Autodesk.Revit
         ImporterIFCProxy* pLink = m_weakPtr;
         // A null link means the weak link is already released.
         if (pLink != (ImporterIFCProxy*) 0)
-          Module1.ReleaseEwProxyLinkOptionalDelete(pLink, 1U);
+          Module1.ReleaseImporterIFCProxyLinkOptionalDelete(pLink, 1U);
       }
       finally
       {

@@ -42,7 +42,7 @@ namespace Autodesk.Revit
         LevelInfoProxy* pLink = m_weakPtr;
         // Null check makes calling this again after disposal do nothing.
         if (pLink != (LevelInfoProxy*) 0)
-          Module1.ReleaseAyProxyLinkOptionalDelete(pLink, 1U);
+          Module1.ReleaseLevelInfoProxyLinkOptionalDelete(pLink, 1U);
       }
       finally
       {

@@ -71,7 +71,7 @@ internal partial class Module1
   /// Same destroy-then-optionally-free contract as ReleaseProxyLinkOptionalDelete, applied to a
   /// different handle type whose layout starts with a ProxyLink.
   /// </summary>
-  internal static unsafe void* ReleaseAyProxyLinkOptionalDelete(ay* target, uint flags)
+  internal static unsafe void* ReleaseLevelInfoProxyLinkOptionalDelete(LevelInfoProxy* target, uint flags)
   {
     DestroyProxyLink((ProxyLink*) target);
     if ((flags & 1u) != 0u)
@@ -82,10 +82,10 @@ internal partial class Module1
   }
 
   /// <summary>
-  /// Same destroy-then-optionally-free contract. The cast to ProxyLink relies on az beginning with
-  /// the proxy-link layout.
+  /// Same destroy-then-optionally-free contract. The cast to ProxyLink relies on ExporterIFCProxy
+  /// beginning with the proxy-link layout.
   /// </summary>
-  internal static unsafe void* ReleaseAzProxyLinkOptionalDelete(az* target, uint flags)
+  internal static unsafe void* ReleaseExporterIFCProxyLinkOptionalDelete(ExporterIFCProxy* target, uint flags)
   {
     DestroyProxyLink((ProxyLink*) target);
     if ((flags & 1u) != 0u)
@@ -105,10 +105,10 @@ internal partial class Module1
   }
 
   /// <summary>
-  /// Same destroy-then-optionally-free contract for ew. Bit 0 of flags decides whether the storage
-  /// is released after teardown.
+  /// Same destroy-then-optionally-free contract for ImporterIFCProxy. Bit 0 of flags decides whether
+  /// the storage is released after teardown.
   /// </summary>
-  internal static unsafe void* ReleaseEwProxyLinkOptionalDelete(ew* target, uint flags)
+  internal static unsafe void* ReleaseImporterIFCProxyLinkOptionalDelete(ImporterIFCProxy* target, uint flags)
   {
     DestroyProxyLink((ProxyLink*) target);
     if ((flags & 1u) != 0u)

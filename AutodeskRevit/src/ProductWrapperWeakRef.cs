@@ -52,7 +52,7 @@ namespace Autodesk.Revit
         ProductWrapperProxy* pLink = m_weakPtr;
         // Null means the link is already released, so nothing is done.
         if (pLink != (ProductWrapperProxy*) 0)
-          Module1.bfc(pLink, 1U);
+          Module1.ReleaseProductWrapperProxyLinkOptionalDelete(pLink, 1U);
       }
       finally
       {

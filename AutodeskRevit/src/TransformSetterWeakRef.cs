@@ -53,7 +53,7 @@ namespace Autodesk.Revit
         TransformSetterProxy* pLink = m_weakPtr;
         // A null link means the link is already released, so nothing is done.
         if (pLink != (TransformSetterProxy*) 0)
-          Module1.bfb(pLink, 1U);
+          Module1.ReleaseTransformSetterProxyLinkOptionalDelete(pLink, 1U);
       }
       finally
       {
