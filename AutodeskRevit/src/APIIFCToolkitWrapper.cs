@@ -47,7 +47,7 @@ namespace Autodesk.Revit {
       internal unsafe global::IFCFileOwner* getValidPtr () {
          global::IFCFileOwner* proxyObject;
          global::Module1.validateManagedInstance ( m_weakPtr );
-         proxyObject = ( ( global::IFCFileOwner* ) global::Module1.bxj ( ( global::ProxyLink* ) m_weakPtr ) );
+         proxyObject = ( ( global::IFCFileOwner* ) global::Module1.GetProxyLinkTarget ( ( global::ProxyLink* ) m_weakPtr ) );
          global::Module1.validateNativeInstance ( proxyObject );
          return proxyObject;
       }
@@ -87,14 +87,14 @@ namespace Autodesk.Revit.DB.IFC {
             if ( disposing ) {
                global::IFCFileOwner* nativeObject;
                nativeObject = @object;
-               global::Module1.cnz ( nativeObject );
+               global::Module1.DestroyIFCFileOwner ( nativeObject );
                global::Module1.delete ( nativeObject );
-            } else if ( global::Module1.cnw () != null ) {
+            } else if ( global::Module1.GetRevitApplication () != null ) {
                global::RevitApplication* application;
                global::IFCFileOwner* proxyLink;
-               application = global::Module1.cnw ();
+               application = global::Module1.GetRevitApplication ();
                proxyLink = m_pOwnedObject;
-               global::Module1.bhx ( global::Module1.bzm ( application ), proxyLink );
+               global::Module1.DiscardIFCFileOwner ( global::Module1.GetDiscardedObjectsHospice ( application ), proxyLink );
             }
             m_pOwnedObject = null;
          }

@@ -76,7 +76,7 @@ namespace Autodesk.Revit
     internal unsafe IFCLevelInfo* getValidPtr()
     {
       Module1.validateManagedInstance((void *) m_weakPtr);
-      IFCLevelInfo* pNative = (IFCLevelInfo*) Module1.bxj((ProxyLink*) m_weakPtr);
+      IFCLevelInfo* pNative = (IFCLevelInfo*) Module1.GetProxyLinkTarget((ProxyLink*) m_weakPtr);
       Module1.validateNativeInstance((void *) pNative);
       return pNative;
     }

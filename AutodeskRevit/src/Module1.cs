@@ -20,20 +20,20 @@ internal partial class Module1 {
          RuntimeHelpers.PrepareConstrainedRegions();
          try {
          } finally {
-            Interlocked.Increment(ref aso);
+            Interlocked.Increment(ref ModuleLoadCount);
             flag = true;
          }
-         bwc(n);
+         InitializeLanguageSupport(n);
       } catch (Exception obj) {
          if (flag) {
-            bwh(n, obj);
+            CleanupFailedInitialization(n, obj);
          }
-         bve(GetHandleMessage((GcHandleSlot*)n), obj);
+         ReportModuleLoadFailure(GetHandleMessage((GcHandleSlot*)n), obj);
       } catch {
          if (flag) {
-            bwh(n, null);
+            CleanupFailedInitialization(n, null);
          }
-         bve(GetHandleMessage((GcHandleSlot*)n), null);
+         ReportModuleLoadFailure(GetHandleMessage((GcHandleSlot*)n), null);
       }
    }
 
@@ -86,14 +86,14 @@ internal partial class Module1 {
    [DebuggerStepThrough]
    internal static unsafe void SetStoredValue( object value) {
       StoredValueHandle = null;
-      bws(value);
+      StoreValue(value);
    }
 
    [SecuritySafeCritical]
    [DebuggerStepThrough]
    [return: MarshalAs(UnmanagedType.U1)]
    internal static bool IsLockCreated() {
-      return bwt() != null;
+      return GetLockObject() != null;
    }
 
    /// <summary>
@@ -116,20 +116,20 @@ internal partial class Module1 {
       // When the last user leaves, the count reaches 0 and the module lock is torn down.
       InitCount--;
       if (InitCount == 0) {
-         bwu();
+         DestroyLock();
       }
    }
 
    [SecurityCritical]
    [DebuggerStepThrough]
    internal static void EnterLock() {
-      Monitor.Enter(bwt());
+      Monitor.Enter(GetLockObject());
    }
 
    [SecurityCritical]
    [DebuggerStepThrough]
    internal static void ExitLock() {
-      Monitor.Exit(bwt());
+      Monitor.Exit(GetLockObject());
    }
 
    /// <summary>
@@ -182,9 +182,9 @@ internal partial class Module1 {
          // 256 bytes hold 32 eight-byte entries, which is why the size is set to 32. The begin and
          // end pointers start equal, so the list starts empty.
          IntPtr block = Marshal.AllocHGlobal(256);
-         asz = (delegate*<void>*)EncodePointer(block.ToPointer());
-         ata = asz;
-         asy = 32ul;
+         __onexitbegin_m = (delegate*<void>*)EncodePointer(block.ToPointer());
+         __onexitend_m = __onexitbegin_m;
+         __exit_list_size = 32ul;
          result = 1;
       }
       return result;

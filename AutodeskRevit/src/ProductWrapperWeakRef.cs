@@ -37,7 +37,7 @@ namespace Autodesk.Revit
     internal unsafe IFCAPIProductWrapper* getValidPtr()
     {
       Module1.validateManagedInstance((void *) m_weakPtr);
-      IFCAPIProductWrapper* pNative = (IFCAPIProductWrapper*) Module1.bxj((ProxyLink*) m_weakPtr);
+      IFCAPIProductWrapper* pNative = (IFCAPIProductWrapper*) Module1.GetProxyLinkTarget((ProxyLink*) m_weakPtr);
       Module1.validateNativeInstance((void *) pNative);
       return pNative;
     }

@@ -32,13 +32,13 @@ namespace Autodesk.Revit
     }
 
     /// <summary>
-    /// Validates the weak link, resolves it with bxj, then validates the native result before
-    /// returning it.
+    /// Validates the weak link, resolves it with GetProxyLinkTarget, then validates the native
+    /// result before returning it.
     /// </summary>
     internal unsafe IFCAPITmpTrfSetter* getValidPtr()
     {
       Module1.validateManagedInstance((void *) m_weakPtr);
-      IFCAPITmpTrfSetter* pNative = (IFCAPITmpTrfSetter*) Module1.bxj((ProxyLink*) m_weakPtr);
+      IFCAPITmpTrfSetter* pNative = (IFCAPITmpTrfSetter*) Module1.GetProxyLinkTarget((ProxyLink*) m_weakPtr);
       Module1.validateNativeInstance((void *) pNative);
       return pNative;
     }

@@ -41,16 +41,16 @@ namespace Autodesk.Revit.DB.IFC
         if (disposing)
         {
           global::ExporterIFC* pExporterIfc = pAsExporterIfc;
-          global::Module1.bzl(pExporterIfc);
+          global::Module1.DestroyExporterIFC(pExporterIfc);
           global::Module1.delete((void *) pExporterIfc);
         }
         else
         {
-          if (global::Module1.cnw() != null)
+          if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.cnw();
+            global::RevitApplication* app = global::Module1.GetRevitApplication();
             global::ExporterIFC* pObject = m_pOwnedObject;
-            global::Module1.bgv(global::Module1.bzm(app), pObject);
+            global::Module1.DiscardExporterIFC(global::Module1.GetDiscardedObjectsHospice(app), pObject);
           }
         }
         m_pOwnedObject = (global::ExporterIFC*) 0;

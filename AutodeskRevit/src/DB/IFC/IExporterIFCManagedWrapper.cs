@@ -21,13 +21,13 @@ namespace Autodesk.Revit.DB.IFC
 			Autodesk.Revit.DB.Document managedDocument = null;
 			// Each native proxy argument is turned into its managed wrapper before the add-in is
 			// called; a null input presumably leaves the wrapper null.
-			Module1.aar(document, ref managedDocument);
+			Module1.ConvertDocumentToManaged(document, ref managedDocument);
 			
 			Autodesk.Revit.DB.IFC.ExporterIFC managedExporter = null;
-			Module1.aas(exporter, ref managedExporter);
+			Module1.ConvertExporterIfcToManaged(exporter, ref managedExporter);
 			
 			Autodesk.Revit.DB.View managedFilterView = null;
-			Module1.st(filterView, ref managedFilterView);
+			Module1.ConvertViewToManaged(filterView, ref managedFilterView);
 			
 			// getManagedIExporterIFC returns null if the held instance is not an IExporterIFC,
 			// which would throw here.

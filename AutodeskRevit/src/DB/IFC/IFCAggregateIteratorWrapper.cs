@@ -49,14 +49,14 @@ namespace Autodesk.Revit.DB.IFC {
                nativeObject = @object;
                // This call runs before the delete on the same pointer, so the order must stay as
                // it is.
-               global::Module1.cdv ( nativeObject );
+               global::Module1.DestroyIFCAggregateIterator ( nativeObject );
                global::Module1.delete ( nativeObject );
-            } else if ( global::Module1.cnw () != null ) {
+            } else if ( global::Module1.GetRevitApplication () != null ) {
                global::RevitApplication* application;
                global::IFCAggregateIterator* proxyLink;
-               application = global::Module1.cnw ();
+               application = global::Module1.GetRevitApplication ();
                proxyLink = m_pOwnedObject;
-               global::Module1.bhr ( global::Module1.bzm ( application ), proxyLink );
+               global::Module1.DiscardIFCAggregateIterator ( global::Module1.GetDiscardedObjectsHospice ( application ), proxyLink );
             }
             // Cleared on both paths so a repeat release does nothing.
             m_pOwnedObject = null;
@@ -151,8 +151,8 @@ namespace Autodesk.Revit.DB.IFC {
          if ( @object != null ) {
             if ( disposing ) {
                global::Module1.delete ( @object );
-            } else if ( global::Module1.cnw () != null ) {
-               global::Module1.bhs ( global::Module1.bzm ( global::Module1.cnw () ), m_pOwnedObject );
+            } else if ( global::Module1.GetRevitApplication () != null ) {
+               global::Module1.DiscardIFCAggregate ( global::Module1.GetDiscardedObjectsHospice ( global::Module1.GetRevitApplication () ), m_pOwnedObject );
             }
             // Cleared so a repeat release does nothing.
             m_pOwnedObject = null;

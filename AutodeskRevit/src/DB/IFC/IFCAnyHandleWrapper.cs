@@ -38,8 +38,8 @@ namespace Autodesk.Revit.DB.IFC {
          if ( @object != null ) {
             if ( disposing ) {
                global::Module1.delete ( @object );
-            } else if ( global::Module1.cnw () != null ) {
-               global::Module1.bht ( global::Module1.bzm ( global::Module1.cnw () ), m_pOwnedObject );
+            } else if ( global::Module1.GetRevitApplication () != null ) {
+               global::Module1.DiscardIFCAnyHandle ( global::Module1.GetDiscardedObjectsHospice ( global::Module1.GetRevitApplication () ), m_pOwnedObject );
             }
             // Cleared so a second release does nothing.
             m_pOwnedObject = null;
@@ -59,7 +59,7 @@ namespace Autodesk.Revit.DB.IFC {
          if ( null == ( object ) second ) {
             return false;
          }
-         return global::Module1.bxq ( first.getNativeObjectAsIFCAnyHandle (), second.getNativeObjectAsIFCAnyHandle () );
+         return global::Module1.IFCAnyHandleEquals ( first.getNativeObjectAsIFCAnyHandle (), second.getNativeObjectAsIFCAnyHandle () );
       }
 
       [return: global::System.Runtime.InteropServices.MarshalAs ( global::System.Runtime.InteropServices.UnmanagedType.U1 )]
@@ -70,7 +70,7 @@ namespace Autodesk.Revit.DB.IFC {
          if ( null == ( object ) second ) {
             return true;
          }
-         return !global::Module1.bxq ( first.getNativeObjectAsIFCAnyHandle (), second.getNativeObjectAsIFCAnyHandle () );
+         return !global::Module1.IFCAnyHandleEquals ( first.getNativeObjectAsIFCAnyHandle (), second.getNativeObjectAsIFCAnyHandle () );
       }
 
       [return: global::System.Runtime.InteropServices.MarshalAs ( global::System.Runtime.InteropServices.UnmanagedType.U1 )]

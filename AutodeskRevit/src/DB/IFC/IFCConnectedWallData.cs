@@ -41,8 +41,8 @@ namespace Autodesk.Revit.DB.IFC
     }
 
     /// <summary>
-    /// Disposing calls clk and then delete here. Finalizing passes the object through the
-    /// application, and only if cnw returns one.
+    /// Disposing calls DestroyIFCConnectedWallData and then delete here. Finalizing passes the
+    /// object through the application, and only if GetRevitApplication returns one.
     /// </summary>
     protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
@@ -52,17 +52,17 @@ namespace Autodesk.Revit.DB.IFC
         if (disposing)
         {
           global::IFCConnectedWallData* pIfcConnectedWallData = pAsIfcConnectedWallData;
-          global::Module1.clk(pIfcConnectedWallData);
+          global::Module1.DestroyIFCConnectedWallData(pIfcConnectedWallData);
           global::Module1.delete((void *) pIfcConnectedWallData);
         }
         else
         {
           // If no application remains at finalization, the native object is not released.
-          if (global::Module1.cnw() != null)
+          if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.cnw();
+            global::RevitApplication* app = global::Module1.GetRevitApplication();
             global::IFCConnectedWallData* pObject = m_pOwnedObject;
-            global::Module1.bgu(global::Module1.bzm(app), pObject);
+            global::Module1.DiscardIFCConnectedWallData(global::Module1.GetDiscardedObjectsHospice(app), pObject);
           }
         }
         // Cleared in every branch so that later release calls do nothing.

@@ -43,14 +43,14 @@ namespace Autodesk.Revit.DB.IFC {
                nativeObject = @object;
                // This call comes before the delete and runs on the same pointer, so it must never
                // move after it.
-               global::Module1.cad ( nativeObject );
+               global::Module1.DestroyEDMSelect ( nativeObject );
                global::Module1.delete ( nativeObject );
-            } else if ( global::Module1.cnw () != null ) {
+            } else if ( global::Module1.GetRevitApplication () != null ) {
                global::RevitApplication* application;
                global::EDMSelect* proxyLink;
-               application = global::Module1.cnw ();
+               application = global::Module1.GetRevitApplication ();
                proxyLink = m_pOwnedObject;
-               global::Module1.bhq ( global::Module1.bzm ( application ), proxyLink );
+               global::Module1.DiscardEDMSelect ( global::Module1.GetDiscardedObjectsHospice ( application ), proxyLink );
             }
             // Cleared in both branches so a second Dispose or a later finalizer does nothing.
             m_pOwnedObject = null;
@@ -71,7 +71,7 @@ namespace Autodesk.Revit.DB.IFC {
             return false;
          }
          // Calling this on a disposed wrapper passes a null native pointer on to the comparison.
-         return global::Module1.bxg ( first.getNativeObjectAsEDMSelect (), second.getNativeObjectAsEDMSelect () );
+         return global::Module1.EDMSelectEquals ( first.getNativeObjectAsEDMSelect (), second.getNativeObjectAsEDMSelect () );
       }
 
       [return: global::System.Runtime.InteropServices.MarshalAs ( global::System.Runtime.InteropServices.UnmanagedType.U1 )]
@@ -82,7 +82,7 @@ namespace Autodesk.Revit.DB.IFC {
          if ( null == ( object ) second ) {
             return true;
          }
-         return !global::Module1.bxg ( first.getNativeObjectAsEDMSelect (), second.getNativeObjectAsEDMSelect () );
+         return !global::Module1.EDMSelectEquals ( first.getNativeObjectAsEDMSelect (), second.getNativeObjectAsEDMSelect () );
       }
 
       [return: global::System.Runtime.InteropServices.MarshalAs ( global::System.Runtime.InteropServices.UnmanagedType.U1 )]
@@ -102,7 +102,7 @@ namespace Autodesk.Revit.DB.IFC {
       /// Hash comes from the native value, so it agrees with the native equality used by ==.
       /// </summary>
       public override unsafe int GetHashCode () {
-         return global::Module1.bxh ( getNativeObjectAsEDMSelect () );
+         return global::Module1.EDMSelectHashCode ( getNativeObjectAsEDMSelect () );
       }
 
       protected unsafe global::EDMSelect* getNativeObject () {

@@ -57,12 +57,13 @@ namespace Autodesk.Revit.DB.IFC
         }
         else
         {
-          // The finalizer path releases through the application, and only when cnw returns one.
-          if (global::Module1.cnw() != null)
+          // The finalizer path releases through the application, and only when GetRevitApplication
+          // returns one.
+          if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.cnw();
+            global::RevitApplication* app = global::Module1.GetRevitApplication();
             global::CanExportExtrusionInfo* pObject = m_pOwnedObject;
-            global::Module1.bia(global::Module1.bzm(app), pObject);
+            global::Module1.DiscardCanExportExtrusionInfo(global::Module1.GetDiscardedObjectsHospice(app), pObject);
           }
         }
         // Cleared on both paths so a second Dispose, or the finalizer after Dispose, releases

@@ -41,8 +41,9 @@ namespace Autodesk.Revit.DB.IFC
     }
 
     /// <summary>
-    /// Dispose runs cna and then delete on the calling thread. Finalization instead passes the
-    /// object through the application, and skips that when cnw returns null.
+    /// Dispose runs DestroyIFCExportBodyParams and then delete on the calling thread. Finalization
+    /// instead passes the object through the application, and skips that when GetRevitApplication
+    /// returns null.
     /// </summary>
     protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
@@ -52,16 +53,16 @@ namespace Autodesk.Revit.DB.IFC
         if (disposing)
         {
           global::IFCExportBodyParams* pIfcExportBodyParams = pAsIfcExportBodyParams;
-          global::Module1.cna(pIfcExportBodyParams);
+          global::Module1.DestroyIFCExportBodyParams(pIfcExportBodyParams);
           global::Module1.delete((void *) pIfcExportBodyParams);
         }
         else
         {
-          if (global::Module1.cnw() != null)
+          if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.cnw();
+            global::RevitApplication* app = global::Module1.GetRevitApplication();
             global::IFCExportBodyParams* pObject = m_pOwnedObject;
-            global::Module1.bgs(global::Module1.bzm(app), pObject);
+            global::Module1.DiscardIFCExportBodyParams(global::Module1.GetDiscardedObjectsHospice(app), pObject);
           }
         }
         // Cleared on every non-null path, so a second release does nothing.

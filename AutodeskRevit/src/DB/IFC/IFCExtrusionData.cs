@@ -43,7 +43,7 @@ namespace Autodesk.Revit.DB.IFC
 
     /// <summary>
     /// Dispose frees the object on the calling thread. The finalizer instead passes it through the
-    /// application and skips the release when cnw returns null.
+    /// application and skips the release when GetRevitApplication returns null.
     /// </summary>
     protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
@@ -53,18 +53,18 @@ namespace Autodesk.Revit.DB.IFC
         if (disposing)
         {
           global::IFCExtrusionData* pIfcExtrusionData = pAsIfcExtrusionData;
-          global::Module1.caj(pIfcExtrusionData);
+          global::Module1.DestroyIFCExtrusionData(pIfcExtrusionData);
           global::Module1.delete((void *) pIfcExtrusionData);
         }
         else
         {
           // Finalizers can run after the application is gone, so the native handoff happens only
-          // while cnw is non-null.
-          if (global::Module1.cnw() != null)
+          // while GetRevitApplication is non-null.
+          if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.cnw();
+            global::RevitApplication* app = global::Module1.GetRevitApplication();
             global::IFCExtrusionData* pObject = m_pOwnedObject;
-            global::Module1.bhz(global::Module1.bzm(app), pObject);
+            global::Module1.DiscardIFCExtrusionData(global::Module1.GetDiscardedObjectsHospice(app), pObject);
           }
         }
         // Cleared in every branch, so any release after the first does nothing.

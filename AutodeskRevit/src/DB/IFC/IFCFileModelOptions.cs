@@ -40,14 +40,14 @@ namespace Autodesk.Revit.DB.IFC {
                global::IFCFileModelOptions* nativeObject;
                nativeObject = @object;
                // This must run before the delete on the same pointer.
-               global::Module1.cae ( nativeObject );
+               global::Module1.DestroyIFCFileModelOptions ( nativeObject );
                global::Module1.delete ( nativeObject );
-            } else if ( global::Module1.cnw () != null ) {
+            } else if ( global::Module1.GetRevitApplication () != null ) {
                global::RevitApplication* application;
                global::IFCFileModelOptions* proxyLink;
-               application = global::Module1.cnw ();
+               application = global::Module1.GetRevitApplication ();
                proxyLink = m_pOwnedObject;
-               global::Module1.bhu ( global::Module1.bzm ( application ), proxyLink );
+               global::Module1.DiscardIFCFileModelOptions ( global::Module1.GetDiscardedObjectsHospice ( application ), proxyLink );
             }
             // Cleared so repeat releases do nothing.
             m_pOwnedObject = null;

@@ -40,14 +40,14 @@ namespace Autodesk.Revit.DB.IFC {
                global::IFCFileReadOptions* nativeObject;
                nativeObject = @object;
                // This must precede the delete on the same pointer.
-               global::Module1.cag ( nativeObject );
+               global::Module1.DestroyIFCFileReadOptions ( nativeObject );
                global::Module1.delete ( nativeObject );
-            } else if ( global::Module1.cnw () != null ) {
+            } else if ( global::Module1.GetRevitApplication () != null ) {
                global::RevitApplication* application;
                global::IFCFileReadOptions* proxyLink;
-               application = global::Module1.cnw ();
+               application = global::Module1.GetRevitApplication ();
                proxyLink = m_pOwnedObject;
-               global::Module1.bhw ( global::Module1.bzm ( application ), proxyLink );
+               global::Module1.DiscardIFCFileReadOptions ( global::Module1.GetDiscardedObjectsHospice ( application ), proxyLink );
             }
             // Cleared so a repeat release does nothing.
             m_pOwnedObject = null;

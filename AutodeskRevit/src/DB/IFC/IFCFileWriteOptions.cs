@@ -40,14 +40,14 @@ namespace Autodesk.Revit.DB.IFC {
                global::IFCFileWriteOptions* nativeObject;
                nativeObject = @object;
                // This must stay ahead of the delete on the same pointer.
-               global::Module1.caf ( nativeObject );
+               global::Module1.DestroyIFCFileWriteOptions ( nativeObject );
                global::Module1.delete ( nativeObject );
-            } else if ( global::Module1.cnw () != null ) {
+            } else if ( global::Module1.GetRevitApplication () != null ) {
                global::RevitApplication* application;
                global::IFCFileWriteOptions* proxyLink;
-               application = global::Module1.cnw ();
+               application = global::Module1.GetRevitApplication ();
                proxyLink = m_pOwnedObject;
-               global::Module1.bhv ( global::Module1.bzm ( application ), proxyLink );
+               global::Module1.DiscardIFCFileWriteOptions ( global::Module1.GetDiscardedObjectsHospice ( application ), proxyLink );
             }
             // Cleared so a repeat release does nothing.
             m_pOwnedObject = null;

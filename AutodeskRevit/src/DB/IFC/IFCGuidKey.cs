@@ -27,7 +27,7 @@ namespace Autodesk.Revit.DB.IFC
 		{
 			// The native key is built by the module helper; this wrapper only holds the returned
 			// proxy.
-			m_proxy = Module1.wq(ifcGuid);
+			m_proxy = Module1.CreateIFCGuidKeyProxy(ifcGuid);
 			// Keeps this instance reachable until the proxy is stored, so a finalizer cannot run
 			// mid-construction.
 			GC.KeepAlive(this);
@@ -40,7 +40,7 @@ namespace Autodesk.Revit.DB.IFC
 		{
 			// The copy gets its own proxy from the helper rather than sharing other's, so
 			// disposing one leaves the other usable.
-			m_proxy = Module1.wq(other);
+			m_proxy = Module1.CreateIFCGuidKeyProxy(other);
 			GC.KeepAlive(this);
 		}
 		

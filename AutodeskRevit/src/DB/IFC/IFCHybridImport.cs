@@ -26,7 +26,7 @@ namespace Autodesk.Revit.DB.IFC
 		{
 			// The native hybrid importer comes from the module helper; this wrapper owns the
 			// returned proxy until Dispose.
-			m_proxy = Module1.wv();
+			m_proxy = Module1.CreateIFCHybridImportProxy();
 			GC.KeepAlive(this);
 		}
 		

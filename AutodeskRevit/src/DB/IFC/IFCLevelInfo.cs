@@ -45,16 +45,16 @@ namespace Autodesk.Revit.DB.IFC
         if (disposing)
         {
           global::IFCLevelInfo* pIfcLevelInfo = pAsIfcLevelInfo;
-          global::Module1.bzn(pIfcLevelInfo);
+          global::Module1.DestroyIFCLevelInfo(pIfcLevelInfo);
           global::Module1.delete((void *) pIfcLevelInfo);
         }
         else
         {
-          if (global::Module1.cnw() != null)
+          if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.cnw();
+            global::RevitApplication* app = global::Module1.GetRevitApplication();
             global::IFCLevelInfo* pObject = m_pOwnedObject;
-            global::Module1.bgt(global::Module1.bzm(app), pObject);
+            global::Module1.DiscardIFCLevelInfo(global::Module1.GetDiscardedObjectsHospice(app), pObject);
           }
         }
         m_pOwnedObject = (global::IFCLevelInfo*) 0;

@@ -26,7 +26,7 @@ namespace Autodesk.Revit.DB.IFC
 		{
 			// Holds a native scope for pADoc; dispose it so the scope ends deterministically
 			// instead of waiting on collection.
-			m_proxy = Module1.vn(pADoc);
+			m_proxy = Module1.CreateIFCLinkDocumentExportScopeProxy(pADoc);
 			GC.KeepAlive(this);
 		}
 

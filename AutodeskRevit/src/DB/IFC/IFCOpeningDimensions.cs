@@ -26,7 +26,7 @@ namespace Autodesk.Revit.DB.IFC
 		public IFCOpeningDimensions(IFCAnyHandle openingHandle)
 		{
 			// Dimensions are read from the given opening handle by the native helper.
-			m_proxy = Module1.vt(openingHandle);
+			m_proxy = Module1.CreateIFCOpeningDimensionsProxy(openingHandle);
 			GC.KeepAlive(this);
 		}
 
@@ -36,7 +36,7 @@ namespace Autodesk.Revit.DB.IFC
 		public IFCOpeningDimensions()
 		{
 			// Builds an instance with no opening handle behind it.
-			m_proxy = Module1.vt();
+			m_proxy = Module1.CreateIFCOpeningDimensionsProxy();
 			GC.KeepAlive(this);
 		}
 		

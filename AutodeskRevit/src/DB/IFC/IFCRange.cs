@@ -42,7 +42,7 @@ namespace Autodesk.Revit.DB.IFC
 
     /// <summary>
     /// Dispose only deletes here, with no separate call before delete. The finalizer passes the
-    /// object to the application if cnw returns one.
+    /// object to the application if GetRevitApplication returns one.
     /// </summary>
     protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
@@ -57,11 +57,11 @@ namespace Autodesk.Revit.DB.IFC
         else
         {
           // No release is attempted when no application remains at finalization.
-          if (global::Module1.cnw() != null)
+          if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.cnw();
+            global::RevitApplication* app = global::Module1.GetRevitApplication();
             global::IFCRange* pObject = m_pOwnedObject;
-            global::Module1.bhe(global::Module1.bzm(app), pObject);
+            global::Module1.DiscardIFCRange(global::Module1.GetDiscardedObjectsHospice(app), pObject);
           }
         }
         // Cleared in both branches, so a repeated Dispose, or the finalizer after Dispose,

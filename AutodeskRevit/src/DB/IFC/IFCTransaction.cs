@@ -44,7 +44,7 @@ namespace Autodesk.Revit.DB.IFC
 
     /// <summary>
     /// On Dispose the native object is freed here on the calling thread. On finalization it is
-    /// passed to the application object, and only if cnw returns one.
+    /// passed to the application object, and only if GetRevitApplication returns one.
     /// </summary>
     protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
@@ -54,18 +54,18 @@ namespace Autodesk.Revit.DB.IFC
         if (disposing)
         {
           global::IFCTransaction* pIfcTransaction = pAsIfcTransaction;
-          global::Module1.cbz(pIfcTransaction);
+          global::Module1.DestroyIFCTransaction(pIfcTransaction);
           global::Module1.delete((void *) pIfcTransaction);
         }
         else
         {
           // During finalization no application may remain, and the native object is then left as
           // it is.
-          if (global::Module1.cnw() != null)
+          if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.cnw();
+            global::RevitApplication* app = global::Module1.GetRevitApplication();
             global::IFCTransaction* pObject = m_pOwnedObject;
-            global::Module1.bhy(global::Module1.bzm(app), pObject);
+            global::Module1.DiscardIFCTransaction(global::Module1.GetDiscardedObjectsHospice(app), pObject);
           }
         }
         // Cleared on both paths so later calls to Dispose or the finalizer release nothing twice.

@@ -35,8 +35,8 @@ namespace Autodesk.Revit.DB.IFC
     }
 
     /// <summary>
-    /// Dispose calls cjj and then delete here. Finalizing passes the object through the
-    /// application, and only when cnw is non-null.
+    /// Dispose calls DestroyIFCAPITmpTrfSetter and then delete here. Finalizing passes the object
+    /// through the application, and only when GetRevitApplication is non-null.
     /// </summary>
     protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
@@ -46,16 +46,16 @@ namespace Autodesk.Revit.DB.IFC
         if (disposing)
         {
           global::IFCAPITmpTrfSetter* pIfcapiTmpTrfSetter = pAsIfcapiTmpTrfSetter;
-          global::Module1.cjj(pIfcapiTmpTrfSetter);
+          global::Module1.DestroyIFCAPITmpTrfSetter(pIfcapiTmpTrfSetter);
           global::Module1.delete((void *) pIfcapiTmpTrfSetter);
         }
         else
         {
-          if (global::Module1.cnw() != null)
+          if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.cnw();
+            global::RevitApplication* app = global::Module1.GetRevitApplication();
             global::IFCAPITmpTrfSetter* pObject = m_pOwnedObject;
-            global::Module1.bhf(global::Module1.bzm(app), pObject);
+            global::Module1.DiscardIFCAPITmpTrfSetter(global::Module1.GetDiscardedObjectsHospice(app), pObject);
           }
         }
         m_pOwnedObject = (global::IFCAPITmpTrfSetter*) 0;

@@ -43,8 +43,8 @@ namespace Autodesk.Revit.DB.IFC
     }
 
     /// <summary>
-    /// Disposing calls cnv and then deletes on this thread. Finalizing passes the object through
-    /// the application only if cnw is non-null.
+    /// Disposing calls DestroyIFCAPITypeInfo and then deletes on this thread. Finalizing passes the
+    /// object through the application only if GetRevitApplication is non-null.
     /// </summary>
     protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
@@ -54,16 +54,16 @@ namespace Autodesk.Revit.DB.IFC
         if (disposing)
         {
           global::IFCAPITypeInfo* pIfcapiTypeInfo = pAsIfcapiTypeInfo;
-          global::Module1.cnv(pIfcapiTypeInfo);
+          global::Module1.DestroyIFCAPITypeInfo(pIfcapiTypeInfo);
           global::Module1.delete((void *) pIfcapiTypeInfo);
         }
         else
         {
-          if (global::Module1.cnw() != null)
+          if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.cnw();
+            global::RevitApplication* app = global::Module1.GetRevitApplication();
             global::IFCAPITypeInfo* pObject = m_pOwnedObject;
-            global::Module1.bgr(global::Module1.bzm(app), pObject);
+            global::Module1.DiscardIFCAPITypeInfo(global::Module1.GetDiscardedObjectsHospice(app), pObject);
           }
         }
         // Reset so that repeated release calls do nothing.

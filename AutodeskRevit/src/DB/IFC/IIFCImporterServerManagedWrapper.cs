@@ -20,7 +20,7 @@ namespace Autodesk.Revit.DB.IFC
 		{
 			Autodesk.Revit.DB.IFC.ImporterIFC value = null;
 			// The native importer proxy is wrapped before the add-in sees it.
-			Module1.aax(importer, ref value);
+			Module1.ConvertImporterIfcToManaged(importer, ref value);
 			
 			// Throws if the held instance is not an IIFCImporterServer, since the cast then yields
 			// null.

@@ -32,7 +32,7 @@ namespace Autodesk.Revit.DB.IFC
 
     /// <summary>
     /// Releases only the owned object. Dispose frees it here, and the finalizer hands it over only
-    /// while cnw is non-null.
+    /// while GetRevitApplication is non-null.
     /// </summary>
     protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
@@ -42,16 +42,16 @@ namespace Autodesk.Revit.DB.IFC
         if (disposing)
         {
           global::ImporterIFC* pImporterIfc = pAsImporterIfc;
-          global::Module1.cai(pImporterIfc);
+          global::Module1.DestroyImporterIFC(pImporterIfc);
           global::Module1.delete((void *) pImporterIfc);
         }
         else
         {
-          if (global::Module1.cnw() != null)
+          if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.cnw();
+            global::RevitApplication* app = global::Module1.GetRevitApplication();
             global::ImporterIFC* pObject = m_pOwnedObject;
-            global::Module1.bib(global::Module1.bzm(app), pObject);
+            global::Module1.DiscardImporterIFC(global::Module1.GetDiscardedObjectsHospice(app), pObject);
           }
         }
         m_pOwnedObject = (global::ImporterIFC*) 0;
