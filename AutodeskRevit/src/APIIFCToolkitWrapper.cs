@@ -30,7 +30,7 @@ namespace Autodesk.Revit {
       }
 
       [global::System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-      protected virtual void Dispose ( [global::System.Runtime.InteropServices.MarshalAs ( global::System.Runtime.InteropServices.UnmanagedType.U1 )] bool A_0 ) {
+      protected virtual void Dispose ( [global::System.Runtime.InteropServices.MarshalAs ( global::System.Runtime.InteropServices.UnmanagedType.U1 )] bool disposing ) {
          deleteWeakPointer ();
       }
 
@@ -121,8 +121,8 @@ namespace Autodesk.Revit.DB.IFC {
       }
 
       [global::System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-      protected virtual void Dispose ( [global::System.Runtime.InteropServices.MarshalAs ( global::System.Runtime.InteropServices.UnmanagedType.U1 )] bool A_0 ) {
-         if ( A_0 ) {
+      protected virtual void Dispose ( [global::System.Runtime.InteropServices.MarshalAs ( global::System.Runtime.InteropServices.UnmanagedType.U1 )] bool disposing ) {
+         if ( disposing ) {
             // The weak link is disposed even when destroying the owned file throws. The finalizer
             // path leaves it alone.
             try {
