@@ -177,20 +177,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsCanExportExtrusionInfo();
+      *nativeObj = managedObj.getNativeObjectAsCanExportExtrusionInfo();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APICanExportExtrusionInfoTypeConverter_h_85_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APICanExportExtrusionInfoTypeConverter.h", 85, "APICanExportExtrusionInfoTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APICanExportExtrusionInfoTypeConverter_h_85_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APICanExportExtrusionInfoTypeConverter.h", 85, "APICanExportExtrusionInfoTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -208,20 +203,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsEDMSelect();
+      *nativeObj = managedObj.getNativeObjectAsEDMSelect();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIEDMSelectTypeConverter_h_85_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIEDMSelectTypeConverter.h", 85, "APIEDMSelectTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIEDMSelectTypeConverter_h_85_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIEDMSelectTypeConverter.h", 85, "APIEDMSelectTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -272,19 +262,14 @@ internal partial class Module1
       *(int*) nativeObj = (int) managedObj.getAColor();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
     // With kUseNULL the colour slot is left untouched rather than zeroed, since there is no null
     // pointer to write into a value type. Callers must initialise *nativeObj themselves if they
     // rely on a default.
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
       return;
     }
-    FunctionId APITypeConverterHandwritten_h_208_0_ = new FunctionId("d:\\sundial\\2015_px64\\source\\api\\revitapi\\typeconversion\\APITypeConverterHandwritten.h", 208, "APIAColorTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APITypeConverterHandwritten_h_208_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("d:\\sundial\\2015_px64\\source\\api\\revitapi\\typeconversion\\APITypeConverterHandwritten.h", 208, "APIAColorTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -304,23 +289,18 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsElement();
+      *nativeObj = managedObj.getNativeObjectAsElement();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
     // The FunctionId and the ArgName from convParam go into the exception so the error names the
     // converter and the argument that was missing. Keep the ArgName argument when copying this
     // pattern, or the message loses the argument name.
-    FunctionId APIElementTypeConverter_h_81_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIElementTypeConverter.h", 81, "APIElementTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIElementTypeConverter_h_81_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIElementTypeConverter.h", 81, "APIElementTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -338,20 +318,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsConstGFace();
+      *nativeObj = managedObj.getNativeObjectAsConstGFace();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIGFaceTypeConverter_h_99_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIGFaceTypeConverter.h", 99, "APIGFaceTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIGFaceTypeConverter_h_99_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIGFaceTypeConverter.h", 99, "APIGFaceTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -369,29 +344,24 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsConstGRep();
+      *nativeObj = managedObj.getNativeObjectAsConstGRep();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIGRepTypeConverter_h_99_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIGRepTypeConverter.h", 99, "APIGRepTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIGRepTypeConverter_h_99_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIGRepTypeConverter.h", 99, "APIGRepTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
-  /// The explicit cast picks the IFCAnyHandle equality comparison. This check treats only a null
-  /// reference as missing, so any handle object that exists is converted.
+  /// The IFCAnyHandle equality comparison treats only a null reference as missing, so any handle
+  /// object that exists is converted.
   /// </summary>
   internal static unsafe void ConvertIfcAnyHandleToNative(Autodesk.Revit.DB.IFC.IFCAnyHandle managedObj, IFCAnyHandle** nativeObj, ManagedToNativeParameter convParam)
   {
-    if (managedObj == (global::Autodesk.Revit.DB.IFC.IFCAnyHandle) null)
+    if (managedObj == null)
     {
       if (convParam == null)
       {
@@ -400,20 +370,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsIFCAnyHandle();
+      *nativeObj = managedObj.getNativeObjectAsIFCAnyHandle();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIIFCAnyHandleTypeConverter_h_85_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIIFCAnyHandleTypeConverter.h", 85, "APIIFCAnyHandleTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIIFCAnyHandleTypeConverter_h_85_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIIFCAnyHandleTypeConverter.h", 85, "APIIFCAnyHandleTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -430,20 +395,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsIFCExtrusionData();
+      *nativeObj = managedObj.getNativeObjectAsIFCExtrusionData();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIIFCExtrusionDataTypeConverter_h_85_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIIFCExtrusionDataTypeConverter.h", 85, "APIIFCExtrusionDataTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIIFCExtrusionDataTypeConverter_h_85_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIIFCExtrusionDataTypeConverter.h", 85, "APIIFCExtrusionDataTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -460,20 +420,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsIFCFileOwner();
+      *nativeObj = managedObj.getNativeObjectAsIFCFileOwner();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIIFCFileOwnerTypeConverter_h_77_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIIFCFileOwnerTypeConverter.h", 77, "APIIFCFileOwnerTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIIFCFileOwnerTypeConverter_h_77_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIIFCFileOwnerTypeConverter.h", 77, "APIIFCFileOwnerTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -491,25 +446,19 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsIFCLevelInfo();
+      *nativeObj = managedObj.getNativeObjectAsIFCLevelInfo();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIIFCLevelInfoTypeConverter_h_77_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIIFCLevelInfoTypeConverter.h", 77, "APIIFCLevelInfoTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIIFCLevelInfoTypeConverter_h_77_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIIFCLevelInfoTypeConverter.h", 77, "APIIFCLevelInfoTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
-  /// Transform converter. The native pointer is written as a raw 64-bit value, which assumes 64-bit
-  /// pointers.
+  /// Transform converter.
   /// </summary>
   internal static unsafe void ConvertTransformToNative(Autodesk.Revit.DB.Transform managedObj, Trf** nativeObj, ManagedToNativeParameter convParam)
   {
@@ -522,20 +471,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsTrf();
+      *nativeObj = managedObj.getNativeObjectAsTrf();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APITrfTypeConverter_h_72_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APITrfTypeConverter.h", 72, "APITrfTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APITrfTypeConverter_h_72_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APITrfTypeConverter.h", 72, "APITrfTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -561,20 +505,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsADocument();
+      *nativeObj = managedObj.getNativeObjectAsADocument();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIADocumentTypeConverter_h_81_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIADocumentTypeConverter.h", 81, "APIADocumentTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIADocumentTypeConverter_h_81_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIADocumentTypeConverter.h", 81, "APIADocumentTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -591,20 +530,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsCurveElem();
+      *nativeObj = managedObj.getNativeObjectAsCurveElem();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APICurveElemTypeConverter_h_81_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APICurveElemTypeConverter.h", 81, "APICurveElemTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APICurveElemTypeConverter_h_81_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APICurveElemTypeConverter.h", 81, "APICurveElemTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -621,20 +555,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsCurveLoop();
+      *nativeObj = managedObj.getNativeObjectAsCurveLoop();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APICurveLoopTypeConverter_h_81_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APICurveLoopTypeConverter.h", 81, "APICurveLoopTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APICurveLoopTypeConverter_h_81_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APICurveLoopTypeConverter.h", 81, "APICurveLoopTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -651,20 +580,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsDBView();
+      *nativeObj = managedObj.getNativeObjectAsDBView();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIDBViewTypeConverter_h_81_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIDBViewTypeConverter.h", 81, "APIDBViewTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIDBViewTypeConverter_h_81_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIDBViewTypeConverter.h", 81, "APIDBViewTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -681,20 +605,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsElementType();
+      *nativeObj = managedObj.getNativeObjectAsElementType();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIElementTypeTypeConverter_h_81_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIElementTypeTypeConverter.h", 81, "APIElementTypeTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIElementTypeTypeConverter_h_81_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIElementTypeTypeConverter.h", 81, "APIElementTypeTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -711,20 +630,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsExporterIFC();
+      *nativeObj = managedObj.getNativeObjectAsExporterIFC();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIExporterIFCTypeConverter_h_77_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIExporterIFCTypeConverter.h", 77, "APIExporterIFCTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIExporterIFCTypeConverter_h_77_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIExporterIFCTypeConverter.h", 77, "APIExporterIFCTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -741,20 +655,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsFamilyInstance();
+      *nativeObj = managedObj.getNativeObjectAsFamilyInstance();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIFamilyInstanceTypeConverter_h_81_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIFamilyInstanceTypeConverter.h", 81, "APIFamilyInstanceTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIFamilyInstanceTypeConverter_h_81_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIFamilyInstanceTypeConverter.h", 81, "APIFamilyInstanceTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -780,20 +689,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsFamilySymbol();
+      *nativeObj = managedObj.getNativeObjectAsFamilySymbol();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIFamilySymbolTypeConverter_h_81_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIFamilySymbolTypeConverter.h", 81, "APIFamilySymbolTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIFamilySymbolTypeConverter_h_81_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIFamilySymbolTypeConverter.h", 81, "APIFamilySymbolTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -810,20 +714,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsFamily();
+      *nativeObj = managedObj.getNativeObjectAsFamily();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIFamilyTypeConverter_h_81_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIFamilyTypeConverter.h", 81, "APIFamilyTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIFamilyTypeConverter_h_81_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIFamilyTypeConverter.h", 81, "APIFamilyTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -840,20 +739,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsConstGCurve();
+      *nativeObj = managedObj.getNativeObjectAsConstGCurve();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIGCurveTypeConverter_h_99_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIGCurveTypeConverter.h", 99, "APIGCurveTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIGCurveTypeConverter_h_99_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIGCurveTypeConverter.h", 99, "APIGCurveTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -870,20 +764,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsGeometry();
+      *nativeObj = managedObj.getNativeObjectAsGeometry();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIGeometryTypeConverter_h_118_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIGeometryTypeConverter.h", 118, "APIGeometryTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIGeometryTypeConverter_h_118_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIGeometryTypeConverter.h", 118, "APIGeometryTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -901,20 +790,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsConstGNode();
+      *nativeObj = managedObj.getNativeObjectAsConstGNode();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIGNodeTypeConverter_h_99_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIGNodeTypeConverter.h", 99, "APIGNodeTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIGNodeTypeConverter_h_99_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIGNodeTypeConverter.h", 99, "APIGNodeTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -931,20 +815,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsIFCAPIGeometryInfo();
+      *nativeObj = managedObj.getNativeObjectAsIFCAPIGeometryInfo();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIIFCAPIGeometryInfoTypeConverter_h_85_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIIFCAPIGeometryInfoTypeConverter.h", 85, "APIIFCAPIGeometryInfoTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIIFCAPIGeometryInfoTypeConverter_h_85_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIIFCAPIGeometryInfoTypeConverter.h", 85, "APIIFCAPIGeometryInfoTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -961,20 +840,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsIFCAPIProductWrapper();
+      *nativeObj = managedObj.getNativeObjectAsIFCAPIProductWrapper();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIIFCAPIProductWrapperTypeConverter_h_77_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIIFCAPIProductWrapperTypeConverter.h", 77, "APIIFCAPIProductWrapperTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIIFCAPIProductWrapperTypeConverter_h_77_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIIFCAPIProductWrapperTypeConverter.h", 77, "APIIFCAPIProductWrapperTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -991,20 +865,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsIFCAPITmpTrfSetter();
+      *nativeObj = managedObj.getNativeObjectAsIFCAPITmpTrfSetter();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIIFCAPITmpTrfSetterTypeConverter_h_77_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIIFCAPITmpTrfSetterTypeConverter.h", 77, "APIIFCAPITmpTrfSetterTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIIFCAPITmpTrfSetterTypeConverter_h_77_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIIFCAPITmpTrfSetterTypeConverter.h", 77, "APIIFCAPITmpTrfSetterTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -1021,20 +890,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsIFCExportBodyParams();
+      *nativeObj = managedObj.getNativeObjectAsIFCExportBodyParams();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIIFCExportBodyParamsTypeConverter_h_85_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIIFCExportBodyParamsTypeConverter.h", 85, "APIIFCExportBodyParamsTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIIFCExportBodyParamsTypeConverter_h_85_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIIFCExportBodyParamsTypeConverter.h", 85, "APIIFCExportBodyParamsTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -1051,20 +915,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsIFCRange();
+      *nativeObj = managedObj.getNativeObjectAsIFCRange();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIIFCRangeTypeConverter_h_85_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIIFCRangeTypeConverter.h", 85, "APIIFCRangeTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIIFCRangeTypeConverter_h_85_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPIIFC\\inc\\APIIFCRangeTypeConverter.h", 85, "APIIFCRangeTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -1081,20 +940,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsPlane();
+      *nativeObj = managedObj.getNativeObjectAsPlane();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIPlaneTypeConverter_h_77_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIPlaneTypeConverter.h", 77, "APIPlaneTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIPlaneTypeConverter_h_77_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIPlaneTypeConverter.h", 77, "APIPlaneTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -1111,20 +965,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsRebar();
+      *nativeObj = managedObj.getNativeObjectAsRebar();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIRebarTypeConverter_h_81_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIRebarTypeConverter.h", 81, "APIRebarTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIRebarTypeConverter_h_81_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIRebarTypeConverter.h", 81, "APIRebarTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -1141,20 +990,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsRoofBase();
+      *nativeObj = managedObj.getNativeObjectAsRoofBase();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIRoofBaseTypeConverter_h_81_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIRoofBaseTypeConverter.h", 81, "APIRoofBaseTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIRoofBaseTypeConverter_h_81_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIRoofBaseTypeConverter.h", 81, "APIRoofBaseTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -1172,20 +1016,15 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsRoomElem();
+      *nativeObj = managedObj.getNativeObjectAsRoomElem();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APIRoomElemTypeConverter_h_81_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIRoomElemTypeConverter.h", 81, "APIRoomElemTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APIRoomElemTypeConverter_h_81_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APIRoomElemTypeConverter.h", 81, "APIRoomElemTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 
   /// <summary>
@@ -1203,19 +1042,14 @@ internal partial class Module1
     }
     else
     {
-      *(long*) nativeObj = managedObj.getNativeObjectAsSpatialElementBoundaryOptions();
+      *nativeObj = managedObj.getNativeObjectAsSpatialElementBoundaryOptions();
       return;
     }
-    ManagedToNativeOption _value;
-    _value = convParam.Option;
-    ManagedToNativeOption _value0;
-    _value0 = ManagedToNativeOption.kUseNULL;
-    if (_value == _value0)
+    if (convParam.Option == ManagedToNativeOption.kUseNULL)
     {
-      *(long*) nativeObj = 0L;
+      *nativeObj = null;
       return;
     }
-    FunctionId APISpatialElementBoundaryOptionsTypeConverter_h_72_0_ = new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APISpatialElementBoundaryOptionsTypeConverter.h", 72, "APISpatialElementBoundaryOptionsTypeConverter::ManagedToNative");
-    throw new Autodesk.Revit.Exceptions.ArgumentNullException(APISpatialElementBoundaryOptionsTypeConverter_h_72_0_, convParam.ArgName, convParam.ToString());
+    throw new Autodesk.Revit.Exceptions.ArgumentNullException(new FunctionId("D:\\Sundial\\2015_px64\\Source\\API\\RevitAPI\\inc\\APISpatialElementBoundaryOptionsTypeConverter.h", 72, "APISpatialElementBoundaryOptionsTypeConverter::ManagedToNative"), convParam.ArgName, convParam.ToString());
   }
 }
