@@ -15,14 +15,11 @@ namespace Autodesk.Revit {
       /// null even if that call throws.
       /// </summary>
       private unsafe void deleteWeakPointer () {
-         global::NativeWeakTarget* weakPtr;
          try {
-            weakPtr = m_weakPtr;
+            global::NativeWeakTarget* weakPtr = m_weakPtr;
             if ( weakPtr != null ) {
-               global::NativeWeakTarget* nativeObject;
-               nativeObject = weakPtr;
                // The flag 1u is passed on unchanged to the native release of the link.
-               global::Module1.ReleaseProxyLinkOptionalDelete ( nativeObject, 1u );
+               global::Module1.ReleaseProxyLinkOptionalDelete ( weakPtr, 1u );
             }
          } finally {
             m_weakPtr = null;
@@ -45,9 +42,8 @@ namespace Autodesk.Revit {
       /// freed fails here instead of returning a dangling pointer.
       /// </summary>
       internal unsafe global::IFCFileOwner* getValidPtr () {
-         global::IFCFileOwner* proxyObject;
          global::Module1.validateManagedInstance ( m_weakPtr );
-         proxyObject = ( ( global::IFCFileOwner* ) global::Module1.GetProxyLinkTarget ( ( global::ProxyLink* ) m_weakPtr ) );
+         global::IFCFileOwner* proxyObject = ( global::IFCFileOwner* ) global::Module1.GetProxyLinkTarget ( ( global::ProxyLink* ) m_weakPtr );
          global::Module1.validateNativeInstance ( proxyObject );
          return proxyObject;
       }
@@ -81,20 +77,13 @@ namespace Autodesk.Revit.DB.IFC {
       /// m_wpRefObject.
       /// </summary>
       protected virtual unsafe void ReleaseUnmanagedResources( [global::System.Runtime.InteropServices.MarshalAs ( global::System.Runtime.InteropServices.UnmanagedType.U1 )] bool disposing ) {
-         global::IFCFileOwner* @object;
-         @object = m_pOwnedObject;
+         global::IFCFileOwner* @object = m_pOwnedObject;
          if ( @object != null ) {
             if ( disposing ) {
-               global::IFCFileOwner* nativeObject;
-               nativeObject = @object;
-               global::Module1.DestroyIFCFileOwner ( nativeObject );
-               global::Module1.delete ( nativeObject );
+               global::Module1.DestroyIFCFileOwner ( @object );
+               global::Module1.delete ( @object );
             } else if ( global::Module1.GetRevitApplication () != null ) {
-               global::RevitApplication* application;
-               global::IFCFileOwner* proxyLink;
-               application = global::Module1.GetRevitApplication ();
-               proxyLink = m_pOwnedObject;
-               global::Module1.DiscardIFCFileOwner ( global::Module1.GetDiscardedObjectsHospice ( application ), proxyLink );
+               global::Module1.DiscardIFCFileOwner ( global::Module1.GetDiscardedObjectsHospice ( global::Module1.GetRevitApplication () ), m_pOwnedObject );
             }
             m_pOwnedObject = null;
          }
@@ -105,15 +94,11 @@ namespace Autodesk.Revit.DB.IFC {
       /// call.
       /// </summary>
       protected unsafe global::IFCFileOwner* getNativeObject () {
-         global::IFCFileOwner* result;
-         global::IFCFileOwner* nativeObject;
-         nativeObject = m_pOwnedObject;
+         global::IFCFileOwner* nativeObject = m_pOwnedObject;
          if ( nativeObject != null ) {
-            result = nativeObject;
-         } else {
-            result = m_wpRefObject.getValidPtr ();
+            return nativeObject;
          }
-         return result;
+         return m_wpRefObject.getValidPtr ();
       }
 
       internal unsafe global::IFCFileOwner* getNativeObjectAsIFCFileOwner () {

@@ -41,12 +41,12 @@ namespace Autodesk.Revit
       {
         ExporterIFCProxy* pLink = m_weakPtr;
         // Null check makes repeated calls do nothing.
-        if (pLink != (ExporterIFCProxy*) 0)
+        if (pLink != null)
           Module1.ReleaseExporterIFCProxyLinkOptionalDelete(pLink, 1U);
       }
       finally
       {
-        m_weakPtr = (ExporterIFCProxy*) 0;
+        m_weakPtr = null;
       }
     }
 
@@ -66,7 +66,7 @@ namespace Autodesk.Revit
     public void Dispose()
     {
       Dispose(true);
-      System.GC.SuppressFinalize((object)this);
+      System.GC.SuppressFinalize(this);
     }
   }
 }

@@ -40,12 +40,12 @@ namespace Autodesk.Revit
       {
         ImporterIFCProxy* pLink = m_weakPtr;
         // A null link means the weak link is already released.
-        if (pLink != (ImporterIFCProxy*) 0)
+        if (pLink != null)
           Module1.ReleaseImporterIFCProxyLinkOptionalDelete(pLink, 1U);
       }
       finally
       {
-        m_weakPtr = (ImporterIFCProxy*) 0;
+        m_weakPtr = null;
       }
     }
 
@@ -65,7 +65,7 @@ namespace Autodesk.Revit
     public void Dispose()
     {
       Dispose(true);
-      System.GC.SuppressFinalize((object)this);
+      System.GC.SuppressFinalize(this);
     }
   }
 }

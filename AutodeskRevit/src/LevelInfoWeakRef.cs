@@ -41,12 +41,12 @@ namespace Autodesk.Revit
       {
         LevelInfoProxy* pLink = m_weakPtr;
         // Null check makes calling this again after disposal do nothing.
-        if (pLink != (LevelInfoProxy*) 0)
+        if (pLink != null)
           Module1.ReleaseLevelInfoProxyLinkOptionalDelete(pLink, 1U);
       }
       finally
       {
-        m_weakPtr = (LevelInfoProxy*) 0;
+        m_weakPtr = null;
       }
     }
 
@@ -66,7 +66,7 @@ namespace Autodesk.Revit
     public void Dispose()
     {
       Dispose(true);
-      System.GC.SuppressFinalize((object)this);
+      System.GC.SuppressFinalize(this);
     }
 
     /// <summary>
@@ -75,9 +75,9 @@ namespace Autodesk.Revit
     /// </summary>
     internal unsafe IFCLevelInfo* getValidPtr()
     {
-      Module1.validateManagedInstance((void *) m_weakPtr);
+      Module1.validateManagedInstance(m_weakPtr);
       IFCLevelInfo* pNative = (IFCLevelInfo*) Module1.GetProxyLinkTarget((ProxyLink*) m_weakPtr);
-      Module1.validateNativeInstance((void *) pNative);
+      Module1.validateNativeInstance(pNative);
       return pNative;
     }
   }

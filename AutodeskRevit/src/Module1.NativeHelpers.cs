@@ -45,9 +45,9 @@ internal partial class Module1
     // Only the lowest bit is tested, so other flag bits never change the behaviour here.
     if ((flags & 1u) != 0u)
     {
-      @delete((void*) target);
+      @delete(target);
     }
-    return (void*) target;
+    return target;
   }
 
   /// <summary>
@@ -76,9 +76,9 @@ internal partial class Module1
     DestroyProxyLink((ProxyLink*) target);
     if ((flags & 1u) != 0u)
     {
-      @delete((void*) target);
+      @delete(target);
     }
-    return (void*) target;
+    return target;
   }
 
   /// <summary>
@@ -90,9 +90,9 @@ internal partial class Module1
     DestroyProxyLink((ProxyLink*) target);
     if ((flags & 1u) != 0u)
     {
-      @delete((void*) target);
+      @delete(target);
     }
-    return (void*) target;
+    return target;
   }
 
   /// <summary>
@@ -113,9 +113,9 @@ internal partial class Module1
     DestroyProxyLink((ProxyLink*) target);
     if ((flags & 1u) != 0u)
     {
-      @delete((void*) target);
+      @delete(target);
     }
-    return (void*) target;
+    return target;
   }
 
   /// <summary>
@@ -127,7 +127,7 @@ internal partial class Module1
 
   internal static unsafe AString* InitializeAStringFromText(AString* pString, string text)
   {
-    ATL.gq* storage = (ATL.gq*) @new(8UL, (void*) pString);
+    ATL.gq* storage = (ATL.gq*) @new(8UL, pString);
     // The flag lets the finally block tell a normal exit from an exception thrown by
     // ConstructAString.
     bool constructed = false;
@@ -147,7 +147,7 @@ internal partial class Module1
       // construction throws. On success nothing is released, and ownership stays with the caller.
       if (!constructed)
       {
-        @delete((void*) storage, (void*) pString);
+        @delete(storage, pString);
       }
     }
     return pString;

@@ -36,9 +36,9 @@ namespace Autodesk.Revit
     /// </summary>
     internal unsafe IFCAPIProductWrapper* getValidPtr()
     {
-      Module1.validateManagedInstance((void *) m_weakPtr);
+      Module1.validateManagedInstance(m_weakPtr);
       IFCAPIProductWrapper* pNative = (IFCAPIProductWrapper*) Module1.GetProxyLinkTarget((ProxyLink*) m_weakPtr);
-      Module1.validateNativeInstance((void *) pNative);
+      Module1.validateNativeInstance(pNative);
       return pNative;
     }
 
@@ -51,12 +51,12 @@ namespace Autodesk.Revit
       {
         ProductWrapperProxy* pLink = m_weakPtr;
         // Null means the link is already released, so nothing is done.
-        if (pLink != (ProductWrapperProxy*) 0)
+        if (pLink != null)
           Module1.ReleaseProductWrapperProxyLinkOptionalDelete(pLink, 1U);
       }
       finally
       {
-        m_weakPtr = (ProductWrapperProxy*) 0;
+        m_weakPtr = null;
       }
     }
 
@@ -76,7 +76,7 @@ namespace Autodesk.Revit
     public void Dispose()
     {
       Dispose(true);
-      System.GC.SuppressFinalize((object)this);
+      System.GC.SuppressFinalize(this);
     }
   }
 }

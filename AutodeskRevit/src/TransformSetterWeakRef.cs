@@ -37,9 +37,9 @@ namespace Autodesk.Revit
     /// </summary>
     internal unsafe IFCAPITmpTrfSetter* getValidPtr()
     {
-      Module1.validateManagedInstance((void *) m_weakPtr);
+      Module1.validateManagedInstance(m_weakPtr);
       IFCAPITmpTrfSetter* pNative = (IFCAPITmpTrfSetter*) Module1.GetProxyLinkTarget((ProxyLink*) m_weakPtr);
-      Module1.validateNativeInstance((void *) pNative);
+      Module1.validateNativeInstance(pNative);
       return pNative;
     }
 
@@ -52,12 +52,12 @@ namespace Autodesk.Revit
       {
         TransformSetterProxy* pLink = m_weakPtr;
         // A null link means the link is already released, so nothing is done.
-        if (pLink != (TransformSetterProxy*) 0)
+        if (pLink != null)
           Module1.ReleaseTransformSetterProxyLinkOptionalDelete(pLink, 1U);
       }
       finally
       {
-        m_weakPtr = (TransformSetterProxy*) 0;
+        m_weakPtr = null;
       }
     }
 
@@ -77,7 +77,7 @@ namespace Autodesk.Revit
     public void Dispose()
     {
       Dispose(true);
-      System.GC.SuppressFinalize((object)this);
+      System.GC.SuppressFinalize(this);
     }
   }
 }

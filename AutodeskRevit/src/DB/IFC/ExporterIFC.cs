@@ -35,25 +35,22 @@ namespace Autodesk.Revit.DB.IFC
     /// </summary>
     protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-      global::ExporterIFC* pAsExporterIfc = m_pOwnedObject;
-      if (pAsExporterIfc != null)
+      global::ExporterIFC* pExporterIfc = m_pOwnedObject;
+      if (pExporterIfc != null)
       {
         if (disposing)
         {
-          global::ExporterIFC* pExporterIfc = pAsExporterIfc;
           global::Module1.DestroyExporterIFC(pExporterIfc);
-          global::Module1.delete((void *) pExporterIfc);
+          global::Module1.delete(pExporterIfc);
         }
         else
         {
           if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.GetRevitApplication();
-            global::ExporterIFC* pObject = m_pOwnedObject;
-            global::Module1.DiscardExporterIFC(global::Module1.GetDiscardedObjectsHospice(app), pObject);
+            global::Module1.DiscardExporterIFC(global::Module1.GetDiscardedObjectsHospice(global::Module1.GetRevitApplication()), m_pOwnedObject);
           }
         }
-        m_pOwnedObject = (global::ExporterIFC*) 0;
+        m_pOwnedObject = null;
       }
     }
 
@@ -62,13 +59,10 @@ namespace Autodesk.Revit.DB.IFC
     /// </summary>
     protected unsafe global::ExporterIFC* getNativeObject()
     {
-      global::ExporterIFC* pAsExporterIfc = m_pOwnedObject;
-      global::ExporterIFC* pExporterIFC;
-      if (pAsExporterIfc != null)
-        pExporterIFC = pAsExporterIfc;
-      else
-        pExporterIFC = this.m_wpRefObject.getValidPtr();
-      return pExporterIFC;
+      global::ExporterIFC* pExporterIFC = m_pOwnedObject;
+      if (pExporterIFC != null)
+        return pExporterIFC;
+      return this.m_wpRefObject.getValidPtr();
     }
 
     internal unsafe global::ExporterIFC* getNativeObjectAsExporterIFC()
@@ -100,7 +94,7 @@ namespace Autodesk.Revit.DB.IFC
     public void Dispose()
     {
       Dispose(true);
-      System.GC.SuppressFinalize((object)this);
+      System.GC.SuppressFinalize(this);
     }
   }
 }

@@ -24,7 +24,7 @@ namespace Autodesk.Revit.DB.IFC
 			{
 				return new IExporterIFCManagedWrapper(interfaceObject as IExporterIFC) as ProxyInterfaceBase;
 			}
-			return null as ProxyInterfaceBase;
+			return null;
 		}
 		/// <summary>
 		/// The constructor

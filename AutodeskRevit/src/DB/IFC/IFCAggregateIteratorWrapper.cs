@@ -41,22 +41,15 @@ namespace Autodesk.Revit.DB.IFC {
       /// and does so only while the host exists.
       /// </summary>
       protected virtual unsafe void ReleaseUnmanagedResources( [global::System.Runtime.InteropServices.MarshalAs ( global::System.Runtime.InteropServices.UnmanagedType.U1 )] bool disposing ) {
-         global::IFCAggregateIterator* @object;
-         @object = m_pOwnedObject;
+         global::IFCAggregateIterator* @object = m_pOwnedObject;
          if ( @object != null ) {
             if ( disposing ) {
-               global::IFCAggregateIterator* nativeObject;
-               nativeObject = @object;
                // This call runs before the delete on the same pointer, so the order must stay as
                // it is.
-               global::Module1.DestroyIFCAggregateIterator ( nativeObject );
-               global::Module1.delete ( nativeObject );
+               global::Module1.DestroyIFCAggregateIterator ( @object );
+               global::Module1.delete ( @object );
             } else if ( global::Module1.GetRevitApplication () != null ) {
-               global::RevitApplication* application;
-               global::IFCAggregateIterator* proxyLink;
-               application = global::Module1.GetRevitApplication ();
-               proxyLink = m_pOwnedObject;
-               global::Module1.DiscardIFCAggregateIterator ( global::Module1.GetDiscardedObjectsHospice ( application ), proxyLink );
+               global::Module1.DiscardIFCAggregateIterator ( global::Module1.GetDiscardedObjectsHospice ( global::Module1.GetRevitApplication () ), m_pOwnedObject );
             }
             // Cleared on both paths so a repeat release does nothing.
             m_pOwnedObject = null;
@@ -146,8 +139,7 @@ namespace Autodesk.Revit.DB.IFC {
       /// Finalizing hands it to the host while the host exists.
       /// </summary>
       protected virtual unsafe void ReleaseUnmanagedResources( [global::System.Runtime.InteropServices.MarshalAs ( global::System.Runtime.InteropServices.UnmanagedType.U1 )] bool disposing ) {
-         global::IFCAggregate* @object;
-         @object = m_pOwnedObject;
+         global::IFCAggregate* @object = m_pOwnedObject;
          if ( @object != null ) {
             if ( disposing ) {
                global::Module1.delete ( @object );

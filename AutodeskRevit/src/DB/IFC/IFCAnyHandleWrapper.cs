@@ -33,8 +33,7 @@ namespace Autodesk.Revit.DB.IFC {
       /// is alive; otherwise the handle is dropped.
       /// </summary>
       protected virtual unsafe void ReleaseUnmanagedResources( [global::System.Runtime.InteropServices.MarshalAs ( global::System.Runtime.InteropServices.UnmanagedType.U1 )] bool disposing ) {
-         global::IFCAnyHandle* @object;
-         @object = m_pOwnedObject;
+         global::IFCAnyHandle* @object = m_pOwnedObject;
          if ( @object != null ) {
             if ( disposing ) {
                global::Module1.delete ( @object );

@@ -46,27 +46,24 @@ namespace Autodesk.Revit.DB.IFC
     /// </summary>
     protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-      global::IFCConnectedWallData* pAsIfcConnectedWallData = m_pOwnedObject;
-      if (pAsIfcConnectedWallData != null)
+      global::IFCConnectedWallData* pIfcConnectedWallData = m_pOwnedObject;
+      if (pIfcConnectedWallData != null)
       {
         if (disposing)
         {
-          global::IFCConnectedWallData* pIfcConnectedWallData = pAsIfcConnectedWallData;
           global::Module1.DestroyIFCConnectedWallData(pIfcConnectedWallData);
-          global::Module1.delete((void *) pIfcConnectedWallData);
+          global::Module1.delete(pIfcConnectedWallData);
         }
         else
         {
           // If no application remains at finalization, the native object is not released.
           if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.GetRevitApplication();
-            global::IFCConnectedWallData* pObject = m_pOwnedObject;
-            global::Module1.DiscardIFCConnectedWallData(global::Module1.GetDiscardedObjectsHospice(app), pObject);
+            global::Module1.DiscardIFCConnectedWallData(global::Module1.GetDiscardedObjectsHospice(global::Module1.GetRevitApplication()), m_pOwnedObject);
           }
         }
         // Cleared in every branch so that later release calls do nothing.
-        m_pOwnedObject = (global::IFCConnectedWallData*) 0;
+        m_pOwnedObject = null;
       }
     }
 
@@ -94,7 +91,7 @@ namespace Autodesk.Revit.DB.IFC
     public void Dispose()
     {
       Dispose(true);
-      System.GC.SuppressFinalize((object)this);
+      System.GC.SuppressFinalize(this);
     }
   }
 }

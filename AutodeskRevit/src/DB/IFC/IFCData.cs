@@ -35,22 +35,15 @@ namespace Autodesk.Revit.DB.IFC {
       /// simply dropped.
       /// </summary>
       protected virtual unsafe void ReleaseUnmanagedResources( [global::System.Runtime.InteropServices.MarshalAs ( global::System.Runtime.InteropServices.UnmanagedType.U1 )] bool disposing ) {
-         global::EDMSelect* @object;
-         @object = m_pOwnedObject;
+         global::EDMSelect* @object = m_pOwnedObject;
          if ( @object != null ) {
             if ( disposing ) {
-               global::EDMSelect* nativeObject;
-               nativeObject = @object;
                // This call comes before the delete and runs on the same pointer, so it must never
                // move after it.
-               global::Module1.DestroyEDMSelect ( nativeObject );
-               global::Module1.delete ( nativeObject );
+               global::Module1.DestroyEDMSelect ( @object );
+               global::Module1.delete ( @object );
             } else if ( global::Module1.GetRevitApplication () != null ) {
-               global::RevitApplication* application;
-               global::EDMSelect* proxyLink;
-               application = global::Module1.GetRevitApplication ();
-               proxyLink = m_pOwnedObject;
-               global::Module1.DiscardEDMSelect ( global::Module1.GetDiscardedObjectsHospice ( application ), proxyLink );
+               global::Module1.DiscardEDMSelect ( global::Module1.GetDiscardedObjectsHospice ( global::Module1.GetRevitApplication () ), m_pOwnedObject );
             }
             // Cleared in both branches so a second Dispose or a later finalizer does nothing.
             m_pOwnedObject = null;

@@ -47,13 +47,12 @@ namespace Autodesk.Revit.DB.IFC
     /// </summary>
     protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-      global::CanExportExtrusionInfo* pAsCanExportExtrusionInfo = m_pOwnedObject;
-      if (pAsCanExportExtrusionInfo != null)
+      global::CanExportExtrusionInfo* pCanExportExtrusionInfo = m_pOwnedObject;
+      if (pCanExportExtrusionInfo != null)
       {
         if (disposing)
         {
-          global::CanExportExtrusionInfo* pCanExportExtrusionInfo = pAsCanExportExtrusionInfo;
-          global::Module1.delete((void *) pCanExportExtrusionInfo);
+          global::Module1.delete(pCanExportExtrusionInfo);
         }
         else
         {
@@ -61,14 +60,12 @@ namespace Autodesk.Revit.DB.IFC
           // returns one.
           if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.GetRevitApplication();
-            global::CanExportExtrusionInfo* pObject = m_pOwnedObject;
-            global::Module1.DiscardCanExportExtrusionInfo(global::Module1.GetDiscardedObjectsHospice(app), pObject);
+            global::Module1.DiscardCanExportExtrusionInfo(global::Module1.GetDiscardedObjectsHospice(global::Module1.GetRevitApplication()), m_pOwnedObject);
           }
         }
         // Cleared on both paths so a second Dispose, or the finalizer after Dispose, releases
         // nothing again.
-        m_pOwnedObject = (global::CanExportExtrusionInfo*) 0;
+        m_pOwnedObject = null;
       }
     }
 
@@ -96,7 +93,7 @@ namespace Autodesk.Revit.DB.IFC
     public void Dispose()
     {
       Dispose(true);
-      System.GC.SuppressFinalize((object)this);
+      System.GC.SuppressFinalize(this);
     }
   }
 }

@@ -47,26 +47,23 @@ namespace Autodesk.Revit.DB.IFC
     /// </summary>
     protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-      global::IFCExportBodyParams* pAsIfcExportBodyParams = m_pOwnedObject;
-      if (pAsIfcExportBodyParams != null)
+      global::IFCExportBodyParams* pIfcExportBodyParams = m_pOwnedObject;
+      if (pIfcExportBodyParams != null)
       {
         if (disposing)
         {
-          global::IFCExportBodyParams* pIfcExportBodyParams = pAsIfcExportBodyParams;
           global::Module1.DestroyIFCExportBodyParams(pIfcExportBodyParams);
-          global::Module1.delete((void *) pIfcExportBodyParams);
+          global::Module1.delete(pIfcExportBodyParams);
         }
         else
         {
           if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.GetRevitApplication();
-            global::IFCExportBodyParams* pObject = m_pOwnedObject;
-            global::Module1.DiscardIFCExportBodyParams(global::Module1.GetDiscardedObjectsHospice(app), pObject);
+            global::Module1.DiscardIFCExportBodyParams(global::Module1.GetDiscardedObjectsHospice(global::Module1.GetRevitApplication()), m_pOwnedObject);
           }
         }
         // Cleared on every non-null path, so a second release does nothing.
-        m_pOwnedObject = (global::IFCExportBodyParams*) 0;
+        m_pOwnedObject = null;
       }
     }
 
@@ -94,7 +91,7 @@ namespace Autodesk.Revit.DB.IFC
     public void Dispose()
     {
       Dispose(true);
-      System.GC.SuppressFinalize((object)this);
+      System.GC.SuppressFinalize(this);
     }
   }
 }

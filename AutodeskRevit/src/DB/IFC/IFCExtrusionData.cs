@@ -47,14 +47,13 @@ namespace Autodesk.Revit.DB.IFC
     /// </summary>
     protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-      global::IFCExtrusionData* pAsIfcExtrusionData = m_pOwnedObject;
-      if (pAsIfcExtrusionData != null)
+      global::IFCExtrusionData* pIfcExtrusionData = m_pOwnedObject;
+      if (pIfcExtrusionData != null)
       {
         if (disposing)
         {
-          global::IFCExtrusionData* pIfcExtrusionData = pAsIfcExtrusionData;
           global::Module1.DestroyIFCExtrusionData(pIfcExtrusionData);
-          global::Module1.delete((void *) pIfcExtrusionData);
+          global::Module1.delete(pIfcExtrusionData);
         }
         else
         {
@@ -62,13 +61,11 @@ namespace Autodesk.Revit.DB.IFC
           // while GetRevitApplication is non-null.
           if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.GetRevitApplication();
-            global::IFCExtrusionData* pObject = m_pOwnedObject;
-            global::Module1.DiscardIFCExtrusionData(global::Module1.GetDiscardedObjectsHospice(app), pObject);
+            global::Module1.DiscardIFCExtrusionData(global::Module1.GetDiscardedObjectsHospice(global::Module1.GetRevitApplication()), m_pOwnedObject);
           }
         }
         // Cleared in every branch, so any release after the first does nothing.
-        m_pOwnedObject = (global::IFCExtrusionData*) 0;
+        m_pOwnedObject = null;
       }
     }
 
@@ -96,7 +93,7 @@ namespace Autodesk.Revit.DB.IFC
     public void Dispose()
     {
       Dispose(true);
-      System.GC.SuppressFinalize((object)this);
+      System.GC.SuppressFinalize(this);
     }
   }
 }

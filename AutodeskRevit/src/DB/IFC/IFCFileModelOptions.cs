@@ -33,21 +33,14 @@ namespace Autodesk.Revit.DB.IFC {
       /// hands the object to the host instead, only while the host exists.
       /// </summary>
       protected virtual unsafe void ReleaseUnmanagedResources( [global::System.Runtime.InteropServices.MarshalAs ( global::System.Runtime.InteropServices.UnmanagedType.U1 )] bool disposing ) {
-         global::IFCFileModelOptions* @object;
-         @object = m_pOwnedObject;
+         global::IFCFileModelOptions* @object = m_pOwnedObject;
          if ( @object != null ) {
             if ( disposing ) {
-               global::IFCFileModelOptions* nativeObject;
-               nativeObject = @object;
                // This must run before the delete on the same pointer.
-               global::Module1.DestroyIFCFileModelOptions ( nativeObject );
-               global::Module1.delete ( nativeObject );
+               global::Module1.DestroyIFCFileModelOptions ( @object );
+               global::Module1.delete ( @object );
             } else if ( global::Module1.GetRevitApplication () != null ) {
-               global::RevitApplication* application;
-               global::IFCFileModelOptions* proxyLink;
-               application = global::Module1.GetRevitApplication ();
-               proxyLink = m_pOwnedObject;
-               global::Module1.DiscardIFCFileModelOptions ( global::Module1.GetDiscardedObjectsHospice ( application ), proxyLink );
+               global::Module1.DiscardIFCFileModelOptions ( global::Module1.GetDiscardedObjectsHospice ( global::Module1.GetRevitApplication () ), m_pOwnedObject );
             }
             // Cleared so repeat releases do nothing.
             m_pOwnedObject = null;

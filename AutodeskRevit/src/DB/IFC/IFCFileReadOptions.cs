@@ -33,21 +33,14 @@ namespace Autodesk.Revit.DB.IFC {
       /// host when the host exists.
       /// </summary>
       protected virtual unsafe void ReleaseUnmanagedResources( [global::System.Runtime.InteropServices.MarshalAs ( global::System.Runtime.InteropServices.UnmanagedType.U1 )] bool disposing ) {
-         global::IFCFileReadOptions* @object;
-         @object = m_pOwnedObject;
+         global::IFCFileReadOptions* @object = m_pOwnedObject;
          if ( @object != null ) {
             if ( disposing ) {
-               global::IFCFileReadOptions* nativeObject;
-               nativeObject = @object;
                // This must precede the delete on the same pointer.
-               global::Module1.DestroyIFCFileReadOptions ( nativeObject );
-               global::Module1.delete ( nativeObject );
+               global::Module1.DestroyIFCFileReadOptions ( @object );
+               global::Module1.delete ( @object );
             } else if ( global::Module1.GetRevitApplication () != null ) {
-               global::RevitApplication* application;
-               global::IFCFileReadOptions* proxyLink;
-               application = global::Module1.GetRevitApplication ();
-               proxyLink = m_pOwnedObject;
-               global::Module1.DiscardIFCFileReadOptions ( global::Module1.GetDiscardedObjectsHospice ( application ), proxyLink );
+               global::Module1.DiscardIFCFileReadOptions ( global::Module1.GetDiscardedObjectsHospice ( global::Module1.GetRevitApplication () ), m_pOwnedObject );
             }
             // Cleared so a repeat release does nothing.
             m_pOwnedObject = null;

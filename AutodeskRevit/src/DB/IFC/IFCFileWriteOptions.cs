@@ -33,21 +33,14 @@ namespace Autodesk.Revit.DB.IFC {
       /// only while the host exists; otherwise it is dropped.
       /// </summary>
       protected virtual unsafe void ReleaseUnmanagedResources( [global::System.Runtime.InteropServices.MarshalAs ( global::System.Runtime.InteropServices.UnmanagedType.U1 )] bool disposing ) {
-         global::IFCFileWriteOptions* @object;
-         @object = m_pOwnedObject;
+         global::IFCFileWriteOptions* @object = m_pOwnedObject;
          if ( @object != null ) {
             if ( disposing ) {
-               global::IFCFileWriteOptions* nativeObject;
-               nativeObject = @object;
                // This must stay ahead of the delete on the same pointer.
-               global::Module1.DestroyIFCFileWriteOptions ( nativeObject );
-               global::Module1.delete ( nativeObject );
+               global::Module1.DestroyIFCFileWriteOptions ( @object );
+               global::Module1.delete ( @object );
             } else if ( global::Module1.GetRevitApplication () != null ) {
-               global::RevitApplication* application;
-               global::IFCFileWriteOptions* proxyLink;
-               application = global::Module1.GetRevitApplication ();
-               proxyLink = m_pOwnedObject;
-               global::Module1.DiscardIFCFileWriteOptions ( global::Module1.GetDiscardedObjectsHospice ( application ), proxyLink );
+               global::Module1.DiscardIFCFileWriteOptions ( global::Module1.GetDiscardedObjectsHospice ( global::Module1.GetRevitApplication () ), m_pOwnedObject );
             }
             // Cleared so a repeat release does nothing.
             m_pOwnedObject = null;

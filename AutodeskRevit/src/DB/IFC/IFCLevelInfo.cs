@@ -39,25 +39,22 @@ namespace Autodesk.Revit.DB.IFC
     /// </summary>
     protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-      global::IFCLevelInfo* pAsIfcLevelInfo = m_pOwnedObject;
-      if (pAsIfcLevelInfo != null)
+      global::IFCLevelInfo* pIfcLevelInfo = m_pOwnedObject;
+      if (pIfcLevelInfo != null)
       {
         if (disposing)
         {
-          global::IFCLevelInfo* pIfcLevelInfo = pAsIfcLevelInfo;
           global::Module1.DestroyIFCLevelInfo(pIfcLevelInfo);
-          global::Module1.delete((void *) pIfcLevelInfo);
+          global::Module1.delete(pIfcLevelInfo);
         }
         else
         {
           if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.GetRevitApplication();
-            global::IFCLevelInfo* pObject = m_pOwnedObject;
-            global::Module1.DiscardIFCLevelInfo(global::Module1.GetDiscardedObjectsHospice(app), pObject);
+            global::Module1.DiscardIFCLevelInfo(global::Module1.GetDiscardedObjectsHospice(global::Module1.GetRevitApplication()), m_pOwnedObject);
           }
         }
-        m_pOwnedObject = (global::IFCLevelInfo*) 0;
+        m_pOwnedObject = null;
       }
     }
 
@@ -67,13 +64,10 @@ namespace Autodesk.Revit.DB.IFC
     /// </summary>
     protected unsafe global::IFCLevelInfo* getNativeObject()
     {
-      global::IFCLevelInfo* pAsIfcLevelInfo = m_pOwnedObject;
-      global::IFCLevelInfo* pIFCLevelInfo;
-      if (pAsIfcLevelInfo != null)
-        pIFCLevelInfo = pAsIfcLevelInfo;
-      else
-        pIFCLevelInfo = this.m_wpRefObject.getValidPtr();
-      return pIFCLevelInfo;
+      global::IFCLevelInfo* pIFCLevelInfo = m_pOwnedObject;
+      if (pIFCLevelInfo != null)
+        return pIFCLevelInfo;
+      return this.m_wpRefObject.getValidPtr();
     }
 
     internal unsafe global::IFCLevelInfo* getNativeObjectAsIFCLevelInfo()
@@ -105,7 +99,7 @@ namespace Autodesk.Revit.DB.IFC
     public void Dispose()
     {
       Dispose(true);
-      System.GC.SuppressFinalize((object)this);
+      System.GC.SuppressFinalize(this);
     }
   }
 }

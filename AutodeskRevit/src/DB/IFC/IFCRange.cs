@@ -46,27 +46,24 @@ namespace Autodesk.Revit.DB.IFC
     /// </summary>
     protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-      global::IFCRange* pAsIfcRange = m_pOwnedObject;
-      if (pAsIfcRange != null)
+      global::IFCRange* pIfcRange = m_pOwnedObject;
+      if (pIfcRange != null)
       {
         if (disposing)
         {
-          global::IFCRange* pIfcRange = pAsIfcRange;
-          global::Module1.delete((void *) pIfcRange);
+          global::Module1.delete(pIfcRange);
         }
         else
         {
           // No release is attempted when no application remains at finalization.
           if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.GetRevitApplication();
-            global::IFCRange* pObject = m_pOwnedObject;
-            global::Module1.DiscardIFCRange(global::Module1.GetDiscardedObjectsHospice(app), pObject);
+            global::Module1.DiscardIFCRange(global::Module1.GetDiscardedObjectsHospice(global::Module1.GetRevitApplication()), m_pOwnedObject);
           }
         }
         // Cleared in both branches, so a repeated Dispose, or the finalizer after Dispose,
         // releases nothing.
-        m_pOwnedObject = (global::IFCRange*) 0;
+        m_pOwnedObject = null;
       }
     }
 
@@ -94,7 +91,7 @@ namespace Autodesk.Revit.DB.IFC
     public void Dispose()
     {
       Dispose(true);
-      System.GC.SuppressFinalize((object)this);
+      System.GC.SuppressFinalize(this);
     }
   }
 }

@@ -48,14 +48,13 @@ namespace Autodesk.Revit.DB.IFC
     /// </summary>
     protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-      global::IFCTransaction* pAsIfcTransaction = m_pOwnedObject;
-      if (pAsIfcTransaction != null)
+      global::IFCTransaction* pIfcTransaction = m_pOwnedObject;
+      if (pIfcTransaction != null)
       {
         if (disposing)
         {
-          global::IFCTransaction* pIfcTransaction = pAsIfcTransaction;
           global::Module1.DestroyIFCTransaction(pIfcTransaction);
-          global::Module1.delete((void *) pIfcTransaction);
+          global::Module1.delete(pIfcTransaction);
         }
         else
         {
@@ -63,13 +62,11 @@ namespace Autodesk.Revit.DB.IFC
           // it is.
           if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.GetRevitApplication();
-            global::IFCTransaction* pObject = m_pOwnedObject;
-            global::Module1.DiscardIFCTransaction(global::Module1.GetDiscardedObjectsHospice(app), pObject);
+            global::Module1.DiscardIFCTransaction(global::Module1.GetDiscardedObjectsHospice(global::Module1.GetRevitApplication()), m_pOwnedObject);
           }
         }
         // Cleared on both paths so later calls to Dispose or the finalizer release nothing twice.
-        m_pOwnedObject = (global::IFCTransaction*) 0;
+        m_pOwnedObject = null;
       }
     }
 
@@ -97,7 +94,7 @@ namespace Autodesk.Revit.DB.IFC
     public void Dispose()
     {
       Dispose(true);
-      System.GC.SuppressFinalize((object)this);
+      System.GC.SuppressFinalize(this);
     }
   }
 }

@@ -40,25 +40,22 @@ namespace Autodesk.Revit.DB.IFC
     /// </summary>
     protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-      global::IFCAPITmpTrfSetter* pAsIfcapiTmpTrfSetter = m_pOwnedObject;
-      if (pAsIfcapiTmpTrfSetter != null)
+      global::IFCAPITmpTrfSetter* pIfcapiTmpTrfSetter = m_pOwnedObject;
+      if (pIfcapiTmpTrfSetter != null)
       {
         if (disposing)
         {
-          global::IFCAPITmpTrfSetter* pIfcapiTmpTrfSetter = pAsIfcapiTmpTrfSetter;
           global::Module1.DestroyIFCAPITmpTrfSetter(pIfcapiTmpTrfSetter);
-          global::Module1.delete((void *) pIfcapiTmpTrfSetter);
+          global::Module1.delete(pIfcapiTmpTrfSetter);
         }
         else
         {
           if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.GetRevitApplication();
-            global::IFCAPITmpTrfSetter* pObject = m_pOwnedObject;
-            global::Module1.DiscardIFCAPITmpTrfSetter(global::Module1.GetDiscardedObjectsHospice(app), pObject);
+            global::Module1.DiscardIFCAPITmpTrfSetter(global::Module1.GetDiscardedObjectsHospice(global::Module1.GetRevitApplication()), m_pOwnedObject);
           }
         }
-        m_pOwnedObject = (global::IFCAPITmpTrfSetter*) 0;
+        m_pOwnedObject = null;
       }
     }
 
@@ -67,13 +64,10 @@ namespace Autodesk.Revit.DB.IFC
     /// </summary>
     protected unsafe global::IFCAPITmpTrfSetter* getNativeObject()
     {
-      IFCAPITmpTrfSetter* pAsIfcapiTmpTrfSetter = m_pOwnedObject;
-      IFCAPITmpTrfSetter* pIFCAPITmpTrfSetter;
-      if (pAsIfcapiTmpTrfSetter != null)
-        pIFCAPITmpTrfSetter = pAsIfcapiTmpTrfSetter;
-      else
-        pIFCAPITmpTrfSetter = this.m_wpRefObject.getValidPtr();
-      return pIFCAPITmpTrfSetter;
+      IFCAPITmpTrfSetter* pIFCAPITmpTrfSetter = m_pOwnedObject;
+      if (pIFCAPITmpTrfSetter != null)
+        return pIFCAPITmpTrfSetter;
+      return this.m_wpRefObject.getValidPtr();
     }
 
     internal unsafe global::IFCAPITmpTrfSetter* getNativeObjectAsIFCAPITmpTrfSetter()
@@ -105,7 +99,7 @@ namespace Autodesk.Revit.DB.IFC
     public void Dispose()
     {
       Dispose(true);
-      System.GC.SuppressFinalize((object)this);
+      System.GC.SuppressFinalize(this);
     }
   }
 }

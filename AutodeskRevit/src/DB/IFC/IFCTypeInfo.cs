@@ -48,26 +48,23 @@ namespace Autodesk.Revit.DB.IFC
     /// </summary>
     protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-      global::IFCAPITypeInfo* pAsIfcapiTypeInfo = m_pOwnedObject;
-      if (pAsIfcapiTypeInfo != null)
+      global::IFCAPITypeInfo* pIfcapiTypeInfo = m_pOwnedObject;
+      if (pIfcapiTypeInfo != null)
       {
         if (disposing)
         {
-          global::IFCAPITypeInfo* pIfcapiTypeInfo = pAsIfcapiTypeInfo;
           global::Module1.DestroyIFCAPITypeInfo(pIfcapiTypeInfo);
-          global::Module1.delete((void *) pIfcapiTypeInfo);
+          global::Module1.delete(pIfcapiTypeInfo);
         }
         else
         {
           if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.GetRevitApplication();
-            global::IFCAPITypeInfo* pObject = m_pOwnedObject;
-            global::Module1.DiscardIFCAPITypeInfo(global::Module1.GetDiscardedObjectsHospice(app), pObject);
+            global::Module1.DiscardIFCAPITypeInfo(global::Module1.GetDiscardedObjectsHospice(global::Module1.GetRevitApplication()), m_pOwnedObject);
           }
         }
         // Reset so that repeated release calls do nothing.
-        m_pOwnedObject = (global::IFCAPITypeInfo*) 0;
+        m_pOwnedObject = null;
       }
     }
 
@@ -95,7 +92,7 @@ namespace Autodesk.Revit.DB.IFC
     public void Dispose()
     {
       Dispose(true);
-      System.GC.SuppressFinalize((object)this);
+      System.GC.SuppressFinalize(this);
     }
   }
 }

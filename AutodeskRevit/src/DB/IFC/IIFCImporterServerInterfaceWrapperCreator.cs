@@ -25,7 +25,7 @@ namespace Autodesk.Revit.DB.IFC
 			{
 				return new IIFCImporterServerManagedWrapper(interfaceObject as IIFCImporterServer) as ProxyInterfaceBase;
 			}
-			return null as ProxyInterfaceBase;
+			return null;
 		}
 		/// <summary>
 		/// The constructor

@@ -36,25 +36,22 @@ namespace Autodesk.Revit.DB.IFC
     /// </summary>
     protected virtual unsafe void ReleaseUnmanagedResources([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-      global::ImporterIFC* pAsImporterIfc = m_pOwnedObject;
-      if (pAsImporterIfc != null)
+      global::ImporterIFC* pImporterIfc = m_pOwnedObject;
+      if (pImporterIfc != null)
       {
         if (disposing)
         {
-          global::ImporterIFC* pImporterIfc = pAsImporterIfc;
           global::Module1.DestroyImporterIFC(pImporterIfc);
-          global::Module1.delete((void *) pImporterIfc);
+          global::Module1.delete(pImporterIfc);
         }
         else
         {
           if (global::Module1.GetRevitApplication() != null)
           {
-            global::RevitApplication* app = global::Module1.GetRevitApplication();
-            global::ImporterIFC* pObject = m_pOwnedObject;
-            global::Module1.DiscardImporterIFC(global::Module1.GetDiscardedObjectsHospice(app), pObject);
+            global::Module1.DiscardImporterIFC(global::Module1.GetDiscardedObjectsHospice(global::Module1.GetRevitApplication()), m_pOwnedObject);
           }
         }
-        m_pOwnedObject = (global::ImporterIFC*) 0;
+        m_pOwnedObject = null;
       }
     }
 
@@ -63,13 +60,10 @@ namespace Autodesk.Revit.DB.IFC
     /// </summary>
     protected unsafe global::ImporterIFC* getNativeObject()
     {
-      global::ImporterIFC* pAsImporterIfc = m_pOwnedObject;
-      global::ImporterIFC* pImporterIFC;
-      if (pAsImporterIfc != null)
-        pImporterIFC = pAsImporterIfc;
-      else
-        pImporterIFC = this.m_wpRefObject.getValidPtr();
-      return pImporterIFC;
+      global::ImporterIFC* pImporterIFC = m_pOwnedObject;
+      if (pImporterIFC != null)
+        return pImporterIFC;
+      return this.m_wpRefObject.getValidPtr();
     }
 
     internal unsafe global::ImporterIFC* getNativeObjectAsImporterIFC()
@@ -100,7 +94,7 @@ namespace Autodesk.Revit.DB.IFC
     public void Dispose()
     {
       Dispose(true);
-      System.GC.SuppressFinalize((object)this);
+      System.GC.SuppressFinalize(this);
     }
   }
 }
