@@ -55,11 +55,11 @@ namespace Autodesk.Revit
     {
       if (disposing)
       {
-        deleteWeakPointer();
+        DeleteOnDispose();
       }
       else
       {
-        deleteWeakPointer();
+        DeleteOnFinalize();
       }
     }
 

@@ -54,11 +54,11 @@ namespace Autodesk.Revit
     {
       if (disposing)
       {
-        deleteWeakPointer();
+        DeleteOnDispose();
       }
       else
       {
-        deleteWeakPointer();
+        DeleteOnFinalize();
       }
     }
 

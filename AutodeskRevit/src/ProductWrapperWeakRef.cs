@@ -65,11 +65,11 @@ namespace Autodesk.Revit
     {
       if (disposing)
       {
-        deleteWeakPointer();
+        DeleteOnDispose();
       }
       else
       {
-        deleteWeakPointer();
+        DeleteOnFinalize();
       }
     }
 

@@ -66,11 +66,11 @@ namespace Autodesk.Revit
     {
       if (disposing)
       {
-        deleteWeakPointer();
+        DeleteOnDispose();
       }
       else
       {
-        deleteWeakPointer();
+        DeleteOnFinalize();
       }
     }
 
