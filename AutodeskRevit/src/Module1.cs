@@ -10,66 +10,66 @@ internal partial class Module1 {
    [SecurityCritical]
    [DebuggerStepThrough]
    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-   internal static unsafe void InitializeModule(LanguageSupport* n) {
-      bool flag = false;
+   internal static unsafe void InitializeModule(LanguageSupport* languageSupport) {
+      bool loadCounted = false;
       RuntimeHelpers.PrepareConstrainedRegions();
       try {
          // The load-failure message is stored before any step that can throw, so the handler can
          // always report it.
-         SetHandleMessage((GcHandleSlot*)n, "The C++ module failed to load.\n");
+         SetHandleMessage((GcHandleSlot*)languageSupport, "The C++ module failed to load.\n");
          RuntimeHelpers.PrepareConstrainedRegions();
          try {
          } finally {
             Interlocked.Increment(ref ModuleLoadCount);
-            flag = true;
+            loadCounted = true;
          }
-         InitializeLanguageSupport(n);
-      } catch (Exception obj) {
-         if (flag) {
-            CleanupFailedInitialization(n, obj);
+         InitializeLanguageSupport(languageSupport);
+      } catch (Exception exception) {
+         if (loadCounted) {
+            CleanupFailedInitialization(languageSupport, exception);
          }
-         ReportModuleLoadFailure(GetHandleMessage((GcHandleSlot*)n), obj);
+         ReportModuleLoadFailure(GetHandleMessage((GcHandleSlot*)languageSupport), exception);
       } catch {
-         if (flag) {
-            CleanupFailedInitialization(n, null);
+         if (loadCounted) {
+            CleanupFailedInitialization(languageSupport, null);
          }
-         ReportModuleLoadFailure(GetHandleMessage((GcHandleSlot*)n), null);
+         ReportModuleLoadFailure(GetHandleMessage((GcHandleSlot*)languageSupport), null);
       }
    }
 
    [SecuritySafeCritical]
    [DebuggerStepThrough]
-   internal static unsafe GcHandleSlot* AllocHandleSlot( GcHandleSlot* n) {
+   internal static unsafe GcHandleSlot* AllocHandleSlot( GcHandleSlot* slot) {
       // This allocates a handle with no target; SetHandleMessage fills it later. The 64-bit value
       // is stored straight into the slot.
       IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-      *(long*)n = intPtr.ToInt64();
-      return n;
+      *(long*)slot = intPtr.ToInt64();
+      return slot;
    }
 
    [SecurityCritical]
    [DebuggerStepThrough]
-   internal static unsafe void FreeHandleSlot( GcHandleSlot* n) {
-      IntPtr intPtr = new IntPtr(*(long*)n);
-      GCHandle gCHandle = (GCHandle)intPtr;
-      gCHandle.Free();
-      *(long*)n = 0L;
+   internal static unsafe void FreeHandleSlot( GcHandleSlot* slot) {
+      IntPtr intPtr = new IntPtr(*(long*)slot);
+      GCHandle handle = (GCHandle)intPtr;
+      handle.Free();
+      *(long*)slot = 0L;
    }
 
    [SecurityCritical]
    [DebuggerStepThrough]
-   internal static unsafe GcHandleSlot* SetHandleMessage( GcHandleSlot* n,  string t) {
-      IntPtr intPtr = new IntPtr(*(long*)n);
-      GCHandle gCHandle = (GCHandle)intPtr;
-      gCHandle.Target = t;
-      return n;
+   internal static unsafe GcHandleSlot* SetHandleMessage( GcHandleSlot* slot,  string message) {
+      IntPtr intPtr = new IntPtr(*(long*)slot);
+      GCHandle handle = (GCHandle)intPtr;
+      handle.Target = message;
+      return slot;
    }
 
    [SecuritySafeCritical]
-   internal static unsafe string GetHandleMessage( GcHandleSlot* n) {
-      IntPtr intPtr = new IntPtr(*(long*)n);
-      GCHandle gCHandle = (GCHandle)intPtr;
-      return (string)gCHandle.Target;
+   internal static unsafe string GetHandleMessage( GcHandleSlot* slot) {
+      IntPtr intPtr = new IntPtr(*(long*)slot);
+      GCHandle handle = (GCHandle)intPtr;
+      return (string)handle.Target;
    }
 
    [SecurityCritical]

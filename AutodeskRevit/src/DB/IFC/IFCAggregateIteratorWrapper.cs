@@ -164,8 +164,7 @@ namespace Autodesk.Revit.DB.IFC {
       /// be disposed by the caller.
       /// </summary>
       public virtual global::System.Collections.Generic.IEnumerator<IFCData> GetEnumerator () {
-         IFCAggregateIterator iterator;
-         iterator = GetIFCAggregateIteratorInternal ();
+         IFCAggregateIterator iterator = GetIFCAggregateIteratorInternal ();
          iterator.SetReferenceToIFCAggregate ( this );
          return iterator;
       }
@@ -174,10 +173,9 @@ namespace Autodesk.Revit.DB.IFC {
       /// This has the same lifetime rule as GetEnumerator and returns the concrete iterator type.
       /// </summary>
       public IFCAggregateIterator GetIFCAggregateIterator () {
-         IFCAggregateIterator iFCAggregateIterator;
-         iFCAggregateIterator = GetIFCAggregateIteratorInternal ();
-         iFCAggregateIterator.SetReferenceToIFCAggregate ( this );
-         return iFCAggregateIterator;
+         IFCAggregateIterator iterator = GetIFCAggregateIteratorInternal ();
+         iterator.SetReferenceToIFCAggregate ( this );
+         return iterator;
       }
 
       /// <summary>

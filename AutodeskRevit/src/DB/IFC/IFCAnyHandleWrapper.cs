@@ -77,8 +77,7 @@ namespace Autodesk.Revit.DB.IFC {
          if ( null == obj ) {
             return false;
          }
-         IFCAnyHandle o;
-         o = ( obj as IFCAnyHandle );
+         IFCAnyHandle o = obj as IFCAnyHandle;
          if ( null == ( object ) o ) {
             return false;
          }

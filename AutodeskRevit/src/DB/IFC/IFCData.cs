@@ -83,8 +83,7 @@ namespace Autodesk.Revit.DB.IFC {
          if ( null == obj ) {
             return false;
          }
-         IFCData o;
-         o = ( obj as IFCData );
+         IFCData o = obj as IFCData;
          if ( null == ( object ) o ) {
             return false;
          }

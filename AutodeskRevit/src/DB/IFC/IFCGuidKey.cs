@@ -100,21 +100,21 @@ namespace Autodesk.Revit.DB.IFC
 			{
 				return false;
 			}
-			string iFCGlobalId = this.IFCGlobalId;
-			string iFCGlobalId2 = ifcGuidKey.IFCGlobalId;
+			string globalId = this.IFCGlobalId;
+			string otherGlobalId = ifcGuidKey.IFCGlobalId;
 			// Two null ids count as equal; a null and a non-null id never do.
-			if (null == iFCGlobalId)
+			if (null == globalId)
 			{
-				bool result = null == iFCGlobalId2;
+				bool result = null == otherGlobalId;
 				GC.KeepAlive(this);
 				return result;
 			}
-			if (null == iFCGlobalId2)
+			if (null == otherGlobalId)
 			{
 				GC.KeepAlive(this);
 				return false;
 			}
-			bool result2 = iFCGlobalId.Equals(iFCGlobalId2);
+			bool result2 = globalId.Equals(otherGlobalId);
 			GC.KeepAlive(this);
 			return result2;
 		}
