@@ -111,7 +111,7 @@ namespace Flex.Revit.Addin.Tests
                 {
                     var units = new UnitsCache(host.Document, model);
                     var length = units.GetDefaultUnit(UnitType.UT_Length);
-                    var unit = units.GeLengthtUnit(length);
+                    var unit = units.GetLengthUnit(length);
                     if (system == UnitSystem.Metric)
                     {
                         Assert.Equal(IfcSIPrefix.MILLI, ((IIfcSIUnit)unit).Prefix);

@@ -113,19 +113,19 @@ namespace Flex.Desktop.Addin.Exporter
                     {
                         case UnitType.UT_Length:
                             value = new IfcLengthMeasure(display);
-                            unit = units.GeLengthtUnit(displayUnit);
+                            unit = units.GetLengthUnit(displayUnit);
                             break;
                         case UnitType.UT_Area:
                             value = new IfcAreaMeasure(display);
-                            unit = units.GeAreaUnit(displayUnit);
+                            unit = units.GetAreaUnit(displayUnit);
                             break;
                         case UnitType.UT_Volume:
                             value = new IfcVolumeMeasure(display);
-                            unit = units.GeVolumeUnit(displayUnit);
+                            unit = units.GetVolumeUnit(displayUnit);
                             break;
                         case UnitType.UT_Angle:
                             value = new IfcPlaneAngleMeasure(display);
-                            unit = units.GeAngleUnit(displayUnit);
+                            unit = units.GetAngleUnit(displayUnit);
                             break;
                         default:
                             value = new IfcReal(parameter.AsDouble());

@@ -51,7 +51,7 @@ namespace Flex.Desktop.Addin.Exporter
             using (var txn = _model.BeginTransaction("Fixing element types"))
             {
                 // Each group holds the exported elements whose Revit element has the same type id.
-                foreach (var tuple in GetIfcElementsGrouppedByRevitTypes())
+                foreach (var tuple in GetIfcElementsGroupedByRevitTypes())
                 {
                     var typeId = tuple.Item1;
                     var type = _document.GetElement(typeId) as ElementType;
@@ -141,21 +141,21 @@ namespace Flex.Desktop.Addin.Exporter
         private List<IIfcRelDefinesByType> RemoveNonIdenticalDoorAndWindow(List<IIfcRelDefinesByType> rels,
             out List<IIfcTypeObject> nonIdentities)
         {
-            var rels2 = rels.Where(r => r.RelatingType != null).ToList();
-            var result = new List<IIfcRelDefinesByType>(rels2.Count);
+            var relsWithType = rels.Where(r => r.RelatingType != null).ToList();
+            var result = new List<IIfcRelDefinesByType>(relsWithType.Count);
             nonIdentities = new List<IIfcTypeObject>();
 
-            if (rels2.Count == 0)
+            if (relsWithType.Count == 0)
             {
                 return result;
             }
 
-            var first = rels2[0].RelatingType;
-            result.Add(rels2[0]);
-            rels2.RemoveAt(0);
+            var first = relsWithType[0].RelatingType;
+            result.Add(relsWithType[0]);
+            relsWithType.RemoveAt(0);
 
-            var map = new Dictionary<int, IIfcRelDefinesByType>(rels2.Count);
-            rels2.ForEach(r =>
+            var map = new Dictionary<int, IIfcRelDefinesByType>(relsWithType.Count);
+            relsWithType.ForEach(r =>
             {
                 if (!map.ContainsKey(r.RelatingType.EntityLabel))
                 {
@@ -222,7 +222,7 @@ namespace Flex.Desktop.Addin.Exporter
             return processed ? result : rels;
         }
 
-        private IEnumerable<Tuple<ElementId, IEnumerable<IIfcElement>>> GetIfcElementsGrouppedByRevitTypes()
+        private IEnumerable<Tuple<ElementId, IEnumerable<IIfcElement>>> GetIfcElementsGroupedByRevitTypes()
         {
             return _model.Instances.OfType<IIfcElement>().Select(e =>
                 {

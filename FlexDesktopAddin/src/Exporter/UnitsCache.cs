@@ -65,9 +65,9 @@ namespace Flex.Desktop.Addin.Exporter
         List<UnitType> _unitTypes = Enum.GetValues(typeof(UnitType)).Cast<UnitType>().ToList();
 
         /// <summary>
-        /// Cretes or gets existing value based on display unit type
+        /// Creates or gets existing value based on display unit type
         /// </summary>
-        public IIfcUnit GeLengthtUnit(DisplayUnitType displayType)
+        public IIfcUnit GetLengthUnit(DisplayUnitType displayType)
         {
             IfcUnitEnum lenUnitType = IfcUnitEnum.LENGTHUNIT;
             IfcSIPrefix? lenPrefix = null;
@@ -97,7 +97,7 @@ namespace Flex.Desktop.Addin.Exporter
                     lenConvName = "INCH"; needsConversion = true; goto case DisplayUnitType.DUT_METERS;
                 case DisplayUnitType.DUT_METERS:
                 case DisplayUnitType.DUT_METERS_CENTIMETERS:
-                    var metersCm = _create.SIUnit(u => {
+                    var lengthSiUnit = _create.SIUnit(u => {
                         u.UnitType = lenUnitType;
                         u.Prefix = lenPrefix;
                         u.Name = lenUnitName;
@@ -106,8 +106,8 @@ namespace Flex.Desktop.Addin.Exporter
                     // Metric display types are written as the SI unit itself.
                     if (!needsConversion)
                     {
-                        _cache.Add(displayType, metersCm);
-                        return metersCm;
+                        _cache.Add(displayType, lengthSiUnit);
+                        return lengthSiUnit;
                     }
 
                     // Revit's internal length unit is the foot, so this is display units per foot:
@@ -125,7 +125,7 @@ namespace Flex.Desktop.Addin.Exporter
                         u.UnitType = lenUnitType;
                         u.Name = lenConvName;
                         u.ConversionFactor = _create.MeasureWithUnit(m => {
-                            m.UnitComponent = metersCm;
+                            m.UnitComponent = lengthSiUnit;
                             m.ValueComponent = new IfcRatioMeasure(lengthSIScaleFactor);
                         });
                     });
@@ -160,9 +160,9 @@ namespace Flex.Desktop.Addin.Exporter
         }
 
         /// <summary>
-        /// Cretes or gets existing value based on display unit type
+        /// Creates or gets existing value based on display unit type
         /// </summary>
-        public IIfcUnit GeAreaUnit(DisplayUnitType displayType)
+        public IIfcUnit GetAreaUnit(DisplayUnitType displayType)
         {
             IfcUnitEnum unitType = IfcUnitEnum.AREAUNIT;
             IfcSIPrefix? prefix = null;
@@ -221,9 +221,9 @@ namespace Flex.Desktop.Addin.Exporter
         }
 
         /// <summary>
-        /// Cretes or gets existing value based on display unit type
+        /// Creates or gets existing value based on display unit type
         /// </summary>
-        public IIfcUnit GeVolumeUnit(DisplayUnitType displayType)
+        public IIfcUnit GetVolumeUnit(DisplayUnitType displayType)
         {
             IfcUnitEnum unitType = IfcUnitEnum.VOLUMEUNIT;
             IfcSIPrefix? prefix = null;
@@ -286,9 +286,9 @@ namespace Flex.Desktop.Addin.Exporter
         }
 
         /// <summary>
-        /// Cretes or gets existing value based on display unit type
+        /// Creates or gets existing value based on display unit type
         /// </summary>
-        public IIfcUnit GeAngleUnit(DisplayUnitType displayType)
+        public IIfcUnit GetAngleUnit(DisplayUnitType displayType)
         {
             IfcUnitEnum unitType = IfcUnitEnum.PLANEANGLEUNIT;
             IfcSIUnitName unitName = IfcSIUnitName.RADIAN;
@@ -344,7 +344,7 @@ namespace Flex.Desktop.Addin.Exporter
         }
 
         /// <summary>
-        /// Cretes or gets existing value based on display unit type
+        /// Creates or gets existing value based on display unit type
         /// </summary>
         public IIfcUnit GetTemperatureUnit(DisplayUnitType displayUnit)
         {
@@ -412,7 +412,7 @@ namespace Flex.Desktop.Addin.Exporter
 
 
         /// <summary>
-        /// Cretes or gets existing value based on display unit type
+        /// Creates or gets existing value based on display unit type
         /// </summary>
         public IIfcUnit GetPressureUnit(DisplayUnitType displayUnit)
         {
