@@ -258,23 +258,21 @@ namespace Flex.Desktop.Addin.Services
                     };
                     var outline = view.Outline;
                     // Scaling the outline corners to model extent and taking the midpoint of their
-                    // shared positions gives the plan centre. The first value computed below is
-                    // the east-west midpoint.
+                    // shared positions gives the plan centre.
                     UV orthoMin = outline.Min * view.Scale;
                     UV orthoMax = outline.Max * view.Scale;
                     ProjectPosition projMin = projectLocation.GetProjectPosition(new XYZ(orthoMin.U, orthoMin.V, 0));
                     ProjectPosition projMax = projectLocation.GetProjectPosition(new XYZ(orthoMax.U, orthoMax.V, 0));
-                    double modelElevation = (projMax.EastWest + projMin.EastWest) / 2;
+                    double modelEastWest = (projMax.EastWest + projMin.EastWest) / 2;
                     double modelNorthSouth = (projMax.NorthSouth + projMin.NorthSouth) / 2;
                     // The camera sits cameraOffset metres above the cut plane, so the whole
                     // outline fits within the 60 degree framing.
-                    view2dViewpoint.Orthogonal_camera.Camera_view_point = new double[] { modelElevation.ToMeters(), modelNorthSouth.ToMeters(), centerPoint[2] + cameraOffset };
+                    view2dViewpoint.Orthogonal_camera.Camera_view_point = new double[] { modelEastWest.ToMeters(), modelNorthSouth.ToMeters(), centerPoint[2] + cameraOffset };
                 }
             }
             else if (view is ViewSection viewSection)
             {
                 ProjectLocation activeProjLocation = viewSection.Document.ActiveProjectLocation;
-                Transform rotation = Transform.CreateRotationAtPoint(XYZ.BasisZ, projOrigin.Angle, XYZ.Zero);
                 var revitSectionOutline = view.Outline;
                 UV revitSectionLoc = (revitSectionOutline.Max + revitSectionOutline.Min) / 2.0 * view.Scale;
                 // This builds the section's frame (right, up, towards viewer) at its origin, so
@@ -310,7 +308,7 @@ namespace Flex.Desktop.Addin.Services
 
         private static double GetOrthographicCameraOffset(Autodesk.Revit.DB.View view)
         {
-            double viewHalfField = Math.PI / 3; // 60 degree field of view
+            double fieldOfView = Math.PI / 3; // 60 degree field of view
 
             // Outline extents are in sheet space, so multiplying by the view scale gives the model
             // extent.
@@ -321,7 +319,7 @@ namespace Flex.Desktop.Addin.Services
 
             // This is the distance at which a 60 degree frustum spans the larger extent: d = max /
             // (2 tan 30°) ≈ 0.866 × max. For example, 20 m gives about 17.32 m.
-            return maxDimension / (2.0 * Math.Tan(viewHalfField / 2.0)); // Return the offset
+            return maxDimension / (2.0 * Math.Tan(fieldOfView / 2.0)); // Return the offset
         }
 
         private struct ViewOrientation(double[] direction, double[] heading, double[] position, double fov)
@@ -438,10 +436,9 @@ namespace Flex.Desktop.Addin.Services
             // First() throws when nothing was exported. The upload name always comes from the
             // first model.
             var exportedModelPath = mvm.ExportedModelPaths.First().Path;
-            var exportedModelFileName = exportedModelPath;
 
             // validate that this is the case - use zip and then save
-            var modelArchiveName = Path.ChangeExtension(exportedModelFileName, ".zip");
+            var modelArchiveName = Path.ChangeExtension(exportedModelPath, ".zip");
             // The archive is written next to the first model with a .zip extension. A failure here
             // happens before the try, so the cleanup below does not run.
             ModelProcessingService.MergeModelsIntoZipArchive(mvm.ExportedModelPaths.Select(exp => exp.Path), modelArchiveName);
@@ -450,7 +447,7 @@ namespace Flex.Desktop.Addin.Services
             try
             {
                 // fix name of file
-                string simpleName = Path.GetFileNameWithoutExtension(exportedModelFileName);
+                string simpleName = Path.GetFileNameWithoutExtension(exportedModelPath);
                 // IndexOf returns -1 when there is no '-', so the whole name is kept. Otherwise
                 // the text after the first '-' is used. For example, "12-Tower" becomes "Tower".
                 string modelName = simpleName.Substring(simpleName.IndexOf('-') + 1);
@@ -522,17 +519,15 @@ namespace Flex.Desktop.Addin.Services
             ProjectPosition projOrigin = projLoc.GetProjectPosition(XYZ.Zero);
             Transform rotationTransform = Transform.CreateRotationAtPoint(XYZ.BasisZ, projOrigin.Angle, XYZ.Zero);
 
-            var orientation = view3d.GetOrientation();
-
             var view3dViewpoint = new Viewpoint
             {
                 Guid = view3d.UniqueId
             };
 
-            var origin = CalculateViewOrientation(view3d, meta);
-            double[] heading = origin.Heading;
-            double[] direction = origin.Direction;
-            double[] position = origin.Position;
+            var viewOrientation = CalculateViewOrientation(view3d, meta);
+            double[] heading = viewOrientation.Heading;
+            double[] direction = viewOrientation.Direction;
+            double[] position = viewOrientation.Position;
             if (view3d.IsPerspective)
             {
                 var bbox = view3d.Outline;
@@ -544,7 +539,7 @@ namespace Flex.Desktop.Addin.Services
                     Camera_up_vector = heading,
                     Camera_direction = direction,
                     Camera_view_point = position,
-                    Field_of_view = origin.FOV,
+                    Field_of_view = viewOrientation.FOV,
 
                     Width = width,
                     Height = height,
@@ -568,8 +563,8 @@ namespace Flex.Desktop.Addin.Services
                 // then into metres.
                 var points = new[] { outline.Min, outline.Max }.Select(outline.Transform.OfPoint).Select(p =>
                     {
-                        ProjectPosition pPointMin = projLoc.GetProjectPosition(p);
-                        return new XYZ(pPointMin.EastWest, pPointMin.NorthSouth, pPointMin.Elevation);
+                        ProjectPosition pointPosition = projLoc.GetProjectPosition(p);
+                        return new XYZ(pointPosition.EastWest, pointPosition.NorthSouth, pointPosition.Elevation);
                     }).Select(x => x.ToMeters()).ToList()
                     ;
 

@@ -40,17 +40,17 @@ namespace Flex.Desktop.Addin.Services
                 t.Start();
                 // The query is deferred and runs once for each FirstOrDefault below. Both calls
                 // see only 3D view family types.
-                var floorPlanFamilies = new FilteredElementCollector(document)
+                var threeDViewFamilies = new FilteredElementCollector(document)
                     .OfClass(typeof(ViewFamilyType))
                     .Cast<ViewFamilyType>()
                     .Where(e => e.ViewFamily == ViewFamily.ThreeDimensional);
 
-                var defaultFamily = floorPlanFamilies.FirstOrDefault();
+                var defaultFamily = threeDViewFamilies.FirstOrDefault();
                 if (defaultFamily == null)
                     throw new FlexRevitException("No ViewFamilyTypes found in the project");
 
                 //lets see if we already have the Flex type
-                var flexViewFamily = floorPlanFamilies.FirstOrDefault(x => x.Name == FlexViewTypeName);
+                var flexViewFamily = threeDViewFamilies.FirstOrDefault(x => x.Name == FlexViewTypeName);
                 if (flexViewFamily == null)
                     flexViewFamily = defaultFamily.Duplicate(FlexViewTypeName) as ViewFamilyType;
 
@@ -430,16 +430,16 @@ namespace Flex.Desktop.Addin.Services
             byte[] imageSource;
             using (var stream = File.OpenRead(info.FullName))
             {
-                var bi3 = new BitmapImage();
-                bi3.BeginInit();
-                bi3.StreamSource = stream;
+                var bitmap = new BitmapImage();
+                bitmap.BeginInit();
+                bitmap.StreamSource = stream;
                 // Only the width is set, so the height scales to keep the aspect ratio. A 1024 by
                 // 768 export decodes to 600 by 450.
-                bi3.DecodePixelWidth = 600;
-                bi3.EndInit();
+                bitmap.DecodePixelWidth = 600;
+                bitmap.EndInit();
 
                 var encoder = new JpegBitmapEncoder();
-                encoder.Frames.Add(BitmapFrame.Create(bi3));
+                encoder.Frames.Add(BitmapFrame.Create(bitmap));
                 using (var memStream = new MemoryStream())
                 {
                     encoder.Save(memStream);
@@ -973,7 +973,7 @@ namespace Flex.Desktop.Addin.Services
                                 // now only the first level placements need the transform wraaped
                                 foreach (var lp in linkedModel.Instances.OfType<IIfcLocalPlacement>().Where(lp => lp.PlacementRelTo == null).ToList())
                                 {
-                                    lp.PlacementRelTo = (IIfcObjectPlacement)CreateLocalPlacement(linkedTransform.Transform, create);
+                                    lp.PlacementRelTo = CreateLocalPlacement(linkedTransform.Transform, create);
                                 }
                                 transaction.Commit();
                             }
