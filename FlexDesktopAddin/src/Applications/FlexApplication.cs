@@ -102,46 +102,42 @@ namespace Flex.Desktop.Addin.Applications
 
 
                 //switch workspace
-                Type commandType5 = typeof(FlexTenantSwitcherCommand);
                 // Falls back to "no tenant" when there is no active tenant. The button stays
                 // hidden until something else makes it visible.
-                var button5 = _panelPublishing.AddItem
-                    (new PushButtonData("FlexTenant", TenantService.ActiveTenant?.Name ?? "no tenant", path, commandType5.FullName)) as PushButton;
-                button5.LargeImage = LoadBitmap("integrate.ico");
-                button5.AvailabilityClassName = typeof(Flex.Revit.Addin.Applications.FlexTenantSwitchAvailability).FullName;
-                button5.ToolTip = "Change workspace";
-                button5.LongDescription = "Switch between different Flex workspaces";
-                button5.Visible = false;
+                var tenantButton = _panelPublishing.AddItem
+                    (new PushButtonData("FlexTenant", TenantService.ActiveTenant?.Name ?? "no tenant", path, typeof(FlexTenantSwitcherCommand).FullName)) as PushButton;
+                tenantButton.LargeImage = LoadBitmap("integrate.ico");
+                tenantButton.AvailabilityClassName = typeof(Flex.Revit.Addin.Applications.FlexTenantSwitchAvailability).FullName;
+                tenantButton.ToolTip = "Change workspace";
+                tenantButton.LongDescription = "Switch between different Flex workspaces";
+                tenantButton.Visible = false;
 
 
                 _panelPublishing.AddSeparator();
                 //message builder
-                Type commandType2 = typeof(FlexShowPanelCommand);
-                var button2 = _panelPublishing.AddItem
-                    (new PushButtonData("FlexShowPanel", "Message Builder", path, commandType2.FullName)) as PushButton;
-                button2.LargeImage = LoadBitmap("comms.ico");
-                button2.AvailabilityClassName = typeof(DocumentAvailability).FullName;
-                button2.ToolTip = "Show and Edit Current Message Configuration";
-                button2.LongDescription = "Show the Flex current message builder panel. Use this panel to see which 3D view, views, drawing sheets and schedules will be sent together with your message.";
+                var showPanelButton = _panelPublishing.AddItem
+                    (new PushButtonData("FlexShowPanel", "Message Builder", path, typeof(FlexShowPanelCommand).FullName)) as PushButton;
+                showPanelButton.LargeImage = LoadBitmap("comms.ico");
+                showPanelButton.AvailabilityClassName = typeof(DocumentAvailability).FullName;
+                showPanelButton.ToolTip = "Show and Edit Current Message Configuration";
+                showPanelButton.LongDescription = "Show the Flex current message builder panel. Use this panel to see which 3D view, views, drawing sheets and schedules will be sent together with your message.";
 
 
-                Type commandType3 = typeof(FlexShowStepByStepCommand);
-                var button3 = _panelPublishing.AddItem
-                    (new PushButtonData("FlexShowStepByStep", "Step By Step Guide", path, commandType3.FullName)) as PushButton;
+                var stepByStepButton = _panelPublishing.AddItem
+                    (new PushButtonData("FlexShowStepByStep", "Step By Step Guide", path, typeof(FlexShowStepByStepCommand).FullName)) as PushButton;
 
-                button3.LargeImage = LoadBitmap("stepbystep.ico");
-                button3.AvailabilityClassName = typeof(DocumentAvailability).FullName;
-                button3.ToolTip = "Show the Flex Step-by-Step getting started guide";
-                button3.LongDescription = "The Flex Step-by-Step Guide takes you through setting up a message template and creating your first Flex Message";
+                stepByStepButton.LargeImage = LoadBitmap("stepbystep.ico");
+                stepByStepButton.AvailabilityClassName = typeof(DocumentAvailability).FullName;
+                stepByStepButton.ToolTip = "Show the Flex Step-by-Step getting started guide";
+                stepByStepButton.LongDescription = "The Flex Step-by-Step Guide takes you through setting up a message template and creating your first Flex Message";
 
                 //Show About Form
-                Type commandType4 = typeof(FlexAboutCommand);
-                var button4 = _panelPublishing.AddItem
-                    (new PushButtonData("FlexAbout", "About Flex", path, commandType4.FullName)) as PushButton;
-                button4.LargeImage = LoadBitmap("flex_transparent.ico");
-                button4.AvailabilityClassName = typeof(LandingPageAvailability).FullName;
-                button4.ToolTip = "Learn more about Xbim Flex";
-                button4.LongDescription = "Get more information about Flex and this Addin, and how you can use flex to share BIM data with your team, directly from Revit.";
+                var aboutButton = _panelPublishing.AddItem
+                    (new PushButtonData("FlexAbout", "About Flex", path, typeof(FlexAboutCommand).FullName)) as PushButton;
+                aboutButton.LargeImage = LoadBitmap("flex_transparent.ico");
+                aboutButton.AvailabilityClassName = typeof(LandingPageAvailability).FullName;
+                aboutButton.ToolTip = "Learn more about Xbim Flex";
+                aboutButton.LongDescription = "Get more information about Flex and this Addin, and how you can use flex to share BIM data with your team, directly from Revit.";
 
                 // Create the message view model
                 mvvm = new MessageViewModel();
@@ -164,12 +160,12 @@ namespace Flex.Desktop.Addin.Applications
 
                 var projectUpdater = new ProjectUpdater(application.ActiveAddInId, mvvm);
                 UpdaterRegistry.RegisterUpdater(projectUpdater);
-                var filter1 = new ElementClassFilter(typeof(ProjectInfo));
-                var filter2 = new ElementClassFilter(typeof(ProjectLocation));
+                var projectInfoFilter = new ElementClassFilter(typeof(ProjectInfo));
+                var projectLocationFilter = new ElementClassFilter(typeof(ProjectLocation));
                 // Any change to a ProjectInfo or ProjectLocation element triggers the project
                 // updater.
-                UpdaterRegistry.AddTrigger(projectUpdater.GetUpdaterId(), filter1, Element.GetChangeTypeAny());
-                UpdaterRegistry.AddTrigger(projectUpdater.GetUpdaterId(), filter2, Element.GetChangeTypeAny());
+                UpdaterRegistry.AddTrigger(projectUpdater.GetUpdaterId(), projectInfoFilter, Element.GetChangeTypeAny());
+                UpdaterRegistry.AddTrigger(projectUpdater.GetUpdaterId(), projectLocationFilter, Element.GetChangeTypeAny());
 
                 // Every opened document shows the message builder panel.
                 application.ControlledApplication.DocumentOpened += ControlledApplication_DocumentOpened;
