@@ -106,7 +106,7 @@ namespace Flex.Desktop.Addin.Commands
                     far.Set(value);
 
                     BoundingBoxXYZ bb = view.CropBox;
-                    XYZ actualNorm = bb.Transform.OfPoint(bb.Min);
+                    XYZ actualLow = bb.Transform.OfPoint(bb.Min);
                     XYZ actualHigh = bb.Transform.OfPoint(bb.Max);
                     XYZ eye = view.GetOrientation().EyePosition;       
 
@@ -126,7 +126,7 @@ namespace Flex.Desktop.Addin.Commands
                     sw.WriteLine($"{value}," +
                                  $"{print(bb.Min)},{print(bb.Max)}," +
                                  $"{-bb.Min.Z},{-bb.Max.Z}," +
-                                 $"{print(actualNorm)},{print(actualHigh)}," +                                 
+                                 $"{print(actualLow)},{print(actualHigh)}," +                                 
                                  $"{toDeg(ang)}");                    
                 }
 

@@ -42,10 +42,10 @@ namespace Flex.Desktop.Addin.Dialogs
                     TaskDialog.Show("Flex Template Name", "Please specify a template name");
                     return;
                 }
-                var vNames = _messageData.TemplateViews.Cast<FlexTemplateSettings>();
+                var templates = _messageData.TemplateViews.Cast<FlexTemplateSettings>();
                 // Names are compared exactly and case-sensitively, so "Plan" and "plan" count as
                 // different templates.
-                if (vNames.Any(v => v.TemplateName == NewName))
+                if (templates.Any(v => v.TemplateName == NewName))
                 {
                     TaskDialog.Show("Flex Template Name", "Template name is already used, it must be unique");
                     return;

@@ -253,7 +253,7 @@ namespace Flex.Desktop.Addin.Dialogs
         /// <param name="data"></param>
         public void SetupDockablePane(DockablePaneProviderData data)
         {
-            data.FrameworkElement = this as System.Windows.FrameworkElement;
+            data.FrameworkElement = this;
 
             data.InitialState = new DockablePaneState();
             // Starts tabbed behind the Project Browser; the user can move it afterwards.

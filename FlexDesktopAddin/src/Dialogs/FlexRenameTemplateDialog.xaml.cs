@@ -30,10 +30,10 @@ namespace Flex.Desktop.Addin.Dialogs
                 TaskDialog.Show("Flex Template Name", "Please specify a template name");
                 return;
             }
-            var vNames = _messageData.TemplateViews.Cast<FlexTemplateSettings>();
+            var templates = _messageData.TemplateViews.Cast<FlexTemplateSettings>();
             // The current template is also in TemplateViews, so pressing Ok with the name
             // unchanged is rejected as already used.
-            if (vNames.Any(v => v.TemplateName == NewName))
+            if (templates.Any(v => v.TemplateName == NewName))
             {
                 TaskDialog.Show("Flex Template Name", "Template name is already used, it must be unique");
                 return;

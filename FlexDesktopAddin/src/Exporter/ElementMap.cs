@@ -176,10 +176,10 @@ namespace Flex.Desktop.Addin.Exporter
             }
 
             // try to match levels
-            if (revitElement is Level l1)
+            if (revitElement is Level level)
             {
-                var revitGuid2 = global::Autodesk.Revit.DB.IFC.ExporterIFCUtils.CreateAlternateGUID(l1);
-                if (!string.IsNullOrWhiteSpace(revitGuid2) && guid == revitGuid2)
+                var levelGuid = global::Autodesk.Revit.DB.IFC.ExporterIFCUtils.CreateAlternateGUID(level);
+                if (!string.IsNullOrWhiteSpace(levelGuid) && guid == levelGuid)
                 {
                     return revitElement;
                 }

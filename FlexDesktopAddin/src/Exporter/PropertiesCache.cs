@@ -102,10 +102,10 @@ namespace Flex.Desktop.Addin.Exporter
             }
             else
             {
-                var property = _create.PropertyReferenceValue(propel =>
+                var property = _create.PropertyReferenceValue(propertyReferenceValue =>
                 {
-                    propel.Name = name;
-                    propel.PropertyReference = reference;
+                    propertyReferenceValue.Name = name;
+                    propertyReferenceValue.PropertyReference = reference;
                 });
                 _cache.Add(key, property);
                 return property;

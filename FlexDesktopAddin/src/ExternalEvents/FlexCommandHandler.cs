@@ -316,7 +316,7 @@ namespace Flex.Desktop.Addin.ExternalEvents
                                 messageData.TenantId = msgArgs.TenantId;
                                 messageData.AssetId = msgArgs.AssetId;
                                 messageData.ModelId = msgArgs.ModelId;
-                                messageData.ConversationId = messageData.ConversationId =
+                                messageData.ConversationId =
                                     msgArgs.ConversationDefinition.Conversation.Id.Value;
                                 messageData.MessageId = msgArgs.ConversationDefinition.Message.Id.Value;
                                 // Log entries from this point carry the message identity through

@@ -323,10 +323,10 @@ namespace Flex.Desktop.Addin.ViewModels
             return false;
         }
 
-        internal void InitSelected(bool v)
+        internal void InitSelected(bool selected)
         {
             // Sets the state without raising either the selection or the property change event.
-            this.isSelected = v;
+            this.isSelected = selected;
         }
     }
 }

@@ -638,7 +638,7 @@ namespace Flex.Desktop.Addin.ViewModels
         {
             // A null document clears everything. The same document only ensures the marker file
             // exists and skips the reload. A different document reloads views and templates.
-            var suspend = IsLoading;
+            var wasLoading = IsLoading;
             try
             {
                 IsLoading = true;
@@ -689,7 +689,7 @@ namespace Flex.Desktop.Addin.ViewModels
             {
                 // Only the outermost caller clears the flag, so a nested call cannot re-enable
                 // saving mid-load.
-                if (!suspend)
+                if (!wasLoading)
                 {
                     IsLoading = false;
                 }
@@ -706,7 +706,7 @@ namespace Flex.Desktop.Addin.ViewModels
         /// </summary>
         public void RestoreTemplateSettings()
         {
-            var suspend = IsLoading;
+            var wasLoading = IsLoading;
             IsLoading = true;
             try
             {
@@ -736,7 +736,7 @@ namespace Flex.Desktop.Addin.ViewModels
             }
             finally
             {
-                if (!suspend)
+                if (!wasLoading)
                 {
                     IsLoading = false;
                 }
@@ -1005,7 +1005,7 @@ namespace Flex.Desktop.Addin.ViewModels
         /// </summary>
         public void RestoreSettings()
         {
-            var suspend = IsLoading;
+            var wasLoading = IsLoading;
             IsLoading = true;
             try
             {
@@ -1019,17 +1019,17 @@ namespace Flex.Desktop.Addin.ViewModels
                     // Clearing raises CollectionChanged, but no save follows because IsLoading is
                     // still set.
                     templateViewsSettings.Clear();
-                    var mvs = new FlexTemplateSettings { TemplateName = "Flex Default Communication Template" };
+                    var defaultTemplate = new FlexTemplateSettings { TemplateName = "Flex Default Communication Template" };
                     var view = allViewsMetaData.ThreeDViews().FirstOrDefault();
                     if (view != null)
                     {
-                        mvs.View3dUniqueId = view.UniqueId;
+                        defaultTemplate.View3dUniqueId = view.UniqueId;
                     }
-                    this.templateViewsSettings.Add(mvs);
+                    this.templateViewsSettings.Add(defaultTemplate);
                     // Assigning TemplateView restores its 3D view and selection and recalculates
                     // ElementsInView while loading is still suppressed.
-                    TemplateView = mvs;
-                    TemplateViews.MoveCurrentTo(mvs);
+                    TemplateView = defaultTemplate;
+                    TemplateViews.MoveCurrentTo(defaultTemplate);
                 }
                 else
                 {
@@ -1065,7 +1065,7 @@ namespace Flex.Desktop.Addin.ViewModels
             }
             finally
             {
-                if (!suspend)
+                if (!wasLoading)
                 {
                     IsLoading = false;
                 }

@@ -49,9 +49,9 @@ namespace Flex.Revit.Addin.Commands
             dlg.MainInstruction = "About Xbim Flex";
             // Text placed after the version number, e.g. "Version: 1.2 - A newer version is
             // available : 1.3".
-            var isUpdateAvailable = VersionService.IsUpdateAvailable ? $" - A newer version is available : {VersionService.LatestVersion}" : "The latest version";
+            var updateText = VersionService.IsUpdateAvailable ? $" - A newer version is available : {VersionService.LatestVersion}" : "The latest version";
             dlg.MainContent =
-                $"Xbim Flex is a free Revit add-in to simplify communications around your model data.\r\n\r\nVersion: {VersionService.CurrentVersion} {isUpdateAvailable}";
+                $"Xbim Flex is a free Revit add-in to simplify communications around your model data.\r\n\r\nVersion: {VersionService.CurrentVersion} {updateText}";
             dlg.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, "Version information...");
             dlg.AddCommandLink(TaskDialogCommandLinkId.CommandLink2, "Learn more about Flex...");
             dlg.CommonButtons = TaskDialogCommonButtons.Close;

@@ -31,11 +31,11 @@ namespace Flex.Revit.Addin.Commands
             // removes itself once tenant loading has finished.
             commandData.Application.Idling += IdlingHandler;
 
-            var w = new FlexChooseTenantDialog(null);
+            var dialog = new FlexChooseTenantDialog(null);
             var windowHandle = new RevitHandle(commandData.Application);
-            windowHandle.SetAsOwnerTo(w);
+            windowHandle.SetAsOwnerTo(dialog);
             // Modal and owned by the Revit main window, so Revit input is blocked until it closes.
-            w.ShowDialog();
+            dialog.ShowDialog();
 
             UpdateIcon(commandData.Application);
             return Result.Succeeded;
